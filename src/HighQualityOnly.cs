@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps this object active only when the current quality is at or below the threshold; lower
+/// numbers mean higher quality here.
+/// </summary>
+public class HighQualityOnly : MonoBehaviour
+{
+    [SerializeField]
+    private int _qualityThreshold;
+
+    private void Start()
+    {
+        // Subscribing before reading the current value means a change made between the two still
+        // reaches this object.
+        QualityManager.sigQualityChanged += OnQualityChanged;
+
+        if (QualityManager.Instance != null)
+        {
+            OnQualityChanged(QualityManager.Instance.Quality);
+        }
+    }
+
+    private void OnQualityChanged(int quality)
+    {
+        gameObject.SetActive(quality <= _qualityThreshold);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A palette source stored as an asset, asked for width times height colours.
+/// </summary>
+public abstract class IPaletteProvider : ScriptableObject {
+	public abstract Color[] GenerateColors(int width, int height);
+}

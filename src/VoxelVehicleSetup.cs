@@ -1,0 +1,15 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class VoxelVehicleSetup : VehicleSetup
+{
+    void Start()
+	{
+
+	}
+    
+    void Update()
+	{
+	
+	}
+}
