@@ -1,0 +1,1 @@
+// Empty until the engine stand-in arrives.

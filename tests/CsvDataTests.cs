@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class CsvDataTests
+{
+	[Fact]
+	public void ParseCSV_KeepsQuotedCommasInOneValue_AndSkipsRowsWithEmptyFirstCell()
+	{
+		string text = "id,GooglePlay,points,statIds,targetValues\n" +
+			"ACH_ONE,abc,10,\"LIFETIME.STAT_A,LIFETIME.STAT_B\",\"1,2\"\n" +
+			",ignored,0,,\n" +
+			"ACH_TWO,def,20,LIFETIME.STAT_C,5\n";
+
+		List<Dictionary<string, string>> rows = CSVTools.ParseCSV(text, null);
+
+		Assert.Equal(2, rows.Count);
+		Assert.Equal("LIFETIME.STAT_A,LIFETIME.STAT_B", rows[0]["statIds"]);
+		Assert.Equal("1,2", rows[0]["targetValues"]);
+		Assert.Equal("ACH_TWO", rows[1]["id"]);
+	}
+}
