@@ -214,7 +214,7 @@ public class AchievementProxy {
 			}
 
 			// check value
-			if (statInstance.StatType == Stat.Type.Max || statInstance.StatType == Stat.Type.Total) {
+			if (statInstance.StatType == Stat.Type.Max || statInstance.StatType == Stat.Type.Incremental) {
 				// wait to achieve a value bigger or equal to the target value
 				if (statInstance.Value < value) {
 					// not far enough yet

@@ -127,7 +127,7 @@ public class AlertManager : MonoBehaviour
         }
     }
 
-    public AlertInstance CreateAlertInstance(GameObject prefab, string message, string title, Sprite icon, float duration)
+    public AlertInstance CreateAlertInstance(GameObject prefab, string message, string title, Sprite icon, float duration = 0f)
     {
         // Callers get null while the manager is inactive.
         if (!this.isActiveAndEnabled)

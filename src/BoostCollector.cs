@@ -41,7 +41,7 @@ public class BoostCollector : MonoBehaviour
     
     private void Update()
     {
-        if(GameManager.Instance.Session == GameSessionState.NotStarted) return;
+        if(GameManager.Instance.Session == SessionType.None) return;
         
         if(GameManager.Instance.IsSessionIntro) return; 
         
@@ -55,7 +55,7 @@ public class BoostCollector : MonoBehaviour
         CollectBoost(AmbientBoost * timeDelta);
         
         // Oncoming
-        if(GameStatsHelper.Instance.IsOncomingLane)
+        if(GameManager.Instance.PlayerProxy.InOncomingLane)
         {
             CollectBoost(OncomingBoost * timeDelta);
         }

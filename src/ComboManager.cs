@@ -173,7 +173,7 @@ public class ComboManager : SingletonBehaviour<ComboManager>
   void LoadComboItems(string csvText)
   {
     List<Dictionary<string, string>> items = new List<Dictionary<string, string>>();
-    ParseCSV.parse(csvText, items);
+    CSVTools.ParseCSV(csvText, items);
     for (int i = 0; i < items.Count; ++i)
     {
       Dictionary<string, string> itemData = items[i];

@@ -61,7 +61,7 @@ public class DynamicMesh {
 	/// Bakes one mesh per call and returns true once all LODs are done, then resets so the next
 	/// call starts over; with no LODs it completes at once.
 	/// </summary>
-	public bool BakeTimeSliced(MeshPool meshPool, bool recalculateNormals) {
+	public bool BakeTimeSliced(MeshPool meshPool, bool recalculateNormals = false) {
 		bool complete = false;
 		// do a bit of the work
 		if (_bakingLOD < _lods.Active.Count) {

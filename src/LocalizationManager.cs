@@ -149,7 +149,7 @@ public class LocalizationManager : SingletonBehaviour<LocalizationManager> {
 	// --------------------------------------------------------------------------
 	private void ParseCSVText(string csvText) {
 		// parse CSV
-		ParseCSV.parse(csvText, _rows);
+		CSVTools.ParseCSV(csvText, _rows);
 		
 		// find languages present, and store in _languages
 		for(int i = 0; i < _rows.Count; i++) {

@@ -66,7 +66,7 @@ public class MissileLauncher : MonoBehaviour
     {
         if(this.enabled == false) return;
 
-        if(GameManager.Instance.Session == GameSessionState.NotStarted) return;
+        if(GameManager.Instance.Session == SessionType.None) return;
         if(GameManager.Instance.IsSessionIntro) return;
 
         if(_cooldownTimer > 0.0f)
@@ -96,7 +96,7 @@ public class MissileLauncher : MonoBehaviour
 
             // The ready sound plays once, on the change that reaches zero, because an unchanged
             // value returns early.
-            if( _cooldownTimer <= 0 && GameManager.Instance.Session != GameSessionState.NotStarted )
+            if( _cooldownTimer <= 0 && GameManager.Instance.Session != SessionType.None )
             {
                 SFXManager.PlaySFX( readySFX );
             }

@@ -352,7 +352,7 @@ public class Player : MonoBehaviour {
         {
             bool inSession = GameManager.Instance.InSession;
 
-            GameManager.Instance.SetUIVisibility(inSession ? UIVisibility.Gameplay : UIVisibility.Intro);
+            GameManager.Instance.SetUIVisibility(inSession ? UIVisibility.Game : UIVisibility.Intro);
 
             ShowMissileHUD(true);
             ShowBoostHUD(true);

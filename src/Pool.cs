@@ -6,7 +6,7 @@ using UnityEngine;
 public class Pool<T> : TypedPool<T, ListOf<T>> where T : new()
 {
 	#region CONSTRUCTORS //**************************************
-	public Pool(bool allowResize = true) : base(allowResize) {}
+	public Pool(bool allowResize = true, bool preventDuplicateReturn = false) : base(allowResize, preventDuplicateReturn) {}
 
 	public Pool(int capacity, bool allowResize = true) : base(capacity, allowResize) {}
 	#endregion //************************************************	

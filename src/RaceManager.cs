@@ -664,7 +664,7 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 		Race.MissionState missionState = Race.MissionState.NotCompleted;
 		if (_taskInstance.IsTaskComplete)
 		{
-			missionState = racePosition == 0 ? Race.MissionState.CompletedInFirstPlace : Race.MissionState.CompletedInAnyPlace;
+			missionState = racePosition == 0 ? Race.MissionState.CompletedInFirstPlace : Race.MissionState.CompletedInSecondOrLower;
 		}
 
 		Transient.SetInt("RACE_MISSION_STATUS", (int)missionState);

@@ -48,7 +48,7 @@ public class SocialManager : SingletonBehaviour <SocialManager> {
         }
 
         List<Dictionary<string, string>> csvData = new List<Dictionary<string, string>>();
-        ParseCSV.parse(leaderboardsCSVFile.text, csvData);
+        CSVTools.ParseCSV(leaderboardsCSVFile.text, csvData);
         foreach (Dictionary<string, string> row in csvData) {
             LeaderboardProxy leaderboard = new LeaderboardProxy(row);
             _leaderboards.Add(leaderboard);
@@ -62,7 +62,7 @@ public class SocialManager : SingletonBehaviour <SocialManager> {
         }
 
         List<Dictionary<string, string>> csvData = new List<Dictionary<string, string>> ();
-        ParseCSV.parse (achievementsCSVFile.text, csvData);
+        CSVTools.ParseCSV(achievementsCSVFile.text, csvData);
         foreach (Dictionary<string, string> row in csvData) {
             AchievementProxy achievement = new AchievementProxy (row);
             achievement.sigEarned += OnAchievementEarned;

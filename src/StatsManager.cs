@@ -84,7 +84,7 @@ public class StatsManager : SingletonBehaviour<StatsManager> {
         // Process stats.csv
         if (csvStats != null) {
             List<Dictionary<string, string>> csvRows = new List<Dictionary<string, string>>();
-            ParseCSV.parse(csvStats.text, csvRows);
+            CSVTools.ParseCSV(csvStats.text, csvRows);
 
             // Add stats to lookup
             for (int ix = 0; ix < csvRows.Count; ix++) {
@@ -119,7 +119,7 @@ public class StatsManager : SingletonBehaviour<StatsManager> {
             // Units load after stats, so AddStat must not look up units; units are resolved lazily
             // when a value is formatted.
             List<Dictionary<string, string>> csvRows = new List<Dictionary<string, string>>();
-            ParseCSV.parse(csvUnits.text, csvRows);
+            CSVTools.ParseCSV(csvUnits.text, csvRows);
 
             // Add stats to lookup
             for (int ix = 0; ix < csvRows.Count; ix++) {

@@ -377,7 +377,7 @@ public class TaskManager : Singleton<TaskManager> {
             success = true;
 
             List<Dictionary<string, string>> csvRows = new List<Dictionary<string, string>>();
-            ParseCSV.parse(csvTasks.text, csvRows);
+            CSVTools.ParseCSV(csvTasks.text, csvRows);
 
             // Add tasks to lookup
             foreach (Dictionary<string, string> dict in csvRows) {

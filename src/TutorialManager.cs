@@ -53,7 +53,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>, ISectionBlue
 	void Start () {
 		// Convert CSV to messages
 		List<Dictionary<string, string>> tutorialSteps = new List<Dictionary<string, string>>();
-		ParseCSV.parse(csvTutorialSteps.text, tutorialSteps);
+		CSVTools.ParseCSV(csvTutorialSteps.text, tutorialSteps);
 		
 		for (int i = 0; i < tutorialSteps.Count; i++) {
 			Dictionary<string, string> row = tutorialSteps[i];

@@ -31,8 +31,9 @@ public partial class TypedPool<T, TList> where T : new() where TList : ListOf <T
 	/// <summary>
 	/// Starts empty; items are created later by Resize.
 	/// </summary>
-	public TypedPool(bool allowResize = true) {
+	public TypedPool(bool allowResize = true, bool preventDuplicateReturn = false) {
 		_allowResize = allowResize;
+		_preventDuplicateReturn = preventDuplicateReturn;
 	}
 
 	/// <summary>

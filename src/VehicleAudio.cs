@@ -177,7 +177,7 @@ public class VehicleAudio : MonoBehaviour
 	{
 		// Exact equality, so this fires only when boost is precisely full, and never in the
 		// frontend.
-		if(boostAmount == maxBoostAmount && GameManager.Instance.Session != FlowState.Session.FRONTEND)
+		if(boostAmount == maxBoostAmount && GameManager.Instance.Session != SessionType.None)
 		{
 			SFXManager.PlaySFX(_boostReadySFX);
 		}

@@ -187,7 +187,7 @@ public class VehicleDamage : MonoBehaviour, IScriptReloadListener
 		touchingVehicles.Clear();
 	}
 
-	public bool TakeDamage(float damage, VehiclePhysics fromVehicle) {
+	public bool TakeDamage(float damage, VehiclePhysics fromVehicle = null) {
 		bool isKilled = false;
 
 		// Zero or negative damage, invincibility, or an already dead vehicle never lowers health

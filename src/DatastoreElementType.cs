@@ -1,0 +1,6 @@
+public enum DatastoreElementType
+{
+	String,
+	Float,
+	Int
+}

@@ -1,0 +1,4 @@
+// DynamicMesh imports this namespace; the MeshStuff it uses is the global one, so it stays empty.
+namespace Hybreed.MeshUtility
+{
+}

@@ -1,0 +1,4 @@
+public interface IScriptReloadListener
+{
+	void OnScriptReload();
+}

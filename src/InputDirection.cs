@@ -1,0 +1,5 @@
+public enum InputDirection
+{
+	Left,
+	Right
+}

@@ -1,0 +1,6 @@
+// Names are parsed from the leaderboards CSV "Format" column.
+public enum LeaderboardFormat
+{
+	Integer,
+	TimeMilliseconds
+}

@@ -1,0 +1,6 @@
+using System;
+
+[Serializable]
+public class ListOfListOfVector2 : ListOf<ListOfVector2>
+{
+}

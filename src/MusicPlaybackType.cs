@@ -1,0 +1,6 @@
+public enum MusicPlaybackType
+{
+	SingleClip,
+	RandomClip,
+	IntroThenLoop
+}

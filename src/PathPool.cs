@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Pooled 2D paths, filled from clipper results.
+public class PathPool : ListPool<Vector2>
+{
+}

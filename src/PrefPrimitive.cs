@@ -1,0 +1,10 @@
+public enum PrefPrimitive
+{
+	Float,
+	SecuredFloat,
+	Bool,
+	Int,
+	SecuredInt,
+	SecuredBool,
+	String
+}

@@ -1,0 +1,6 @@
+public enum RaceTriggerType
+{
+	StartLine,
+	FinishLine,
+	Begin
+}

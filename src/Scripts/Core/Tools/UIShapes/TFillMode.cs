@@ -1,0 +1,10 @@
+namespace Scripts.Core.Tools.UIShapes
+{
+	public enum TFillMode
+	{
+		Solid,
+		HorizontalGradient,
+		VerticalGradient,
+		FourCorners
+	}
+}

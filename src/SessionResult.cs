@@ -1,0 +1,6 @@
+public enum SessionResult
+{
+	Completed,
+	Cancelled,
+	MissionFailed
+}

@@ -1,0 +1,7 @@
+public enum SessionType
+{
+	None = 0,
+	Tutorial,
+	Race,
+	Endless
+}

@@ -1,0 +1,7 @@
+public enum TransientType
+{
+	String,
+	Bool,
+	Float,
+	Int
+}

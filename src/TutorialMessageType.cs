@@ -1,0 +1,6 @@
+// Names are parsed from the tutorial CSV "Type" column.
+public enum TutorialMessageType
+{
+	Instruction,
+	Dialog
+}

@@ -1,0 +1,6 @@
+public enum VehicleType
+{
+	Player,
+	Racer,
+	NPC
+}

@@ -1,1 +1,0 @@
-// Empty until the engine stand-in arrives.

@@ -1,0 +1,77 @@
+// Stand-in for UnityEngine.AnimationCurve (engine): keys evaluated by cubic Hermite interpolation, clamped at the ends.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public class AnimationCurve
+	{
+		Keyframe[] _keys;
+
+		public AnimationCurve(params Keyframe[] keys)
+		{
+			this.keys = keys;
+		}
+
+		public AnimationCurve()
+		{
+			_keys = new Keyframe[0];
+		}
+
+		public Keyframe[] keys
+		{
+			get { return (Keyframe[])_keys.Clone(); }
+			set
+			{
+				_keys = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
+				Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
+			}
+		}
+
+		public int length
+		{
+			get { return _keys.Length; }
+		}
+
+		public float Evaluate(float time)
+		{
+			if (_keys.Length == 0)
+			{
+				return 0f;
+			}
+			if (time <= _keys[0].time)
+			{
+				return _keys[0].value;
+			}
+			Keyframe last = _keys[_keys.Length - 1];
+			if (time >= last.time)
+			{
+				return last.value;
+			}
+			int i = 1;
+			while (_keys[i].time < time)
+			{
+				i++;
+			}
+			Keyframe k0 = _keys[i - 1];
+			Keyframe k1 = _keys[i];
+			float dt = k1.time - k0.time;
+			if (dt <= 0f)
+			{
+				return k1.value;
+			}
+			if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent))
+			{
+				return k0.value;
+			}
+			float t = (time - k0.time) / dt;
+			float t2 = t * t;
+			float t3 = t2 * t;
+			float h00 = 2f * t3 - 3f * t2 + 1f;
+			float h10 = t3 - 2f * t2 + t;
+			float h01 = -2f * t3 + 3f * t2;
+			float h11 = t3 - t2;
+			return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
+		}
+	}
+}
