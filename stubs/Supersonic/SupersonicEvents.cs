@@ -4,7 +4,9 @@ using System;
 public static class SupersonicEvents
 {
 	public static event Action onRewardedVideoInitSuccessEvent;
+#pragma warning disable CS0067 // initialisation never fails here
 	public static event Action<SupersonicError> onRewardedVideoInitFailEvent;
+#pragma warning restore CS0067
 	public static event Action<SupersonicPlacement> onRewardedVideoAdRewardedEvent;
 	public static event Action<bool> onVideoAvailabilityChangedEvent;
 
