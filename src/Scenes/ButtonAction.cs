@@ -1,0 +1,29 @@
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// A button's persistent on-click call, as the Unity editor stores it in a prefab: the target and
+/// method name are serialized, so a copy of the prefab calls the method on its own copy of the
+/// target. Scene buttons outside prefabs are wired directly through UIButton.sigClicked.
+/// </summary>
+[RequireComponent(typeof(UIButton))]
+public class ButtonAction : MonoBehaviour
+{
+	[SerializeField]
+	Component _target;
+	[SerializeField]
+	string _method;
+	[SerializeField]
+	string _argument;
+
+	void Awake()
+	{
+		GetComponent<UIButton>().sigClicked += OnClicked;
+	}
+
+	void OnClicked(UIButton button)
+	{
+		MethodInfo method = _target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public);
+		method.Invoke(_target, method.GetParameters().Length == 0 ? null : new object[] { _argument });
+	}
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as the host program does (a fresh engine, a fresh save folder, the splash scene)
+/// and plays it as a player would: frames, taps on buttons by name, the current screen and labels.
+/// </summary>
+public sealed class GameHarness : IDisposable
+{
+	public const float FrameTime = 1f / 60f;
+
+	public string DataFolder { get; }
+
+	public GameHarness(string dataFolder = null)
+	{
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataFolder);
+		Engine.Reset();
+		Application.persistentDataPath = DataFolder;
+		Scenes.Register();
+		SceneManager.LoadScene(Scenes.First);
+		Frames(1);
+	}
+
+	public void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			Engine.Frame(FrameTime);
+		}
+	}
+
+	public void Wait(float seconds)
+	{
+		Frames(Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime)));
+	}
+
+	public List<UIButton> Buttons()
+	{
+		return UnityEngine.Object.FindObjectsOfType<UIButton>().Where(b => b.isActiveAndEnabled).ToList();
+	}
+
+	public List<string> ButtonNames()
+	{
+		return Buttons().Select(b => b.name).ToList();
+	}
+
+	/// <summary>Taps the active button with this GameObject name (or path ending) and runs a frame.</summary>
+	public void Click(string name)
+	{
+		UIButton button = Buttons().FirstOrDefault(b => b.name == name || PathOf(b.transform).EndsWith("/" + name));
+		if (button == null)
+		{
+			throw new InvalidOperationException("No active button named " + name + " (active: " + string.Join(", ", ButtonNames()) + ")");
+		}
+		ExecuteEvents.Execute(button.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+		Frames(1);
+	}
+
+	public UIScreen CurrentScreen
+	{
+		get { return UIScreenManager.Instance != null ? UIScreenManager.Instance.Screen : null; }
+	}
+
+	public string ScreenName
+	{
+		get { return CurrentScreen != null ? CurrentScreen.name : null; }
+	}
+
+	/// <summary>The active labels' texts by path, e.g. "UI/HomeScreen/Cash".</summary>
+	public Dictionary<string, string> Labels()
+	{
+		var labels = new Dictionary<string, string>();
+		foreach (TypogenicText label in UnityEngine.Object.FindObjectsOfType<TypogenicText>())
+		{
+			if (label.isActiveAndEnabled)
+			{
+				labels[PathOf(label.transform)] = label.Text;
+			}
+		}
+		return labels;
+	}
+
+	/// <summary>The text of the active label whose path ends with this name (e.g. "HomeScreen/Cash").</summary>
+	public string Label(string name)
+	{
+		return Labels().Where(l => l.Key == name || l.Key.EndsWith("/" + name)).Select(l => l.Value).FirstOrDefault();
+	}
+
+	static string PathOf(Transform t)
+	{
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+	}
+}

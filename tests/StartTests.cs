@@ -1,0 +1,22 @@
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void Start_ShowsSplashThenHomeScreen_ForAFreshPlayer()
+	{
+		using (var game = new GameHarness())
+		{
+			Assert.Equal("LOADING", game.Label("Splash/LoadingScreen/Title"));
+
+			game.Wait(3f);
+
+			Assert.Equal("HomeScreen", game.ScreenName);
+			Assert.Contains("TutorialButton", game.ButtonNames());
+			Assert.Equal(2000, GameManager.Instance.player.Cash);
+			Assert.Equal(3, GameManager.Instance.player.RaceTokens);
+			Assert.Equal("CAR_ROOKIE", GameManager.Instance.PlayerProxy.VehicleSetup.id);
+			Assert.Equal("2,000", game.Label("HomeScreen/Cash"));
+		}
+	}
+}
