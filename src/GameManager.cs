@@ -257,6 +257,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         PrefsManager.SetBool("UseTakedownCameras", _useTakedownCameras);
         PrefsManager.AddChangedSignal("UseTakedownCameras", OnUseTakedownCamerasChanged);
         sigPlayerRespawned += OnPlayerRespawned;
+        sigExpoModeEnabled += OnExpoModeEnabled;
     }
 
     void OnUseTakedownCamerasChanged(string key)
@@ -669,6 +670,11 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         // Read before the session is finished, since finishing may change the tutorial's active
         // state.
         bool tutorialIsActive = SingletonBehaviour<TutorialManager>.Instance.IsActive;
+
+        if(sigQuitToMenu != null)
+        {
+            sigQuitToMenu();
+        }
 
         if(InSession)
         {
@@ -1230,5 +1236,6 @@ public class GameManager : BaseGameManager, IScriptReloadListener
 
     public void ToggleCloudSave()
     {
+        CloudManager.SetEnabled(!CloudManager.Enabled);
     }
 }

@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Keeps this object active only when the current quality is at or below the threshold; lower
-/// numbers mean higher quality here.
+/// Keeps this object active only when the current quality is at or above the threshold.
 /// </summary>
 public class HighQualityOnly : MonoBehaviour
 {
@@ -23,6 +22,6 @@ public class HighQualityOnly : MonoBehaviour
 
     private void OnQualityChanged(int quality)
     {
-        gameObject.SetActive(quality <= _qualityThreshold);
+        gameObject.SetActive(quality >= _qualityThreshold);
     }
 }

@@ -130,7 +130,7 @@ public class InAppProduct
 		get
 		{
 			// Return the price localized if available, otherwise use default
-			return _storeProduct != null ? _storeProduct.metadata.localizedPriceString : "€"+_defaultCost.ToString("F2");
+			return _storeProduct != null && !string.IsNullOrEmpty(_storeProduct.metadata.localizedPriceString) ? _storeProduct.metadata.localizedPriceString : "€"+_defaultCost.ToString("F2");
 		}
 	}
 	

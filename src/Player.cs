@@ -106,6 +106,7 @@ public class Player : MonoBehaviour {
 
         GameManager.Instance.sigCrashCameraShow += OnCrashCameraShow;
         GameManager.Instance.sigCrashCameraHideComplete += OnCrashCameraHideComplete;
+        GameManager.Instance.sigExpoModeEnabled += OnExpoModeEnabled;
 
         VehicleManager.sigVehicleMaximised += OnVehicleMaximised;
         VehicleManager.sigBoostLevelChanged += OnBoostLevelChanged;

@@ -123,7 +123,7 @@ public class QualityManager : SingletonBehaviour<QualityManager>
         Transient.SetInt("SYS_SCREEN_WIDTH", Screen.width);
         Transient.SetInt("SYS_SCREEN_HEIGHT", Screen.height);
 
-        recommendedQuality = 2;
+        recommendedQuality = PrefsManager.GetInt("GRAPHICS_QUALITY", 2);
 
         // Setting -1 first makes SetQuality see a change and always raise the signal on start.
         _quality = -1;
@@ -139,6 +139,7 @@ public class QualityManager : SingletonBehaviour<QualityManager>
         {
             _quality = quality;
             Transient.SetInt("GRAPHICS_QUALITY", _quality);
+            PrefsManager.SetInt("GRAPHICS_QUALITY", _quality);
 
             if (sigQualityChanged != null)
             {

@@ -80,7 +80,7 @@ public class TransientLabel : MonoBehaviour
 	{
 		if (!string.IsNullOrEmpty(_id))
 		{
-			Transient.AddChangedSignal(_id, UpdateLabel);	
+			Transient.RemoveChangedSignal(_id, UpdateLabel);	
 		}
 	}
 

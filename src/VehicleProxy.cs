@@ -235,7 +235,12 @@ public class VehicleProxy : MonoBehaviour
 			physics.SetForward(forward);
 			PushToPhysics();
 			physics.Reinit(true);
-			// Reinit subscribes the car to its setup changes, so a setup held back above goes now.
+			// Reinit subscribes the car to its setup changes; the setup is applied in full so a
+			// fresh car gets its wheels and colliders placed even when it already names this setup.
+			if (_vehicleSetup != null)
+			{
+				physics.SetupInstance.Setup = _vehicleSetup;
+			}
 			PushToPhysics();
 			physics.Rigidbody.velocity = forward * speed;
 

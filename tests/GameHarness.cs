@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -25,10 +26,48 @@ public sealed class GameHarness : IDisposable
 		DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataFolder);
 		Engine.Reset();
+		ResetGameStatics();
 		Application.persistentDataPath = DataFolder;
 		Scenes.Register();
 		SceneManager.LoadScene(Scenes.First);
 		Frames(1);
+	}
+
+	static Dictionary<FieldInfo, object> _gameStatics;
+
+	/// <summary>
+	/// Puts the game's static fields back as a new process has them: signals lose the listeners of
+	/// the last test's objects, static stores and lists (Transient, pauses) are emptied.
+	/// </summary>
+	static void ResetGameStatics()
+	{
+		if (_gameStatics == null)
+		{
+			_gameStatics = new Dictionary<FieldInfo, object>();
+			foreach (Type type in typeof(GameManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!field.IsLiteral && !field.IsInitOnly)
+					{
+						_gameStatics[field] = field.GetValue(null);
+					}
+				}
+			}
+			return;
+		}
+		foreach (KeyValuePair<FieldInfo, object> entry in _gameStatics)
+		{
+			entry.Key.SetValue(null, entry.Value);
+			if (entry.Value is System.Collections.IDictionary dictionary)
+			{
+				dictionary.Clear();
+			}
+			else if (entry.Value is System.Collections.IList list && !(entry.Value is Array))
+			{
+				list.Clear();
+			}
+		}
 	}
 
 	public void Frames(int count)

@@ -1,5 +1,6 @@
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// A button's persistent on-click call, as the Unity editor stores it in a prefab: the target and
@@ -24,6 +25,9 @@ public class ButtonAction : MonoBehaviour
 	void OnClicked(UIButton button)
 	{
 		MethodInfo method = _target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public);
-		method.Invoke(_target, method.GetParameters().Length == 0 ? null : new object[] { _argument });
+		ParameterInfo[] parameters = method.GetParameters();
+		// An event handler (e.g. OnSelect) gets the event that a tap on a selectable raises.
+		object argument = parameters.Length > 0 && parameters[0].ParameterType == typeof(BaseEventData) ? new BaseEventData(null) : (object)_argument;
+		method.Invoke(_target, parameters.Length == 0 ? null : new[] { argument });
 	}
 }

@@ -41,6 +41,7 @@ public static partial class Scenes
 		MakePlayer();
 		MakeTrack();
 		MakeScreens();
+		MakeWidgets();
 
 		foreach (GameObject go in _wakeOrder)
 		{

@@ -11,6 +11,7 @@ public static partial class Scenes
 		Add<SocialManager>(Manager("SocialManager"), ("achievementsCSVFile", Csv("achievements")), ("leaderboardsCSVFile", Csv("leaderboards")),
 			("achievementIcon", new Texture2D(1, 1)), ("leaderboardIcon", new Texture2D(1, 1)));
 		Add<LocalizationManager>(Manager("LocalizationManager"), ("csvFiles", ListOf(Csv("localization"))));
+		TypogenicText.Localize = id => LocalizationManager.HasKey(id) ? LocalizationManager.Localize(id) : id;
 		Add<WorldManager>(Manager("WorldManager"), ("_worlds", _worlds));
 		Add<InAppPurchaseManager>(Manager("InAppPurchaseManager"), ("inAppPurchasesCSVFile", Csv("iap")));
 		Add<AdManager>(Manager("AdManager"), ("cvsRewardedAds", Csv("rewardedads")), ("appId_iOS", "ios-app"), ("appId_Android", "android-app"));
@@ -33,11 +34,13 @@ public static partial class Scenes
 		Add<GoogleAnalyticsV4>(Manager("GoogleAnalytics"), ("bundleVersion", "1.0"));
 		Add<Analytics>(Manager("Analytics"));
 		_sky = Add<TOD_Sky>(Manager("Sky", _worldRoot));
+		Add<HighQualityOnly>(Part("Clouds", _sky.transform), ("_qualityThreshold", 2));
 		Add<TODManager>(Manager("TODManager"));
 		Add<NPCManager>(Manager("NPCManager"));
 		Add<MissileManager>(Manager("MissileManager"), ("missilePrefab", MissilePrefab()));
 		Add<ParticleEffectsManager>(Manager("ParticleEffectsManager"));
 		Add<SessionRewardManager>(Manager("SessionRewardManager"));
+		Add<SessionStats>(Manager("SessionStats"));
 		Add<VehicleManager>(Manager("VehicleManager"), ("worldRoot", _worldRoot), ("vehicleDatabaseCSV", Csv("vehicles")),
 			("proxySetups", ProxySetups()), ("_vehicleSetups", _vehicleSetups));
 	}
@@ -47,7 +50,7 @@ public static partial class Scenes
 		UIScreen raceIntro, RaceWinScreen raceWin, UIScreen raceFinished, MissionDisplay missionDisplay)
 	{
 		Add<RaceManager>(Manager("RaceManager"), ("_csvRaces", Csv("races")), ("_raceIntroScreen", raceIntro), ("_raceWinScreen", raceWin),
-			("_raceFinishedScreen", raceFinished), ("_missionDisplay", missionDisplay), ("_timeOfDay", _sky),
+			("_raceFinishedScreen", raceFinished), ("_missionDisplay", missionDisplay), ("_timeOfDay", _sky), ("_numRacesToCompleteToUnlockNextWorld", 2),
 			("_raceWinMusic", Music("RaceWin")), ("_raceSuperWinMusic", Music("RaceSuperWin")), ("_raceLoseMusic", Music("RaceLose")));
 
 		GameObject messageBoxes = Manager("MessageBoxManager", _ui);
@@ -59,7 +62,7 @@ public static partial class Scenes
 		Add<AchievementDisplayManager>(achievements, ("_achievementDisplayPrefab", AlertPrefab("Achievement Alert", achievements.transform)), ("_displayDuration", 3f));
 
 		GameObject tutorialAlerts = Manager("TutorialAlerts", _ui);
-		AlertManager tutorialAlertManager = Add<AlertManager>(tutorialAlerts, ("_queueAlerts", true));
+		AlertManager tutorialAlertManager = Add<AlertManager>(tutorialAlerts);
 		GameObject tutorial = Manager("TutorialManager");
 		Add<TutorialManager>(tutorial, ("csvTutorialSteps", Csv("tutorial")), ("_world", _worlds[0]), ("_tutorialScreen", tutorialScreen),
 			("sectionBlueprints", _sections), ("speechAlertManager", tutorialAlertManager), ("speechAlertPrefab", AlertPrefab("Speech Alert", tutorialAlerts.transform).gameObject),
@@ -99,7 +102,8 @@ public static partial class Scenes
 	{
 		GameObject go = Prefab(name, parent);
 		Animate(go, ("Show", true, 0.25f, new[] { "OnShowCompleted" }), ("Show", false, 0.25f, new[] { "OnHideCompleted" }));
-		return Add<AlertPrefab>(go, ("titleLabel", Label("Title", go.transform, "")), ("messageLabel", Label("Message", go.transform, "")));
+		return Add<AlertPrefab>(go, ("titleLabel", Label("Title", go.transform, "")), ("messageLabel", Label("Message", go.transform, "")),
+			("backgroundShapes", ListOf<Scripts.Core.Tools.UIShapes.UIShape>(Shape<Scripts.Core.Tools.UIShapes.UIRoundRect>("Background", go.transform, new Vector2(300f, 80f), new Color(0f, 0f, 0f, 0.5f), ("groupRadius", 12f)))));
 	}
 
 	static MessageBox MessageBoxPrefab(Transform parent)

@@ -14,7 +14,7 @@ public static partial class Scenes
 
 		UIScreen interstitial = Screen<UIScreen>("InterstitialScreen", ui);
 		Value("Tip", interstitial.transform, "INTERSTITIAL_TIP", TransientType.String);
-		Add<InterstitialTips>(interstitial.gameObject, ("_uiScreen", interstitial));
+		Add<InterstitialTips>(interstitial.gameObject);
 		Set(_screenManager, "_interstitialScreen", interstitial);
 
 		// Screens the buttons lead to, made first so every button can name them.
@@ -28,7 +28,7 @@ public static partial class Scenes
 		UIScreen credits = Screen<UIScreen>("CreditsScreen", ui);
 		UIScreen pause = Screen<UIScreen>("PauseScreen", ui);
 		UIScreen hud = Screen<UIScreen>("HUDScreen", ui);
-		UIScreen raceIntro = Screen<UIScreen>("RaceIntroScreen", ui);
+		CountdownScreen raceIntro = Screen<CountdownScreen>("RaceIntroScreen", ui);
 		RaceWinScreen raceWin = Screen<RaceWinScreen>("RaceWinScreen", ui);
 		UIScreen raceFinished = Screen<UIScreen>("RaceFinishedScreen", ui);
 		UIScreen endlessIntro = Screen<UIScreen>("EndlessIntroScreen", ui);
@@ -68,6 +68,16 @@ public static partial class Scenes
 		Set(statsList, "itemPrefab", Add<StatsListItem>(statRow, ("titleLabel", Label("Title", statRow.transform, "")), ("statLabel", Add<StatLabel>(statValue.gameObject))));
 		Button("BackButton", stats.transform, () => Screens.BackToPrevScreen());
 
+		Label("Title", options.transform, "OPTIONS_TITLE");
+		Label("SfxLabel", options.transform, "SFX_LABEL");
+		Label("MusicLabel", options.transform, "MUSIC_LABEL");
+		Label("VoiceLabel", options.transform, "VO_GUY_LABEL");
+		Label("TakedownCamerasLabel", options.transform, "TAKEDOWN_CAMERAS_LABEL");
+		Label("QualityLabel", options.transform, "QUALITY_LABEL");
+		Label("LanguageLabel", options.transform, "LANGUAGE_LABEL");
+		Label("CloudSaveLabel", options.transform, "CLOUD_SAVE_LABEL");
+		Label("ResetLabel", options.transform, "RESET_LABEL");
+		Label("ExpoModeLabel", options.transform, "EXPO_MODE_LABEL");
 		Button("SfxOnButton", options.transform, () => SFXManager.Instance.SFXEnabled = true);
 		Button("SfxOffButton", options.transform, () => SFXManager.Instance.SFXEnabled = false);
 		Button("MusicOnButton", options.transform, () => MusicManager.Instance.MusicEnabled = true);
@@ -78,13 +88,15 @@ public static partial class Scenes
 		Button("QualityLowButton", options.transform, () => QualityManager.Instance.SetQuality(0));
 		Button("QualityHighButton", options.transform, () => QualityManager.Instance.SetQuality(2));
 		Button("LanguageButton", options.transform, () => LocalizationManager.Instance.NextLanguage());
-		Button("CloudSaveButton", options.transform, () => game().ToggleCloudSave());
+		Button("CloudSaveButton", options.transform, () => GameManager.Instance.ToggleCloudSave());
 		Button("ResetButton", options.transform, () => game().OnOptionsReset());
 		Button("ExpoModeButton", options.transform, () => game().OnOptionsExpoMode());
 		Button("BackButton", options.transform, () => Screens.BackToPrevScreen());
 		Value("Quality", options.transform, "GRAPHICS_QUALITY", TransientType.Int);
 
 		ScrollView creditsView = List<ScrollList>("Credits", credits.transform, false).GetComponent<ScrollView>();
+		// The credits run longer than the view, so they can scroll.
+		creditsView.Content.sizeDelta = new Vector2(100f, 400f);
 		Label("Text", creditsView.transform.GetChild(0).GetChild(0), "Made by the team");
 		Add<CreditsScreen>(credits.gameObject, ("_creditsScrollView", creditsView));
 		Button("BackButton", credits.transform, () => Screens.BackToPrevScreen());
@@ -92,15 +104,18 @@ public static partial class Scenes
 		Button("ResumeButton", pause.transform, () => PauseManager.Instance.ResumeGame());
 		Button("QuitButton", pause.transform, () => game().OnQuitSession());
 
-		Value("Position", hud.transform, "STAT_RACE_POSITION", TransientType.Int);
+		Add<StatLabel>(Label("Position", hud.transform, "").gameObject, ("stat", "SESSION.STAT_RACE_POSITION"));
 		Value("Progress", hud.transform, "RACE_PROGRESS", TransientType.Float);
 		Value("Task", hud.transform, "RACE_TASK_STATE", TransientType.String);
+		Add<TransientBoolVisibility>(Label("TaskCompleted", hud.transform, "MISSION_COMPLETE_LABEL").gameObject, ("id", "RACE_TASK_COMPLETED"), ("showWhenValueIs", true));
 		Wallet(hud.transform);
 		Button("PauseButton", hud.transform, () => PauseManager.Instance.PauseGame());
 		Button("UpgradeBoostButton", hud.transform, () => _playerRef().UpgradeBoost());
 		Button("UpgradeMissilesButton", hud.transform, () => _playerRef().UpgradeMissiles());
 		Button("QuitButton", hud.transform, () => game().OnQuitSession());
 
+		Set(raceIntro, "coundownLabel", Label("Countdown", raceIntro.transform, ""));
+		raceIntro.duration = 4f;
 		Value("RaceName", raceIntro.transform, "RACE_NAME", TransientType.String);
 		Value("RaceNumber", raceIntro.transform, "RACE_NUMBER_TEXT", TransientType.String);
 		Button("PauseButton", raceIntro.transform, () => PauseManager.Instance.PauseGame());
@@ -122,7 +137,9 @@ public static partial class Scenes
 		Wallet(raceFinished.transform);
 		Button("NextRaceButton", raceFinished.transform, () => game().OnStartNextRace());
 		Button("RetryButton", raceFinished.transform, () => game().OnStartRace());
-		Button("DoubleCashButton", raceFinished.transform, () => SessionRewardManager.Instance.PlayBonusVideo());
+		UIButton doubleCash = Button("DoubleCashButton", raceFinished.transform, () => SessionRewardManager.Instance.PlayBonusVideo());
+		Value("DoubleCash", doubleCash.transform, "DOUBLE_CASH_REWARD", TransientType.Int, "UNIT_CASH");
+		Add<TransientBoolVisibility>(doubleCash.gameObject, ("id", "BONUS_VIDEO_AVAILABLE"), ("showWhenValueIs", true));
 		Button("ContinueButton", raceFinished.transform, () => game().ExitRaceMode());
 
 		Label("Title", endlessIntro.transform, "ENDLESS");
@@ -135,6 +152,13 @@ public static partial class Scenes
 		Button("GiveUpButton", revive.transform, () => game().OnFinshEndless());
 
 		Button("PauseButton", tutorial.transform, () => PauseManager.Instance.PauseGame());
+		Button("UpgradeBoostButton", tutorial.transform, () => _playerRef().UpgradeBoost());
+		foreach (var (bar, amountId, visibleId) in new[] { ("Boost", "PLAYER_BOOST_AMOUNT", "PLAYER_BOOST_VISIBLE"), ("Missiles", "PLAYER_MISSILE_AMOUNT", "PLAYER_MISSILE_VISIBLE") })
+		{
+			GameObject barGo = Part(bar + "Bar", tutorial.transform);
+			Value(bar, barGo.transform, amountId, TransientType.Float);
+			Add<TransientBoolVisibility>(barGo, ("id", visibleId), ("showWhenValueIs", true));
+		}
 		Value("Takedowns", takedown.transform, "TAKEDOWN_COUNT_LABEL", TransientType.String);
 		Value("Unlock", takedown.transform, "TAKEDOWN_UNLOCK_COUNT_LABEL", TransientType.String);
 
@@ -146,9 +170,12 @@ public static partial class Scenes
 		MissionDisplay mission = Add<MissionDisplay>(missionGo);
 		GameObject guides = Part("Guides", overlays.transform);
 		var guideFields = new List<(string, object)>();
-		foreach (string guide in new[] { "_leftButton", "_rightButton", "_missileGuide", "_boostGuide", "_leftDriftButton", "_rightDriftButton", "_leftHoldLabel", "_rightHoldLabel" })
+		foreach (var (guide, hint) in new[] { ("_leftButton", "Tap here to steer left"), ("_rightButton", "Tap here to steer right"), ("_missileGuide", "Swipe down to fire missiles"),
+			("_boostGuide", "Swipe up to boost"), ("_leftDriftButton", "Tap here to drift"), ("_rightDriftButton", "Tap here to drift"), ("_leftHoldLabel", "Hold"), ("_rightHoldLabel", "Hold") })
 		{
-			guideFields.Add((guide, Part(guide.TrimStart('_'), guides.transform)));
+			GameObject guideGo = Part(guide.TrimStart('_'), guides.transform);
+			Label("Hint", guideGo.transform, hint);
+			guideFields.Add((guide, guideGo));
 		}
 		Add<Mansplainer>(guides, guideFields.ToArray());
 
@@ -211,8 +238,10 @@ public static partial class Scenes
 		GameObject worldRow = Prefab("World Row", t);
 		GameObject diorama = Part("Diorama", worldRow.transform);
 		Add<MeshRenderer>(diorama);
-		Set(worlds, "itemPrefab", Add<WorldListItem>(worldRow, ("_title", Label("Title", worldRow.transform, "")), ("_unlockCriteria", Label("UnlockCriteria", worldRow.transform, "")),
-			("_meshFilter", Add<MeshFilter>(diorama))));
+		WorldListItem world = Add<WorldListItem>(worldRow, ("_title", Label("Title", worldRow.transform, "")), ("_unlockCriteria", Label("UnlockCriteria", worldRow.transform, "")),
+			("_meshFilter", Add<MeshFilter>(diorama)));
+		Button("SelectButton", worldRow.transform, world, "OnSelect");
+		Set(worlds, "itemPrefab", world);
 
 		RaceList races = Add<RaceList>(List<ScrollList>("Races", t, true).gameObject);
 		GameObject raceRow = Prefab("Race Row", t);
@@ -229,10 +258,11 @@ public static partial class Scenes
 		Set(item, "_bestPositionMeshFilter", Add<MeshFilter>(medal));
 		Set(item, "_bestPositionMeshes", medals);
 		Set(item, "_maximumRaceMesh", new Mesh { name = "Maximum" });
-		Set(item, "_lockedObject", Part("Locked", r));
+		Set(item, "_lockedObject", Label("Locked", r, "LOCKED").gameObject);
 		Set(item, "_unlockedObject", Part("Unlocked", r));
-		Set(item, "_selectedObject", Part("Selected", r));
+		Set(item, "_selectedObject", Label("Selected", r, "SELECTED").gameObject);
 		Set(item, "_colorableGraphics", new List<UnityEngine.UI.Graphic>());
+		Button("SelectButton", r, item, "OnSelect");
 		Button("RaceButton", r, item, "StartRace");
 		Set(races, "itemPrefab", item);
 
@@ -250,6 +280,8 @@ public static partial class Scenes
 	{
 		Transform t = garage.transform;
 		VehicleUIList list = List<VehicleUIList>("Vehicles", t, true);
+		// The rows make the content wider than the view, so the scroll position keeps the selected car.
+		list.GetComponent<ScrollView>().Content.sizeDelta = new Vector2(300f, 100f);
 		GameObject row = Prefab("Vehicle Row", t);
 		Transform r = row.transform;
 		GameObject model = Part("Model", r);
@@ -260,12 +292,24 @@ public static partial class Scenes
 		Set(list, "itemPrefab", item);
 
 		Set(garage, "vehicleList", list);
-		Set(garage, "buyButton", Button("BuyButton", t, () => garage.BuySelected()).gameObject);
-		Set(garage, "buyIAPButton", Button("BuyIAPButton", t, () => garage.BuyWithIAP()).gameObject);
+		// GarageScreen never toggles the buy button: it shows through the value the screen writes for it.
+		UIButton buy = Button("BuyButton", t, () => garage.BuySelected());
+		Add<TransientBoolVisibility>(buy.gameObject, ("id", "GARAGE_VEHICLE_IS_NOT_LOCKED_AND_NOT_PURCHASED"), ("showWhenValueIs", true));
+		Value("Cost", buy.transform, "GARAGE_VEHICLE_COST", TransientType.Int, "UNIT_CASH");
+		Set(garage, "buyButton", buy.gameObject);
+		UIButton buyIAP = Button("BuyIAPButton", t, () => garage.BuyWithIAP());
+		Value("Price", buyIAP.transform, "GARAGE_VEHICLE_IAP_PRICE", TransientType.String);
+		Set(garage, "buyIAPButton", buyIAP.gameObject);
 		Set(garage, "equipButton", Button("EquipButton", t, () => garage.EquipSelected()).gameObject);
 		Set(garage, "equippedButton", Button("EquippedButton", t, () => { }).gameObject);
-		Set(garage, "maximiseButton", Button("MaximiseButton", t, () => garage.MaximiseSelected()).gameObject);
+		UIButton maximise = Button("MaximiseButton", t, () => garage.MaximiseSelected());
+		Value("Cost", maximise.transform, "MAXIMISE_VEHICLE_COST", TransientType.Int, "UNIT_CASH");
+		Set(garage, "maximiseButton", maximise.gameObject);
 		Button("BackButton", t, () => GameManager.Instance.CloseGarageScreen());
+		// Developer button: the selected car's picture for the garage grid (Textures/Vehicles/<id>).
+		Camera gridCamera = Part("Grid Screenshot Camera", t).AddComponent<Camera>();
+		Set(garage, "_gridScreenshotCamera", gridCamera);
+		Button("ScreenshotButton", t, () => ScreenshotHelper.TakeScreenShot(System.IO.Path.Combine(Application.persistentDataPath, list.SelectedVehicle.id + ".png"), gridCamera, 256, 256));
 
 		GameObject filters = Part("Filters", t);
 		var buttons = new List<UIButton>();
@@ -275,9 +319,13 @@ public static partial class Scenes
 		}
 		Add<RadioButtonGroup>(filters, ("_transientId", "VEHICLE_FILTER"), ("_buttons", buttons));
 
-		Value("Cost", t, "GARAGE_VEHICLE_COST", TransientType.Int, "UNIT_CASH");
-		Value("MaximiseCost", t, "MAXIMISE_VEHICLE_COST", TransientType.Int, "UNIT_CASH");
 		Value("Vehicle", t, "VEHICLE_SELECT", TransientType.String);
+		foreach (string stat in new[] { "Speed", "Acceleration", "Handling", "Strength" })
+		{
+			Value(stat, t, "VEHICLE_" + stat.ToUpperInvariant(), TransientType.Float);
+			Value(stat + "Max", t, "VEHICLE_" + stat.ToUpperInvariant() + "_MAX", TransientType.Float);
+		}
+		Value("Maximised", t, "VEHICLE_MAXED", TransientType.Bool);
 		Wallet(t);
 	}
 

@@ -47,7 +47,8 @@ public static partial class Scenes
 		var fencePiece = new FenceBlueprint.Section { meshLODGroup = So<MeshLODGroup>("Fence LOD", ("_meshes", ListOf(Box("Fence")))) };
 		FenceBlueprint fence = So<FenceBlueprint>("FENCE_BARRIER", ("sections", ListOf(fencePiece)), ("offset", 1f));
 
-		SectionBlueprint start = Section("SECTION_START", 200f, 0f, 0f, 0, 0, fence, (RaceTriggerType.Begin, 20f), (RaceTriggerType.StartLine, 100f));
+		// The player is placed 50 m in and reaches the race intro (after the interstitial and a quip) at about 165 m.
+		SectionBlueprint start = Section("SECTION_START", 300f, 0f, 0f, 0, 0, fence, (RaceTriggerType.Begin, 60f), (RaceTriggerType.StartLine, 250f));
 		SectionBlueprint straight = Section("SECTION_STRAIGHT", 200f, 0f, 0f, 0, 2, fence);
 		SectionBlueprint turn = Section("SECTION_TURN", 200f, 10f, 30f, 0, 2, fence);
 		SectionBlueprint finish = Section("SECTION_FINISH", 200f, 0f, 0f, 0, 0, fence, (RaceTriggerType.FinishLine, 100f));

@@ -43,7 +43,8 @@ public static partial class Scenes
 		foreach (string name in new[] { "Player", "BotRacer", "EndlessRacer", "NPC" })
 		{
 			GameObject proxy = Go(name + " Proxy", prefabs);
-			Add<VehicleProxy>(proxy, ("proxyName", name), ("_vehicleSetup", _vehicleSetups[0]));
+			// Race bots stay in the race when left behind; RaceManager despawns them at the finish.
+			Add<VehicleProxy>(proxy, ("proxyName", name), ("_vehicleSetup", _vehicleSetups[0]), ("_autoDespawn", name != "BotRacer"));
 			GameObject physicsGo = Go(name + " Physics", prefabs);
 			VehiclePhysics physics = Car(physicsGo, _vehicleSetups[0]);
 			if (name != "NPC")

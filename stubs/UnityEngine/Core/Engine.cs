@@ -17,6 +17,7 @@ namespace UnityEngine
 		static double _fixedAccumulator;
 
 		static partial void StepPhysics(float dt);
+		static partial void RenderCameras();
 		static partial void StepAnimators(float dt, float unscaledDt);
 		static partial void ResetPhysics();
 		static partial void ResetUI();
@@ -48,6 +49,7 @@ namespace UnityEngine
 			RunCoroutines(false);
 			StepAnimators(Time.deltaTime, Time.unscaledDeltaTime);
 			CallPhase(b => b._lateUpdate);
+			RenderCameras();
 			RunCoroutines(true);
 			ProcessDestroyQueue();
 			Input.EndFrame();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera (engine): keeps its settings; Camera.main finds the enabled camera tagged MainCamera. Nothing is drawn.
+// Stand-in for UnityEngine.Camera (engine): keeps its settings; Camera.main finds the enabled camera tagged MainCamera. Nothing is drawn: a camera with a target texture renders blank pixels into it at the end of each frame.
 namespace UnityEngine
 {
 	public enum CameraType
@@ -62,6 +62,24 @@ namespace UnityEngine
 			{
 				_projectionMatrix = value;
 				_customProjection = true;
+			}
+		}
+
+		public void Render()
+		{
+			if (targetTexture != null)
+				targetTexture._pixels = new Color[targetTexture.width * targetTexture.height];
+		}
+	}
+
+	public static partial class Engine
+	{
+		static partial void RenderCameras()
+		{
+			foreach (var camera in FindAll<Camera>())
+			{
+				if (camera.enabled)
+					camera.Render();
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture (engine): textures are pixel arrays (row 0 at the bottom, as in Unity); render textures start blank and nothing renders into them.
+// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture (engine): textures are pixel arrays (row 0 at the bottom, as in Unity); render textures start blank, and a camera renders blank pixels into its target.
 using System;
 using System.Collections.Generic;
 

@@ -1,0 +1,302 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class MessageTests
+{
+	/// <summary>A player who has finished the tutorial, so the start screen (play, garage) shows.</summary>
+	static GameHarness ReturningPlayer()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
+		return new GameHarness(folder);
+	}
+
+	static AlertManager Alerts<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectOfType<T>().GetComponent<AlertManager>();
+	}
+
+	/// <summary>The text of a label on the message box showing now, e.g. "YesButton/Label".</summary>
+	static string BoxLabel(GameHarness game, string name)
+	{
+		return game.Labels().Where(l => l.Key.Contains("/MessageBoxManager/Message Box") && l.Key.EndsWith("/" + name)).Select(l => l.Value).FirstOrDefault();
+	}
+
+	static string CaptureLog(Action action)
+	{
+		TextWriter console = Console.Out;
+		var log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+
+	[Fact]
+	public void MessageBox_FromRewardAndReset_ShowsLabels_CallsBackAndHides_ThenTheNextShows()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			game.Click("StoreButton");
+			game.Wait(0.5f);
+			game.Click("WatchButton");
+			game.Wait(0.5f);
+
+			Assert.Equal("Reward!", BoxLabel(game, "Title"));
+			Assert.Equal("You got a reward!", BoxLabel(game, "Message"));
+			Assert.Equal("Sweet!", BoxLabel(game, "YesButton/Label"));
+			Assert.Equal("$250", BoxLabel(game, "Cash"));
+			Assert.DoesNotContain("NoButton", game.ButtonNames());
+
+			game.Click("YesButton");
+			game.Wait(0.5f);
+			Assert.Equal("HomeScreen", game.ScreenName);
+			Assert.Null(BoxLabel(game, "Title"));
+
+			game.Click("OptionsButton");
+			game.Wait(0.5f);
+			game.Click("ResetButton");
+			game.Wait(0.5f);
+			Assert.Equal("Reset progress?", BoxLabel(game, "Title"));
+			Assert.Equal("Yes", BoxLabel(game, "YesButton/Label"));
+			Assert.Equal("No", BoxLabel(game, "NoButton/Label"));
+
+			game.Click("YesButton");
+			game.Wait(0.5f);
+			Assert.Equal(2000, GameManager.Instance.player.Cash);
+			Assert.Equal("Reset", BoxLabel(game, "Title"));
+			Assert.Equal("Your progress has been reset.", BoxLabel(game, "Message"));
+			Assert.Equal("OK", BoxLabel(game, "YesButton/Label"));
+
+			game.Click("YesButton");
+			game.Wait(0.5f);
+			Assert.Equal(0, Alerts<MessageBoxManager>().ActiveAlertCount);
+			Assert.DoesNotContain("YesButton", game.ButtonNames());
+		}
+	}
+
+	[Fact]
+	public void MessageBox_No_LeavesProgress_AndTheReusedBoxDropsThePreviousAmount()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			game.Click("StoreButton");
+			game.Wait(0.5f);
+			game.Click("WatchButton");
+			game.Wait(0.5f);
+			game.Click("YesButton");
+			game.Wait(0.5f);
+			Assert.Equal(2250, GameManager.Instance.player.Cash);
+
+			// The pooled box that showed the reward comes back for the reset question, without the cash.
+			game.Click("OptionsButton");
+			game.Wait(0.5f);
+			game.Click("ResetButton");
+			game.Wait(0.5f);
+			Assert.Equal("Reset progress?", BoxLabel(game, "Title"));
+			Assert.Null(BoxLabel(game, "Cash"));
+			game.Click("NoButton");
+			game.Wait(0.5f);
+
+			Assert.Equal(2250, GameManager.Instance.player.Cash);
+			Assert.Equal("OptionsScreen", game.ScreenName);
+			Assert.Equal(0, Alerts<MessageBoxManager>().ActiveAlertCount);
+		}
+	}
+
+	[Fact]
+	public void SpeechAlert_AtRaceStart_HidesAfterItsDuration_AndGoesBackToThePool()
+	{
+		using (var game = ReturningPlayer())
+		{
+			game.Wait(2f);
+			game.Click("PlayButton");
+			game.Wait(0.5f);
+			game.Click("StartRaceButton");
+			game.Wait(1f);
+
+			AlertManager speech = GameManager.Instance.player.GetComponentInChildren<AlertManager>();
+			Assert.Equal(1, speech.ActiveAlertCount);
+			Assert.False(string.IsNullOrEmpty(game.Label("Speech/Speech Alert (0)/Message")));
+			GameObject alert = speech.ActiveAlerts[0].PrefabInstance.gameObject;
+
+			game.Wait(3f);
+
+			Assert.Equal(0, speech.ActiveAlertCount);
+			Assert.False(alert.activeSelf);
+			Assert.Null(game.Label("Speech/Speech Alert (0)/Message"));
+			Assert.Equal("RaceIntroScreen", game.ScreenName);
+		}
+	}
+
+	[Fact]
+	public void AchievementAlerts_QueueOneAtATime_HideAfterTheirDuration_AndReuseThePooledAlert()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			AlertManager alerts = Alerts<AchievementDisplayManager>();
+
+			SocialManager.Instance.SetAchievementEarned("ACH_BUY_ALL_CARS");
+			SocialManager.Instance.SetAchievementEarned("ACH_MAXIMISE_ALL_CARS");
+			game.Wait(0.5f);
+			Assert.Equal(2, alerts.ActiveAlertCount);
+			Assert.Equal(1, alerts.ActiveAlerts.Count(a => !a.IsHidden));
+			GameObject first = alerts.ActiveAlerts.First(a => !a.IsHidden).PrefabInstance.gameObject;
+			GameObject second = alerts.ActiveAlerts.First(a => a.IsHidden).PrefabInstance.gameObject;
+
+			game.Wait(3f);
+			Assert.Equal(1, alerts.ActiveAlertCount);
+			Assert.False(alerts.ActiveAlerts[0].IsHidden);
+			Assert.False(first.activeSelf);
+
+			game.Wait(3.5f);
+			Assert.Equal(0, alerts.ActiveAlertCount);
+
+			SocialManager.Instance.SetAchievementEarned("ACH_FIRST_WIN");
+			game.Wait(0.5f);
+			GameObject reused = alerts.ActiveAlerts[0].PrefabInstance.gameObject;
+			Assert.True(reused == first || reused == second);
+			Assert.True(reused.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void Alerts_HideWhenThePlayerQuitsToTheMenu()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			game.Click("TutorialButton");
+			game.Wait(5f);
+			AlertManager[] managers = UnityEngine.Object.FindObjectsOfType<AlertManager>();
+			Assert.Contains(managers, m => m.ActiveAlerts.Any(a => !a.IsHidden));
+
+			game.Click("PauseButton");
+			game.Wait(0.5f);
+			game.Click("QuitButton");
+			game.Wait(0.5f);
+			game.Click("YesButton");
+			game.Wait(1f);
+
+			Assert.Equal("HomeScreen", game.ScreenName);
+			Assert.DoesNotContain(managers, m => m.ActiveAlerts.Any(a => !a.IsHidden));
+		}
+	}
+
+	[Fact]
+	public void AlertManager_WithNoPrefabOrInactive_GivesNoAlert()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			AlertManager alerts = Alerts<AchievementDisplayManager>();
+
+			AlertInstance instance = null;
+			string log = CaptureLog(() => instance = alerts.CreateAlertInstance(null, "message", "title", null, 1f));
+			Assert.Null(instance);
+			Assert.Contains("AlertManager.Add - Inavlid alert prefab", log);
+
+			alerts.enabled = false;
+			Assert.Null(alerts.CreateAlertInstance(alerts.transform.GetChild(0).gameObject, "message", "title", null, 1f));
+			Assert.Equal(0, alerts.ActiveAlertCount);
+		}
+	}
+
+	[Fact]
+	public void Credits_OpenAtTheTop_AfterBeingScrolled()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			game.Click("CreditsButton");
+			game.Wait(0.5f);
+			Assert.Equal("CreditsScreen", game.ScreenName);
+			ScrollView credits = UnityEngine.Object.FindObjectOfType<CreditsScreen>().GetComponentInChildren<ScrollView>();
+			Assert.Equal(new Vector2(0f, 1f), credits.ScrollValue);
+
+			Input.SetMouse(new Vector3(100f, 100f, 0f), true);
+			ExecuteEvents.Execute(credits.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
+			game.Frames(1);
+			Input.SetMouse(new Vector3(100f, 102f, 0f), true);
+			game.Frames(1);
+			Input.SetMouse(new Vector3(100f, 102f, 0f), false);
+			ExecuteEvents.Execute(credits.gameObject, new PointerEventData(null), ExecuteEvents.pointerUpHandler);
+			game.Wait(3f);
+			Assert.True(credits.ScrollValue.y < 1f);
+
+			game.Click("BackButton");
+			game.Wait(0.5f);
+			game.Click("CreditsButton");
+			game.Frames(1);
+			Assert.Equal(new Vector2(0f, 1f), credits.ScrollValue);
+		}
+	}
+
+	[Fact]
+	public void Screenshot_FromTheGarage_WritesAPngOfTheRequestedSize_AndSignals()
+	{
+		using (var game = ReturningPlayer())
+		{
+			game.Wait(2f);
+			game.Click("GarageButton");
+			game.Wait(0.5f);
+			string taken = null;
+			ScreenshotHelper.sigScreenshotTaken = file => taken = file;
+
+			game.Click("ScreenshotButton");
+			game.Frames(3);
+
+			string expected = Path.Combine(game.DataFolder, "CAR_ROOKIE.png");
+			Assert.Equal(expected, taken);
+			var image = new Texture2D(2, 2);
+			Assert.True(image.LoadImage(File.ReadAllBytes(expected)));
+			Assert.Equal(256, image.width);
+			Assert.Equal(256, image.height);
+			ScreenshotHelper.sigScreenshotTaken = null;
+		}
+	}
+
+	[Fact]
+	public void Screenshot_WithoutASize_KeepsTheScreenSizeAndDoesNotSignal_AndAMissingFileIsReported()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			string taken = null;
+			ScreenshotHelper.sigScreenshotTaken = file => taken = file;
+			string file = Path.Combine(game.DataFolder, "shot.png");
+			File.WriteAllText(file, "old");
+			RenderTexture target = Camera.main.targetTexture;
+
+			ScreenshotHelper.TakeScreenShot(file, Camera.main);
+			game.Frames(3);
+
+			var image = new Texture2D(2, 2);
+			Assert.True(image.LoadImage(File.ReadAllBytes(file)));
+			Assert.Equal(Screen.width, image.width);
+			Assert.Equal(Screen.height, image.height);
+			Assert.Null(taken);
+			Assert.Same(target, Camera.main.targetTexture);
+
+			string missing = Path.Combine(game.DataFolder, "missing.png");
+			string log = CaptureLog(() => ScreenshotHelper.ResizeImageFile(missing, 10, 10));
+			Assert.Contains("ResizeImageFile - " + missing + " does not exist", log);
+			Assert.False(File.Exists(missing));
+			ScreenshotHelper.sigScreenshotTaken = null;
+		}
+	}
+}
