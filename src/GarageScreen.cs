@@ -142,6 +142,9 @@ public class GarageScreen : UIScreen {
 	}
 	
 	public void UnlockSelected() {
+		if (vehicleList.SelectedVehicleInfo != null) {
+			vehicleList.SelectedVehicleInfo.IsLocked = false;
+		}
 	}
 	
 	public void EquipSelected() {
@@ -228,16 +231,21 @@ public class GarageScreen : UIScreen {
 		Transient.SetFloat("GARAGE_COMPLETION", perc * 100.0f);
 	}
 
+	// The selected car's picture for the vehicle grid, named by its id as VehicleInfo loads it.
 	public void GenerateGridScreenshots() {
+		if (_id != null) {
+			ScreenshotHelper.TakeScreenShot(System.IO.Path.Combine(Application.persistentDataPath, _id + ".png"), _gridScreenshotCamera, 256, 256);
+		}
 	}
 	
 	public void GenerateIAPScreenshots() {
 	}
 	
 	public void BuyAllCars() {
-		
+		VehicleManager.Instance.SetAllVehiclesPurchased(true);
 	}
 	
 	public void MaxAllCars() {
+		VehicleManager.Instance.SetAllVehiclesMaximised(true);
 	}
 }

@@ -256,8 +256,10 @@ public class MessageTests
 			game.Wait(0.5f);
 			string taken = null;
 			ScreenshotHelper.sigScreenshotTaken = file => taken = file;
+			Transient.SetBool("DEVELOPMENT_BUILD", true);
+			game.Frames(1);
 
-			game.Click("ScreenshotButton");
+			game.Click("GridScreenshotsButton");
 			game.Frames(3);
 
 			string expected = Path.Combine(game.DataFolder, "CAR_ROOKIE.png");

@@ -306,10 +306,6 @@ public static partial class Scenes
 		Value("Cost", maximise.transform, "MAXIMISE_VEHICLE_COST", TransientType.Int, "UNIT_CASH");
 		Set(garage, "maximiseButton", maximise.gameObject);
 		Button("BackButton", t, () => GameManager.Instance.CloseGarageScreen());
-		// Developer button: the selected car's picture for the garage grid (Textures/Vehicles/<id>).
-		Camera gridCamera = Part("Grid Screenshot Camera", t).AddComponent<Camera>();
-		Set(garage, "_gridScreenshotCamera", gridCamera);
-		Button("ScreenshotButton", t, () => ScreenshotHelper.TakeScreenShot(System.IO.Path.Combine(Application.persistentDataPath, list.SelectedVehicle.id + ".png"), gridCamera, 256, 256));
 
 		GameObject filters = Part("Filters", t);
 		var buttons = new List<UIButton>();

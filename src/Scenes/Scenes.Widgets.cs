@@ -271,10 +271,10 @@ public static partial class Scenes
 
 		GarageScreen garage = Child(_ui, "GarageScreen").GetComponent<GarageScreen>();
 		Transform panel = DeveloperPanel(garage.transform);
-		Button("BuyAllCarsButton", panel, () => VehicleManager.Instance.SetAllVehiclesPurchased(true));
-		Button("MaxAllCarsButton", panel, () => VehicleManager.Instance.SetAllVehiclesMaximised(true));
+		Button("BuyAllCarsButton", panel, () => garage.BuyAllCars());
+		Button("MaxAllCarsButton", panel, () => garage.MaxAllCars());
+		Button("UnlockButton", panel, () => garage.UnlockSelected());
 		Button("GridScreenshotsButton", panel, () => garage.GenerateGridScreenshots());
-		Button("IAPScreenshotsButton", panel, () => garage.GenerateIAPScreenshots());
 	}
 
 	static Transform DeveloperPanel(Transform screen)
