@@ -565,10 +565,16 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 
 	/// <summary>
 	/// The race only counts as active once the intro screen has finished hiding; ranking and the
-	/// finish trigger wait for this.
+	/// finish trigger wait for this. The pause screen and quitting hide the intro too, and start
+	/// nothing.
 	/// </summary>
 	void OnRaceIntroHideCompleted(UIScreen screen)
 	{
+		if (PauseManager.IsGamePaused || GameManager.Instance.Session != SessionType.Race)
+		{
+			return;
+		}
+
 		GameManager.Instance.SetGameState(GameManager.GameState.RaceActive);
 		_isRaceActive = true;
 	}

@@ -244,6 +244,8 @@ public class VehicleProxy : MonoBehaviour
 			PushToPhysics();
 			physics.Rigidbody.velocity = forward * speed;
 
+			// In the world root, so the floating origin shifts the car with the track.
+			physics.transform.SetParent(VehicleManager.Instance.worldRoot, true);
 			transform.SetParent(physics.transform, false);
 			transform.localPosition = Vector3.zero;
 			transform.localRotation = Quaternion.identity;

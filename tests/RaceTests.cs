@@ -204,13 +204,17 @@ public class RaceTests
 				int cash = Player.Cash;
 
 				screen.Show(race, c.place, c.mission);
-				game.Wait(3f);
-				if (game.ScreenName == "RaceWinScreen")
+				if (c.mission)
 				{
-					Assert.False(c.mission);
-					game.Click("ContinueButton");
+					// The mission step hides the screen itself.
+					WaitForScreen(game, 4f, "RaceFinishedScreen");
 				}
-				game.Wait(0.5f);
+				else
+				{
+					game.Wait(1f);
+					game.Click("ContinueButton");
+					game.Wait(0.5f);
+				}
 
 				Assert.Equal(c.prize, Transient.GetInt("RACE_PRIZE"));
 				Assert.Equal(cash + c.prize, Player.Cash);

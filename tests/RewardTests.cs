@@ -172,8 +172,8 @@ public class RewardTests
 		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
 		using (var game = new GameHarness(folder))
 		{
-			Player player = GameManager.Instance.player;
 			game.Wait(1f);
+			Player player = GameManager.Instance.player;
 			game.Click("PlayButton");
 			game.Wait(0.5f);
 			game.Click("StartRaceButton");

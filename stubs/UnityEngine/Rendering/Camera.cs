@@ -68,7 +68,7 @@ namespace UnityEngine
 		public void Render()
 		{
 			if (targetTexture != null)
-				targetTexture._pixels = new Color[targetTexture.width * targetTexture.height];
+				System.Array.Clear(targetTexture._pixels, 0, targetTexture._pixels.Length);
 		}
 	}
 
