@@ -289,11 +289,13 @@ public class VehicleProxy : MonoBehaviour
 		}
 	}
 
-	// Puts the proxy on its lane (or its offset on lane 0) at its distance, when the track has it.
+	// Puts the proxy on its lane (or its offset on lane 0) at its distance, when the track has it
+	// with its lanes built.
 	void PlaceOnTrack()
 	{
 		Track track = Track.Instance;
-		if (track == null || track.GetSectionInstanceForDistance(_distance) == null)
+		SectionInstance instance = track != null ? track.GetSectionInstanceForDistance(_distance) : null;
+		if (instance == null || instance.Section.paths == null)
 		{
 			return;
 		}

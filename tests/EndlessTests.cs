@@ -1,62 +1,130 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class EndlessTests
 {
-	readonly ITestOutputHelper _out;
-	public EndlessTests(ITestOutputHelper output) { _out = output; }
-
-	static GameHarness ReturningPlayer()
+	static string NewFolder(string prefs = "")
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
+		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n" + prefs);
+		return folder;
+	}
+
+	/// <summary>A player who has finished the tutorial, on the start screen.</summary>
+	static GameHarness ReturningPlayer(string folder)
+	{
 		var game = new GameHarness(folder);
-		game.Wait(2f);
+		game.Wait(1f);
 		return game;
 	}
 
-	[Fact]
-	public void Explore()
+	static Player Player
 	{
-		using (GameHarness game = ReturningPlayer())
+		get { return GameManager.Instance.player; }
+	}
+
+	static ReviveScreen Revive
+	{
+		get { return (ReviveScreen)typeof(EndlessManager).GetField("_reviveScreen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(EndlessManager.Instance); }
+	}
+
+	/// <summary>Runs frames until the condition holds, failing after the given game time.</summary>
+	static void WaitFor(GameHarness game, Func<bool> condition, float seconds, string what)
+	{
+		for (float t = 0f; !condition(); t += 0.1f)
 		{
-			Player p = GameManager.Instance.player;
-			_out.WriteLine($"before: dist={p.Distance} ");
+			Assert.True(t < seconds, "Still waiting for " + what + " on " + game.ScreenName);
+			game.Wait(0.1f);
+		}
+	}
+
+	static void WaitForScreen(GameHarness game, float seconds, string screen)
+	{
+		WaitFor(game, () => game.ScreenName == screen, seconds, screen);
+	}
+
+	/// <summary>Wrecks the car as a crash into a wall would.</summary>
+	static void Crash(VehiclePhysics car, VehiclePhysics by = null)
+	{
+		car.VehicleDamage.TakeDamage(1000f, by);
+	}
+
+	/// <summary>Starts endless from the start screen and crashes out of lives during its intro.</summary>
+	static void CrashOutInIntro(GameHarness game)
+	{
+		game.Click("EndlessButton");
+		WaitForScreen(game, 3f, "EndlessIntroScreen");
+		Crash(GameManager.Instance.PlayerPhysics);
+		WaitForScreen(game, 4f, "ReviveScreen");
+	}
+
+	static bool Flashed(GameHarness game, string text)
+	{
+		return game.Labels().Any(l => l.Key.StartsWith("UI/ScoreAlerts/") && l.Value == text);
+	}
+
+	[Fact]
+	public void Endless_IntroThenHud_RoadAndRacersAhead_ReviveForAnAd_ThenFinishWithBestsThatPersist()
+	{
+		string folder = NewFolder();
+		using (GameHarness game = ReturningPlayer(folder))
+		{
 			game.Click("EndlessButton");
-			for (int i = 0; i < 200 && game.ScreenName != "HUDScreen"; i++) { game.Wait(0.1f); if (i % 10 == 0) _out.WriteLine($"t={Time.time:F1} {game.ScreenName} dist={p.Distance:F0} sess={p.SessionDistance:F0} pos={p.transform.position}"); }
-			EndlessManager.Instance.sigRacerOvertaken += v => _out.WriteLine("OVERTAKEN " + v.UID);
-			System.Collections.Generic.HashSet<VehicleProxy> hooked = new System.Collections.Generic.HashSet<VehicleProxy>();
-			AlertManager score = UnityEngine.Object.FindObjectsOfType<AlertManager>().First(a => a.name == "ScoreAlerts");
-			for (int i = 0; i < 8; i++)
-			{
-				for (int f = 0; f < 15; f++)
-				{
-					game.Frames(1);
-					foreach (VehicleProxy v in UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(x => x.proxyName == "EndlessRacer" && x.isActiveAndEnabled))
-					{
-						if (hooked.Add(v)) { v.sigOnDespawned += x => _out.WriteLine($"DESPAWN {x.UID} at {x.Distance:F0} player {p.Distance:F0} mode {x.Mode} " + Environment.StackTrace.Split('\n').Skip(2).Take(4).Aggregate("", (a, b) => a + b.Trim() + " / ")); }
-					}
-				}
-				_out.WriteLine($"t={Time.time:F1} {game.ScreenName} lives={p.lives} dist={p.Distance:F0} sess={p.SessionDistance:F0} v={p.GetComponent<Rigidbody>().velocity.magnitude:F0} hp={p.GetComponent<VehicleDamage>().Health:F0} alerts={score.ActiveAlertCount} "
-					+ string.Join(",", UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(x => x.proxyName != "Player" && x.isActiveAndEnabled).Select(x => x.proxyName[0] + "@" + x.Distance.ToString("F0") + ":" + x.Mode + ":" + x.Lane)));
-				_out.WriteLine("  " + string.Join(" | ", game.Labels().Where(l => !l.Key.Contains("HUDScreen")).Select(l => l.Key + ": " + l.Value)));
-			}
-			Action dump = () => { _out.WriteLine($"t={Time.time:F1} ts={Time.timeScale} {game.ScreenName} lives={p.lives} dist={p.Distance:F0} hp={p.GetComponent<VehicleDamage>().Health:F0} session={GameManager.Instance.Session} [" + string.Join(", ", game.ButtonNames()) + "]"); _out.WriteLine("  " + string.Join(" | ", game.Labels().Select(l => l.Key + ": " + l.Value))); };
-			p.GetComponent<VehicleDamage>().TakeDamage(1000f);
-			game.Wait(1f); dump();
-			game.Wait(2.5f); dump();
-			game.Click("WatchAdButton"); dump();
-			game.Wait(0.5f); dump();
-			game.Wait(2f); dump();
-			p.GetComponent<VehicleDamage>().TakeDamage(1000f);
-			game.Wait(3.5f); dump();
-			game.Wait(1f); dump();
-			_out.WriteLine(string.Join(", ", Track.Instance.SectionInstances.Select(s => Track.Instance.GetStartDistanceForSection(s).ToString("F0"))));
+			WaitForScreen(game, 3f, "EndlessIntroScreen");
+			Assert.Equal("Endless", game.Label("EndlessIntroScreen/Title"));
+			WaitForScreen(game, 12f, "HUDScreen");
+
+			Track track = Track.Instance;
+			float firstSection = track.ArchivedTrackDistance;
+			float roadEnd = track.ArchivedTrackDistance + track.SectionInstances.Sum(s => s.Distance);
+			VehicleProxy racer = UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Single(p => p.proxyName == "EndlessRacer");
+			Assert.True(racer.Distance > Player.Distance + 50f);
+
+			// A racer spawned just ahead is passed.
+			EndlessManager.Instance.SpawnBotRacer(Player.Distance + 10f);
+			WaitFor(game, () => Flashed(game, "Overtake!"), 3f, "the overtake label");
+
+			Crash(GameManager.Instance.PlayerPhysics);
+			WaitForScreen(game, 4f, "ReviveScreen");
+			game.Wait(0.5f);
+			Assert.Equal(0f, Time.timeScale);
+			game.Click("WatchAdButton");
+			WaitForScreen(game, 1f, "HUDScreen");
+			game.Wait(0.5f);
+			Assert.Equal(1, Player.lives);
+			Assert.False(GameManager.Instance.PlayerPhysics.IsDamaged);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.True(track.ArchivedTrackDistance > firstSection, "sections behind are removed");
+			Assert.True(track.ArchivedTrackDistance + track.SectionInstances.Sum(s => s.Distance) > roadEnd, "sections ahead are built");
+
+			// The first racer, still ahead, is taken down.
+			Assert.True(racer.Distance > Player.Distance);
+			Crash(racer.VehiclePhysics, GameManager.Instance.PlayerPhysics);
+			WaitFor(game, () => Flashed(game, "Takedown!"), 3f, "the takedown label");
+			float t0 = Time.time;
+			WaitFor(game, () => !GameManager.Instance.PlayerPhysics.VehicleDamage.IsInvincible, 8f, "the takedown's invincibility to end");
+			Console.WriteLine("INVINCIBLE FOR " + (Time.time - t0));
+
+			Crash(GameManager.Instance.PlayerPhysics);
+			WaitFor(game, () => game.ScreenName != "HUDScreen", 4f, "the end of the run");
+			Assert.Equal("EndlessFinishScreen", game.ScreenName);
+			string time = game.Label("EndlessFinishScreen/Time");
+			Assert.Equal("2", game.Label("EndlessFinishScreen/Score"));
+			Assert.Equal("2", game.Label("EndlessFinishScreen/BestScore"));
+			Assert.Equal(time, game.Label("EndlessFinishScreen/BestTime"));
+			Assert.Equal("New best score!", game.Label("EndlessFinishScreen/NewBestScore"));
+			Assert.Equal("New best time!", game.Label("EndlessFinishScreen/NewBestTime"));
+		}
+		using (GameHarness game = ReturningPlayer(folder))
+		{
+			game.Click("StatsButton");
+			Assert.Equal(2f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_SCORE"));
+			Console.WriteLine(string.Join("\n", game.Labels().Select(l => l.Key + ": " + l.Value)));
 		}
 	}
 }

@@ -28,6 +28,11 @@ public class RaceTests
 		get { return GameManager.Instance.player; }
 	}
 
+	static VehicleProxy[] Bots()
+	{
+		return UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(p => p.proxyName == "BotRacer").ToArray();
+	}
+
 	static Race Race(string id)
 	{
 		return RaceManager.Instance.GetRace(id);
@@ -120,28 +125,25 @@ public class RaceTests
 
 			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
 			Assert.Equal(2, Player.RaceTokens);
+			WaitFor(game, () => Bots().Length == 2, 5f, "the bots");
+			Assert.All(Bots(), bot => Assert.InRange(bot.Distance - GameManager.Instance.PlayerProxy.Distance, 100f, 300f));
+			// A bot near the player drives with physics; once it pulls away it runs on as a proxy.
+			WaitFor(game, () => Bots().Any(bot => bot.Mode == VehicleProxy.ProxyMode.Physics), 1f, "a bot with physics");
+			WaitFor(game, () => Bots().All(bot => bot.Mode == VehicleProxy.ProxyMode.ProxyOnly), 10f, "the bots as proxies");
 			WaitForScreen(game, 8f, "RaceIntroScreen");
 			Assert.Equal("\"Downtown Dash\"", game.Label("RaceIntroScreen/RaceName"));
 			Assert.True(Player.AutoAccelerate.SpeedLimiter);
-			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Count(p => p.proxyName == "BotRacer"));
-			Assert.All(UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(p => p.proxyName == "BotRacer"),
-				bot => Assert.InRange(bot.Distance - GameManager.Instance.PlayerProxy.Distance, 50f, 300f));
 
-			// The car drives itself off the line; a steer to the left and back is the player's.
-			game.Wait(0.5f);
-			float x = Player.transform.position.x;
+			// The car drives itself off the line; a steer to the left is the player's.
+			float heading = Player.transform.eulerAngles.y;
 			Input.SetKey(KeyCode.A, true);
 			game.Wait(0.3f);
 			Input.SetKey(KeyCode.A, false);
-			Assert.True(Player.transform.position.x < x);
+			Assert.True(Mathf.DeltaAngle(heading, Player.transform.eulerAngles.y) < -1f);
 			WaitForScreen(game, 10f, "HUDScreen");
 
 			Assert.False(Player.AutoAccelerate.SpeedLimiter);
 			Assert.Matches("^#[1-3]$", game.Label("HUDScreen/Position"));
-			// The bots pull away while they drive with physics near the player, then run on as proxies
-			// until the player closes in again.
-			WaitFor(game, () => UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Any(p => p.proxyName == "BotRacer" && p.Mode == VehicleProxy.ProxyMode.Physics), 15f, "a bot near the player");
-
 			WaitForScreen(game, 30f, "RaceWinScreen", "RaceFinishedScreen");
 
 			Assert.Equal(SessionType.None, GameManager.Instance.Session);
@@ -149,7 +151,7 @@ public class RaceTests
 			int place = Transient.GetInt("RACE_POSITION");
 			Assert.Equal("#" + (place + 1), game.Label("RaceWinScreen/Position"));
 			Assert.Matches("^00:[0-9]{2}\\.[0-9]{2}$", game.Label("RaceWinScreen/Time"));
-			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<VehicleProxy>(), p => p.proxyName == "BotRacer");
+			Assert.Empty(Bots());
 			// The mission (finish first) doubles a first place's prize.
 			int prize = place == 0 ? 2000 : 1000 >> place;
 			WaitFor(game, () => Transient.GetInt("RACE_PRIZE") == prize, 3f, "the prize " + prize);
@@ -291,7 +293,7 @@ public class RaceTests
 			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
 			WaitForScreen(game, 8f, "RaceIntroScreen");
 			VehicleProxy player = GameManager.Instance.PlayerProxy;
-			VehicleProxy[] bots = UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(p => p.proxyName == "BotRacer").ToArray();
+			VehicleProxy[] bots = Bots();
 			Assert.Equal(3, bots.Length);
 
 			RaceManager.Instance.ActivateRaceTrigger(player, RaceTriggerType.FinishLine);

@@ -73,11 +73,18 @@ public static partial class Scenes
 		Add<EndlessManager>(Manager("EndlessManager"), ("trackBlueprint", _endlessTrack), ("_endlessIntroScreen", endlessIntro), ("_endlessFinishScreen", endlessFinish),
 			("_reviveScreen", revive), ("_scoreItemAlertManager", scoreAlertManager), ("_scoreItemPrefab", AlertPrefab("Score Alert", scoreAlerts.transform)));
 
+		// A combo item's alert (a new one clears the last), the running total that stays while the combo
+		// lasts, and the cash each item earns, shown over the player's car.
 		GameObject comboAlerts = Manager("ComboAlerts", _ui);
-		AlertManager comboAlertManager = Add<AlertManager>(comboAlerts, ("_queueAlerts", true));
-		GameObject comboPrefab = AlertPrefab("Combo Alert", comboAlerts.transform).gameObject;
-		Add<ComboManager>(Manager("ComboManager"), ("csvComboItems", Csv("comboitems")), ("itemAlertManager", comboAlertManager), ("itemAlertPrefab", comboPrefab),
-			("runningScoreAlertManager", comboAlertManager), ("runningScoreAlertPrefab", comboPrefab), ("cashAlertManager", comboAlertManager), ("cashAlertPrefab", comboPrefab),
+		AlertManager comboAlertManager = Add<AlertManager>(comboAlerts);
+		GameObject runningTotal = Manager("ComboRunningTotal", _ui);
+		AlertManager runningTotalAlertManager = Add<AlertManager>(runningTotal);
+		GameObject comboCash = Part("Combo Cash", _player.transform);
+		AlertManager cashAlertManager = Add<AlertManager>(comboCash);
+		Add<ComboManager>(Manager("ComboManager"), ("csvComboItems", Csv("comboitems")), ("itemAlertManager", comboAlertManager),
+			("itemAlertPrefab", AlertPrefab("Combo Alert", comboAlerts.transform).gameObject), ("runningScoreAlertManager", runningTotalAlertManager),
+			("runningScoreAlertPrefab", AlertPrefab("Running Total Alert", runningTotal.transform).gameObject), ("cashAlertManager", cashAlertManager),
+			("cashAlertPrefab", AlertPrefab("Cash Alert", comboCash.transform).gameObject),
 			("comboIncreaseSFX", Sfx("ComboIncrease")), ("comboCompleteSFX", Sfx("ComboComplete")), ("comboLostSFX", Sfx("ComboLost")));
 
 		GameObject voGuy = Manager("VOGuyManager");

@@ -110,9 +110,12 @@ public static partial class Scenes
 		Add<TransientBoolVisibility>(Label("TaskCompleted", hud.transform, "MISSION_COMPLETE_LABEL").gameObject, ("id", "RACE_TASK_COMPLETED"), ("showWhenValueIs", true));
 		Wallet(hud.transform);
 		Button("PauseButton", hud.transform, () => PauseManager.Instance.PauseGame());
-		Button("UpgradeBoostButton", hud.transform, () => _playerRef().UpgradeBoost());
-		Button("UpgradeMissilesButton", hud.transform, () => _playerRef().UpgradeMissiles());
+		UIButton upgradeBoost = Button("UpgradeBoostButton", hud.transform, () => _playerRef().UpgradeBoost());
+		Value("Cost", upgradeBoost.transform, "UPGRADE_BOOST_COST", TransientType.Int, "UNIT_CASH");
+		UIButton upgradeMissiles = Button("UpgradeMissilesButton", hud.transform, () => _playerRef().UpgradeMissiles());
+		Value("Cost", upgradeMissiles.transform, "UPGRADE_MISSILE_COST", TransientType.Int, "UNIT_CASH");
 		Button("QuitButton", hud.transform, () => game().OnQuitSession());
+		BoostAndMissileBars(hud.transform, "UNIT_FILL");
 
 		Set(raceIntro, "coundownLabel", Label("Countdown", raceIntro.transform, ""));
 		raceIntro.duration = 4f;
@@ -144,21 +147,19 @@ public static partial class Scenes
 
 		Label("Title", endlessIntro.transform, "ENDLESS");
 		Button("PauseButton", endlessIntro.transform, () => PauseManager.Instance.PauseGame());
-		Value("Score", endlessFinish.transform, "BEST_SCORE_ENDLESS", TransientType.Float);
-		Value("Time", endlessFinish.transform, "BEST_TIME_ENDLESS", TransientType.Float, "UNIT_RACE_TIME");
+		Add<StatLabel>(Label("Score", endlessFinish.transform, "").gameObject, ("stat", "SESSION.STAT_ENDLESS_SCORE"));
+		Add<StatLabel>(Label("Time", endlessFinish.transform, "").gameObject, ("stat", "SESSION.STAT_SESSION_TIME"));
+		Value("BestScore", endlessFinish.transform, "BEST_SCORE_ENDLESS", TransientType.Int);
+		Value("BestTime", endlessFinish.transform, "BEST_TIME_ENDLESS", TransientType.Float, "UNIT_RACE_TIME");
 		Button("RetryButton", endlessFinish.transform, () => game().OnStartEndless());
 		Button("ContinueButton", endlessFinish.transform, () => game().ExitRaceMode());
 		Button("WatchAdButton", revive.transform, () => revive.WatchAdForRevive());
-		Button("GiveUpButton", revive.transform, () => game().OnFinshEndless());
+		// The revive screen stopped the game's time, and only its revive and time out restart it.
+		Button("GiveUpButton", revive.transform, () => { game().timeScale = 1; game().OnFinshEndless(); });
 
 		Button("PauseButton", tutorial.transform, () => PauseManager.Instance.PauseGame());
 		Button("UpgradeBoostButton", tutorial.transform, () => _playerRef().UpgradeBoost());
-		foreach (var (bar, amountId, visibleId) in new[] { ("Boost", "PLAYER_BOOST_AMOUNT", "PLAYER_BOOST_VISIBLE"), ("Missiles", "PLAYER_MISSILE_AMOUNT", "PLAYER_MISSILE_VISIBLE") })
-		{
-			GameObject barGo = Part(bar + "Bar", tutorial.transform);
-			Value(bar, barGo.transform, amountId, TransientType.Float);
-			Add<TransientBoolVisibility>(barGo, ("id", visibleId), ("showWhenValueIs", true));
-		}
+		BoostAndMissileBars(tutorial.transform, "UNIT_NULL");
 		Value("Takedowns", takedown.transform, "TAKEDOWN_COUNT_LABEL", TransientType.String);
 		Value("Unlock", takedown.transform, "TAKEDOWN_UNLOCK_COUNT_LABEL", TransientType.String);
 
@@ -183,6 +184,17 @@ public static partial class Scenes
 	}
 
 	static Func<Player> _playerRef = () => GameManager.Instance.player;
+
+	/// <summary>How full the boost and the missile launcher are (1 is full), while the player has them.</summary>
+	static void BoostAndMissileBars(Transform screen, string unitId)
+	{
+		foreach (var (bar, amountId, visibleId) in new[] { ("Boost", "PLAYER_BOOST_AMOUNT", "PLAYER_BOOST_VISIBLE"), ("Missiles", "PLAYER_MISSILE_AMOUNT", "PLAYER_MISSILE_VISIBLE") })
+		{
+			GameObject barGo = Part(bar + "Bar", screen);
+			Value(bar, barGo.transform, amountId, TransientType.Float, unitId);
+			Add<TransientBoolVisibility>(barGo, ("id", visibleId), ("showWhenValueIs", true));
+		}
+	}
 
 	/// <summary>The player's cash and race tokens.</summary>
 	static void Wallet(Transform parent)

@@ -54,6 +54,16 @@ public static partial class Scenes
 				Add<RacerSteering>(physicsGo);
 				Add<MissileLauncher>(physicsGo);
 			}
+			if (name != "Player")
+			{
+				// The zone round the car that the player's NearMissMonitor scores a pass through.
+				GameObject nearMiss = Part("Near Miss Zone", physicsGo.transform);
+				nearMiss.tag = "NearMissTrigger";
+				BoxCollider zone = Add<BoxCollider>(nearMiss);
+				zone.center = new Vector3(0f, 0.75f, 0f);
+				zone.size = new Vector3(4.8f, 0.9f, 6f);
+				zone.isTrigger = true;
+			}
 			setups.Add(So<VehicleProxySetup>(name, ("proxyPrefab", proxy.GetComponent<VehicleProxy>()), ("physicsPrefab", physics)));
 		}
 		return setups;
@@ -66,7 +76,11 @@ public static partial class Scenes
 		Add<MissileLauncher>(go, ("launchSFX", Sfx("MissileLaunch")), ("readySFX", Sfx("MissileReady")));
 		Add<AutoAccelerate>(go, ("_vehiclePhysics", physics));
 		Add<RacerSteering>(go);
-		Add<BoostCollector>(go);
+		// The player boosts when they choose (W or a swipe up), from boost collected while driving.
+		physics.autoBoost = false;
+		Add<BoostCollector>(go, ("AmbientBoost", 0.05f), ("OncomingBoost", 0.25f), ("DriftBoost", 0.5f), ("TakedownBoost", 1f));
+		Add<NearMissMonitor>(go);
+		Add<PlayerCombos>(go);
 
 		GameObject hud = Part("Vehicle HUD", go.transform);
 		Slider damage = Add<Slider>(Part("Damage", hud.transform));

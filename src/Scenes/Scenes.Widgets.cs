@@ -220,6 +220,7 @@ public static partial class Scenes
 		Add<StatVisibility>(Label("Winner", finished, "Winner!").gameObject, ("stat", "SESSION.STAT_RACE_POSITION"), ("target", 0f), ("criteria", StatVisibility.Criteria.ShowWhenEq));
 		Add<TransientBoolVisibility>(Label("NewBestTime", finished, "New best time!").gameObject, ("id", "NEW_BEST_TIME_RACE"), ("showWhenValueIs", true));
 		Add<TransientBoolVisibility>(Label("NewBestScore", Child(_ui, "EndlessFinishScreen"), "New best score!").gameObject, ("id", "NEW_BEST_SCORE_ENDLESS"), ("showWhenValueIs", true));
+		Add<TransientBoolVisibility>(Label("NewBestTime", Child(_ui, "EndlessFinishScreen"), "New best time!").gameObject, ("id", "NEW_BEST_TIME_ENDLESS"), ("showWhenValueIs", true));
 
 		// The unlock line shows only while takedowns are still needed.
 		Add<TransientVisibility>(Child(_ui, "TakedownScreen/Unlock").gameObject, ("id", "TAKEDOWNS_TO_UNLOCK_REMAINING"), ("_transientType", TransientType.Int),

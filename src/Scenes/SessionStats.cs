@@ -3,12 +3,14 @@ using UnityEngine;
 /// <summary>
 /// The scene's join of the session stats: StatsManager's session starts and finishes with
 /// GameManager's, and STAT_SESSION_TIME counts the game time spent racing (race or endless
-/// active), which the race and endless results read as the session's time.
+/// active), which the race and endless results read as the session's time. STAT_ENDLESS_SCORE
+/// counts the endless run's overtakes and takedowns, a point each.
 /// </summary>
 public class SessionStats : MonoBehaviour
 {
 	bool _isTiming;
 	float _time;
+	int _endlessScore;
 
 	void OnEnable()
 	{
@@ -25,12 +27,21 @@ public class SessionStats : MonoBehaviour
 	void Start()
 	{
 		GameManager.Instance.sigGameStateChanged += OnGameStateChanged;
+		EndlessManager.Instance.sigRacerOvertaken += OnEndlessScored;
+		EndlessManager.Instance.sigRacerDestroyed += (racer, wasOvertaken) => OnEndlessScored(racer);
 	}
 
 	void OnSessionStarted(SessionType session)
 	{
 		_time = 0f;
+		_endlessScore = 0;
 		StatsManager.OnSessionStart();
+	}
+
+	void OnEndlessScored(VehicleProxy racer)
+	{
+		_endlessScore++;
+		StatsManager.UpdateStat("STAT_ENDLESS_SCORE", _endlessScore);
 	}
 
 	void OnSessionFinished(SessionType session, SessionResult result)

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// The scene's join of the player's stunts to the combo score (the items of comboitems.csv): a near
+/// miss, a takedown and an overtake are one-shot items, a drift is an item for as long as it lasts.
+/// Overtakes are a better race position, or in endless a racer passed.
+/// </summary>
+public class PlayerCombos : MonoBehaviour
+{
+	float _racePosition;
+
+	void Start()
+	{
+		GetComponent<NearMissMonitor>().sigNearMissSuccess += () => ComboManager.OneShotComboItem("COMBO_NEAR_MISS");
+		VehiclePhysics physics = GetComponent<VehiclePhysics>();
+		physics.sigOpponentTakedown += opponent => ComboManager.OneShotComboItem("COMBO_TAKEDOWN");
+		physics.sigDriftBegin += () => ComboManager.StartComboItem("COMBO_DRIFT");
+		physics.sigDriftEnd += () => ComboManager.StopComboItem("COMBO_DRIFT");
+		EndlessManager.Instance.sigRacerOvertaken += racer => ComboManager.OneShotComboItem("COMBO_OVERTAKE");
+		StatsManager.Instance.GetStatInstanceById("SESSION.STAT_RACE_POSITION").sigOnChanged += OnRacePositionChanged;
+	}
+
+	void OnRacePositionChanged(StatInstance stat, float position)
+	{
+		if (position < _racePosition)
+		{
+			ComboManager.OneShotComboItem("COMBO_OVERTAKE");
+		}
+		_racePosition = position;
+	}
+}
