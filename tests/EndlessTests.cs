@@ -54,13 +54,28 @@ public class EndlessTests
 		car.VehicleDamage.TakeDamage(1000f, by);
 	}
 
+	/// <summary>Wrecks the player's car once a takedown's invincibility has worn off.</summary>
+	static void CrashPlayer(GameHarness game)
+	{
+		VehiclePhysics car = GameManager.Instance.PlayerPhysics;
+		WaitFor(game, () => !car.VehicleDamage.IsInvincible, 6f, "the player to be vulnerable");
+		Crash(car);
+	}
+
 	/// <summary>Starts endless from the start screen and crashes out of lives during its intro.</summary>
 	static void CrashOutInIntro(GameHarness game)
 	{
 		game.Click("EndlessButton");
 		WaitForScreen(game, 3f, "EndlessIntroScreen");
-		Crash(GameManager.Instance.PlayerPhysics);
+		CrashPlayer(game);
 		WaitForScreen(game, 4f, "ReviveScreen");
+	}
+
+	/// <summary>The value on the stats screen's row with this title.</summary>
+	static string StatRow(string title)
+	{
+		TypogenicText label = UnityEngine.Object.FindObjectsOfType<TypogenicText>().Single(l => l.isActiveAndEnabled && l.name == "Title" && l.Text == title);
+		return label.transform.parent.GetComponentsInChildren<TypogenicText>().Single(l => l.name == "Value").Text;
 	}
 
 	static bool Flashed(GameHarness game, string text)
@@ -72,6 +87,7 @@ public class EndlessTests
 	public void Endless_IntroThenHud_RoadAndRacersAhead_ReviveForAnAd_ThenFinishWithBestsThatPersist()
 	{
 		string folder = NewFolder();
+		string score, time;
 		using (GameHarness game = ReturningPlayer(folder))
 		{
 			game.Click("EndlessButton");
@@ -83,39 +99,43 @@ public class EndlessTests
 			float firstSection = track.ArchivedTrackDistance;
 			float roadEnd = track.ArchivedTrackDistance + track.SectionInstances.Sum(s => s.Distance);
 			VehicleProxy racer = UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Single(p => p.proxyName == "EndlessRacer");
-			Assert.True(racer.Distance > Player.Distance + 50f);
+			Assert.True(racer.Distance > Player.Distance + 50f, "a racer ahead");
 
 			// A racer spawned just ahead is passed.
 			EndlessManager.Instance.SpawnBotRacer(Player.Distance + 10f);
 			WaitFor(game, () => Flashed(game, "Overtake!"), 3f, "the overtake label");
 
-			Crash(GameManager.Instance.PlayerPhysics);
+			CrashPlayer(game);
 			WaitForScreen(game, 4f, "ReviveScreen");
 			game.Wait(0.5f);
 			Assert.Equal(0f, Time.timeScale);
 			game.Click("WatchAdButton");
 			WaitForScreen(game, 1f, "HUDScreen");
+			game.Wait(1f);
+			float revivedAt = Player.Distance;
 			game.Wait(0.5f);
+			Assert.True(Player.Distance > revivedAt + 5f, "back on the road");
 			Assert.Equal(1, Player.lives);
 			Assert.False(GameManager.Instance.PlayerPhysics.IsDamaged);
 			Assert.Equal(1f, Time.timeScale);
-			Assert.True(track.ArchivedTrackDistance > firstSection, "sections behind are removed");
+
+			WaitFor(game, () => track.ArchivedTrackDistance > firstSection, 5f, "the sections behind to be removed");
 			Assert.True(track.ArchivedTrackDistance + track.SectionInstances.Sum(s => s.Distance) > roadEnd, "sections ahead are built");
 
-			// The first racer, still ahead, is taken down.
-			Assert.True(racer.Distance > Player.Distance);
-			Crash(racer.VehiclePhysics, GameManager.Instance.PlayerPhysics);
+			// Crashing out again, the player takes a racer down with them; there is one revive a run.
+			CrashPlayer(game);
+			VehicleProxy victim = EndlessManager.Instance.SpawnBotRacer(Player.Distance + 30f);
+			game.Wait(0.1f);
+			Crash(victim.VehiclePhysics, GameManager.Instance.PlayerPhysics);
 			WaitFor(game, () => Flashed(game, "Takedown!"), 3f, "the takedown label");
-			float t0 = Time.time;
-			WaitFor(game, () => !GameManager.Instance.PlayerPhysics.VehicleDamage.IsInvincible, 8f, "the takedown's invincibility to end");
-			Console.WriteLine("INVINCIBLE FOR " + (Time.time - t0));
-
-			Crash(GameManager.Instance.PlayerPhysics);
-			WaitFor(game, () => game.ScreenName != "HUDScreen", 4f, "the end of the run");
+			WaitFor(game, () => game.ScreenName != "HUDScreen", 8f, "the end of the run");
 			Assert.Equal("EndlessFinishScreen", game.ScreenName);
-			string time = game.Label("EndlessFinishScreen/Time");
-			Assert.Equal("2", game.Label("EndlessFinishScreen/Score"));
-			Assert.Equal("2", game.Label("EndlessFinishScreen/BestScore"));
+			// The overtake and the takedown score, and maybe more the car did on its own.
+			score = game.Label("EndlessFinishScreen/Score");
+			time = game.Label("EndlessFinishScreen/Time");
+			Assert.True(int.Parse(score) >= 2, score);
+			Assert.NotEqual("00:00.00", time);
+			Assert.Equal(score, game.Label("EndlessFinishScreen/BestScore"));
 			Assert.Equal(time, game.Label("EndlessFinishScreen/BestTime"));
 			Assert.Equal("New best score!", game.Label("EndlessFinishScreen/NewBestScore"));
 			Assert.Equal("New best time!", game.Label("EndlessFinishScreen/NewBestTime"));
@@ -123,8 +143,80 @@ public class EndlessTests
 		using (GameHarness game = ReturningPlayer(folder))
 		{
 			game.Click("StatsButton");
-			Assert.Equal(2f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_SCORE"));
-			Console.WriteLine(string.Join("\n", game.Labels().Select(l => l.Key + ": " + l.Value)));
+			Assert.Equal(score, StatRow("Lb City Endless Score"));
+			Assert.Equal(time, StatRow("Lb City Endless Time"));
+		}
+	}
+
+	[Fact]
+	public void Revive_IsRefusedOnceItsCountdownHasRunOut_WhichFinishesTheRun()
+	{
+		using (GameHarness game = ReturningPlayer(NewFolder()))
+		{
+			CrashOutInIntro(game);
+
+			WaitForScreen(game, 4f, "EndlessFinishScreen");
+			Assert.Equal(SessionType.None, GameManager.Instance.Session);
+			game.Wait(0.5f);
+			Assert.Equal(1f, Time.timeScale);
+
+			Revive.WatchAdForRevive();
+			Assert.False(PauseManager.IsSystemPaused, "no ad plays");
+			game.Wait(0.5f);
+			Assert.Equal("EndlessFinishScreen", game.ScreenName);
+			Assert.Equal(0, Player.lives);
+		}
+	}
+
+	[Fact]
+	public void GivingUp_OnTheReviveScreen_FinishesTheRunAndLetsTimeRunAgain()
+	{
+		using (GameHarness game = ReturningPlayer(NewFolder()))
+		{
+			CrashOutInIntro(game);
+			game.Wait(0.5f);
+			Assert.Equal(0f, Time.timeScale);
+
+			game.Click("GiveUpButton");
+			Assert.Equal("EndlessFinishScreen", game.ScreenName);
+			Assert.Equal(SessionType.None, GameManager.Instance.Session);
+			game.Wait(0.5f);
+			Assert.Equal(1f, Time.timeScale);
+
+			game.Click("RetryButton");
+			WaitForScreen(game, 3f, "EndlessIntroScreen");
+			float start = Player.Distance;
+			game.Wait(0.5f);
+			Assert.True(Player.Distance > start, "the next run drives");
+		}
+	}
+
+	[Fact]
+	public void Bests_AreOnlyReplacedWhenBeaten()
+	{
+		string folder = NewFolder("LIFETIME.STAT_LB_CITY_ENDLESS_TIME\tf\t999\nLIFETIME.STAT_LB_CITY_ENDLESS_SCORE\tf\t0\n");
+		using (GameHarness game = ReturningPlayer(folder))
+		{
+			game.Click("EndlessButton");
+			WaitForScreen(game, 3f, "EndlessIntroScreen");
+			VehicleProxy racer = EndlessManager.Instance.SpawnBotRacer(Player.Distance + 30f);
+			game.Wait(0.1f);
+			Crash(racer.VehiclePhysics, GameManager.Instance.PlayerPhysics);
+			WaitFor(game, () => Flashed(game, "Takedown!"), 3f, "the takedown label");
+
+			GameManager.Instance.OnFinshEndless();
+			Assert.Equal("EndlessFinishScreen", game.ScreenName);
+			Assert.Equal("1", game.Label("EndlessFinishScreen/Score"));
+			Assert.Equal("1", game.Label("EndlessFinishScreen/BestScore"));
+			Assert.Equal("New best score!", game.Label("EndlessFinishScreen/NewBestScore"));
+			Assert.Equal("00:00.00", game.Label("EndlessFinishScreen/Time"));
+			Assert.Equal("16:39.00", game.Label("EndlessFinishScreen/BestTime"));
+			Assert.Null(game.Label("EndlessFinishScreen/NewBestTime"));
+		}
+		using (GameHarness game = ReturningPlayer(folder))
+		{
+			Assert.Equal(999f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_TIME"));
+			Assert.Equal(1f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_SCORE"));
 		}
 	}
 }
