@@ -1,14 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class DriveTests
 {
 	/// <summary>A player who has finished the tutorial, racing the first race, past the start line.</summary>
-	static GameHarness Racing(Action onStartScreen = null)
+	static GameHarness Racing(Action<GameHarness> onStartScreen = null)
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);
@@ -17,7 +17,7 @@ public class DriveTests
 		game.Wait(2f);
 		if (onStartScreen != null)
 		{
-			onStartScreen();
+			onStartScreen(game);
 		}
 		game.Click("PlayButton");
 		game.Wait(0.5f);
@@ -71,11 +71,18 @@ public class DriveTests
 	}
 
 	/// <summary>Puts the player's car behind the car (and to its side), closing in at the given speed.</summary>
-	static void DriveUpBehind(VehiclePhysics car, float side, float closingSpeed)
+	static void DriveUpBehind(VehiclePhysics car, float behind, float side, float closingSpeed)
 	{
-		PlayerCar.SetPosition(car.transform.position - car.transform.forward * 7f + car.transform.right * side);
+		PlayerCar.SetPosition(car.transform.position - car.transform.forward * behind + car.transform.right * side);
 		PlayerCar.SetForward(car.transform.forward);
 		PlayerCar.Rigidbody.velocity = car.Rigidbody.velocity + car.transform.forward * closingSpeed;
+	}
+
+	static void PressKey(GameHarness game, KeyCode key)
+	{
+		Input.SetKey(key, true);
+		game.Frames(1);
+		Input.SetKey(key, false);
 	}
 
 	static CameraSetupInstance ActiveCamera
@@ -110,19 +117,34 @@ public class DriveTests
 			// The launcher loads over the first two seconds of the race.
 			Assert.Equal("0.0", game.Label("HUDScreen/MissilesBar/Missiles"));
 
+			// Boost is collected while driving, and W spends it.
+			game.Wait(1f);
+			Assert.True(Transient.GetFloat("PLAYER_BOOST_AMOUNT") > 0f);
+			PressKey(game, KeyCode.W);
+			Assert.True(PlayerCar.BoostActive);
+			WaitFor(game, () => !PlayerCar.BoostActive, 1f, "the boost to run out");
+			Assert.Equal("0.0", game.Label("HUDScreen/BoostBar/Boost"));
+			// The upgrade fills the bar, for its cash, and holds ten times as much.
+			game.Click("UpgradeBoostButton");
+			Assert.Equal(1900, Player.Cash);
+			Assert.Equal("1.0", game.Label("HUDScreen/BoostBar/Boost"));
+			PressKey(game, KeyCode.W);
+			game.Wait(1f);
+			Assert.Equal("0.9", game.Label("HUDScreen/BoostBar/Boost"));
+
 			// A held steering key turns the car across the lanes, and the other key turns it back.
 			float across = Across;
 			float heading = Heading;
-			Input.SetKey(KeyCode.A, true);
-			for (int i = 0; i < 10; i++) { game.Wait(0.1f); Console.WriteLine("H " + Heading + " across " + Across + " vel " + PlayerCar.Rigidbody.velocity + " fwd " + PlayerCar.transform.forward + " mode " + PlayerCar.SteeringMode); }
-			Input.SetKey(KeyCode.A, false);
-			Assert.True(Across < across - 1f, "left " + across + " -> " + Across);
-			Assert.True(Heading < heading - 10f, "left " + heading + " -> " + Heading);
-			heading = Heading;
 			Input.SetKey(KeyCode.D, true);
 			game.Wait(0.5f);
 			Input.SetKey(KeyCode.D, false);
+			Assert.True(Across > across + 1f, "right " + across + " -> " + Across);
 			Assert.True(Heading > heading + 10f, "right " + heading + " -> " + Heading);
+			heading = Heading;
+			Input.SetKey(KeyCode.A, true);
+			game.Wait(0.5f);
+			Input.SetKey(KeyCode.A, false);
+			Assert.True(Heading < heading - 10f, "left " + heading + " -> " + Heading);
 			// On a phone the left half of the screen is the left key.
 			heading = Heading;
 			Input.SetMouse(new Vector3(200f, 500f, 0f), true);
@@ -131,22 +153,9 @@ public class DriveTests
 			game.Frames(1);
 			Assert.True(Heading < heading - 10f, "touch left " + heading + " -> " + Heading);
 
-			// The upgrade fills the boost bar for its cash; W spends it; it refills while driving.
-			game.Click("UpgradeBoostButton");
-			Assert.Equal(1900, Player.Cash);
-			Assert.Equal("1.0", game.Label("HUDScreen/BoostBar/Boost"));
-			Input.SetKey(KeyCode.W, true);
-			game.Frames(1);
-			Input.SetKey(KeyCode.W, false);
-			Assert.True(PlayerCar.BoostActive);
-			game.Wait(2f);
-			Assert.Equal("0.8", game.Label("HUDScreen/BoostBar/Boost"));
-
 			// S fires the missiles; the launcher is ready again two seconds later.
 			Assert.Equal("1.0", game.Label("HUDScreen/MissilesBar/Missiles"));
-			Input.SetKey(KeyCode.S, true);
-			game.Frames(1);
-			Input.SetKey(KeyCode.S, false);
+			PressKey(game, KeyCode.S);
 			Assert.Equal("0.0", game.Label("HUDScreen/MissilesBar/Missiles"));
 			game.Wait(1f);
 			Assert.Equal("0.5", game.Label("HUDScreen/MissilesBar/Missiles"));
@@ -178,9 +187,7 @@ public class DriveTests
 		using (GameHarness game = Racing())
 		{
 			game.Wait(2f);
-			Input.SetKey(KeyCode.S, true);
-			game.Frames(1);
-			Input.SetKey(KeyCode.S, false);
+			PressKey(game, KeyCode.S);
 			Assert.Equal("0.0", game.Label("HUDScreen/MissilesBar/Missiles"));
 
 			game.Click("UpgradeMissilesButton");
@@ -201,6 +208,188 @@ public class DriveTests
 			Assert.Equal(boost, game.Label("HUDScreen/BoostBar/Boost"));
 			Assert.Equal(1f, StatsManager.ValueForStat("SESSION.STAT_MISSILE_UPGRADES"));
 			Assert.Equal(0f, StatsManager.ValueForStat("SESSION.STAT_BOOST_UPGRADES"));
+		}
+	}
+
+	/// <summary>
+	/// The nearest bot drops back to the player's car, and the player's car, boosting, rams it from
+	/// behind (again when it gets away) until it is wrecked.
+	/// </summary>
+	static VehiclePhysics RamABot(GameHarness game, out string log)
+	{
+		game.Click("UpgradeBoostButton");
+		PressKey(game, KeyCode.W);
+		VehiclePhysics bot = NearestBot(game);
+		bot.SetPosition(PlayerCar.transform.position + PlayerCar.transform.forward * 10f);
+		bot.SetForward(PlayerCar.transform.forward);
+		bot.Rigidbody.velocity = PlayerCar.Rigidbody.velocity;
+		log = CaptureLog(() =>
+		{
+			for (float t = 0f; !bot.IsDamaged; t += 0.1f)
+			{
+				Assert.True(t < 8f, "Still ramming on " + game.ScreenName);
+				if ((bot.transform.position - PlayerCar.transform.position).magnitude > 4.5f)
+				{
+					DriveUpBehind(bot, 6f, 0f, 20f);
+				}
+				game.Wait(0.1f);
+			}
+		});
+		return bot;
+	}
+
+	static VehicleInfo Info(VehiclePhysics car)
+	{
+		return VehicleManager.Instance.GetVehicleInfo(car.SetupInstance.Setup.id);
+	}
+
+	[Fact]
+	public void Takedown_WithTakedownCameras_ShowsTheWreckInSlowMotion_ThenRestoresTimeAndCamera()
+	{
+		using (GameHarness game = Racing())
+		{
+			GameManager manager = GameManager.Instance;
+			VehiclePhysics bot = RamABot(game, out string log);
+
+			Assert.Contains("OnTakedownBegin", log);
+			Assert.Equal(1, Info(bot).Takedowns);
+			Assert.Equal(1, Info(bot).TakedownsThisRace);
+			Assert.Same(manager.crashCamera, ActiveCamera);
+			Assert.Same(bot.transform, manager.crashCamera.target);
+			Assert.True(Player.GetComponent<VehicleDamage>().IsInvincible);
+			WaitFor(game, () => Time.timeScale == manager.takedownTimeScale, 2f, "the slow motion");
+			Assert.Equal("1 takedowns", game.Label("TakedownScreen/Takedowns"));
+
+			log = CaptureLog(() => WaitFor(game, () => Time.timeScale == 1f, 8f, "full speed"));
+
+			Assert.Contains("OnTakedownEnd", log);
+			Assert.Contains("OnTakedownHideComplete", log);
+			// Back behind the player's car (boosting still).
+			Assert.Same(manager.boostCamera, ActiveCamera);
+			Assert.Null(manager.crashCamera.target);
+			Assert.Null(game.Label("TakedownScreen/Takedowns"));
+		}
+	}
+
+	[Fact]
+	public void Takedown_WithoutTakedownCameras_IsCountedAtFullSpeed_BehindThePlayersCar()
+	{
+		using (GameHarness game = Racing(start =>
+		{
+			start.Click("OptionsButton");
+			start.Click("TakedownCamerasButton");
+			start.Click("BackButton");
+		}))
+		{
+			GameManager manager = GameManager.Instance;
+			VehiclePhysics bot = RamABot(game, out string log);
+
+			Assert.Contains("OnTakedownBegin" + Environment.NewLine + "OnTakedownEnd", log);
+			Assert.Equal(1, Info(bot).Takedowns);
+			for (int i = 0; i < 30; i++)
+			{
+				Assert.Equal(1f, Time.timeScale);
+				Assert.Same(manager.boostCamera, ActiveCamera);
+				game.Frames(2);
+			}
+		}
+	}
+
+	[Fact]
+	public void Crash_ShowsThePlayerCrashCamera_ThenRespawnsThePlayerOnTheRoad()
+	{
+		using (GameHarness game = Racing())
+		{
+			GameManager manager = GameManager.Instance;
+			// Straight down the middle lane, so the wreck comes down on the road.
+			Player.Teleport(manager.PlayerProxy.Distance, 2);
+			game.Frames(1);
+
+			string log = CaptureLog(() =>
+			{
+				PlayerCar.VehicleDamage.TakeDamage(1000f);
+				game.Frames(1);
+			});
+
+			Assert.Contains("PLAYER CRASHED", log);
+			Assert.True(PlayerCar.IsDamaged);
+			Assert.Same(manager.playerCrashCamera, ActiveCamera);
+			Assert.Null(game.Label("HUDScreen/BoostBar/Boost"));
+			float distance = manager.PlayerProxy.Distance;
+
+			WaitFor(game, () => !PlayerCar.IsDamaged, 4f, "the respawn");
+
+			Assert.Equal(PlayerCar.VehicleDamage.maxHealth, PlayerCar.VehicleDamage.Health);
+			Assert.Same(manager.gameCamera, ActiveCamera);
+			Assert.InRange(Across, -8.5f, 12.5f);
+			Assert.True(Physics.Raycast(PlayerCar.transform.position + Vector3.up, Vector3.down, out RaycastHit ground, 3f, 1 << LayerMask.NameToLayer("Ground")));
+			game.Wait(1f);
+			Assert.True(manager.PlayerProxy.Distance > distance, "drives on from " + distance + " at " + manager.PlayerProxy.Distance);
+		}
+	}
+
+	/// <summary>Which of these texts a label shows, frame by frame, within the time.</summary>
+	static List<string> Seen(GameHarness game, float seconds, params string[] texts)
+	{
+		var seen = new List<string>();
+		for (float t = 0f; t < seconds && seen.Count < texts.Length; t += GameHarness.FrameTime)
+		{
+			game.Frames(1);
+			seen.AddRange(texts.Where(text => !seen.Contains(text) && Showing(game, text)));
+		}
+		return seen;
+	}
+
+	static bool Showing(GameHarness game, string text)
+	{
+		return game.Labels().ContainsValue(text);
+	}
+
+	[Fact]
+	public void NearMissAndDrift_BuildACombo_WithItsAlerts_AndTheBonusIsPaidAtTheRaceEnd()
+	{
+		using (GameHarness game = Racing())
+		{
+			VehiclePhysics bot = NearestBot(game);
+
+			// Past a bot close by its side (the side nearer the middle of the road), steering away from
+			// it, without touching it.
+			bool left = bot.GetComponentInChildren<VehicleProxy>().TrackPosition.offset > 4.5f;
+			DriveUpBehind(bot, 4.5f, left ? -2.8f : 2.8f, 12f);
+			KeyCode away = left ? KeyCode.A : KeyCode.D;
+			Input.SetKey(away, true);
+			List<string> seen = Seen(game, 0.2f, "Near miss!", "Overtake!");
+			Input.SetKey(away, false);
+			seen.AddRange(Seen(game, 2f, "Near miss!", "Overtake!").Where(text => !seen.Contains(text)));
+
+			Assert.Equal(new[] { "Near miss!", "Overtake!" }, seen.OrderBy(text => text));
+			Assert.Equal(bot.VehicleDamage.maxHealth, bot.VehicleDamage.Health);
+			// 50 for the first, and 50 twice over for the second.
+			Assert.Equal(150, Transient.GetInt("CASH_BONUS"));
+			Assert.Equal(2, Transient.GetInt("COMBO_MULTIPLIER"));
+			Assert.True(Showing(game, "RUNNING TOTAL"));
+
+			// A double tap drifts: the third item of the combo, at three times its points.
+			Input.SetKey(KeyCode.D, true);
+			game.Frames(1);
+			Input.SetKey(KeyCode.D, false);
+			game.Frames(1);
+			Input.SetKey(KeyCode.D, true);
+			game.Frames(1);
+			Assert.True(PlayerCar.IsDrifting);
+			Assert.True(Showing(game, "Drift!"));
+			Assert.True(Showing(game, "$75"));
+			Assert.Equal(3, Transient.GetInt("COMBO_MULTIPLIER"));
+			Assert.Equal(225, Transient.GetInt("CASH_BONUS"));
+			game.Wait(0.3f);
+			Input.SetKey(KeyCode.D, false);
+
+			WaitFor(game, () => GameManager.Instance.Session == SessionType.None, 20f, "the finish");
+
+			int bonus = Transient.GetInt("CASH_BONUS");
+			Assert.True(bonus >= 225);
+			Assert.Equal(2000 + bonus, Player.Cash);
+			Assert.Equal(bonus, StatsManager.ValueForStat("SESSION.STAT_CASH_REWARD"));
 		}
 	}
 }
