@@ -985,6 +985,8 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         if (InSession)
         {
             SetUIVisibility(UIVisibility.Game);
+            player.ShowMissileHUD(true);
+            player.ShowBoostHUD(true);
         }
     }
 
