@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,11 +9,7 @@ public class DriveTests
 	/// <summary>A player who has finished the tutorial, racing the first race, past the start line.</summary>
 	static GameHarness Racing(Action<GameHarness> onStartScreen = null)
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
-		var game = new GameHarness(folder);
-		game.Wait(2f);
+		GameHarness game = GameHarness.ReturningPlayer(wait: 2f);
 		if (onStartScreen != null)
 		{
 			onStartScreen(game);
@@ -22,7 +17,7 @@ public class DriveTests
 		game.Click("PlayButton");
 		game.Wait(0.5f);
 		game.Click("StartRaceButton");
-		WaitFor(game, () => game.ScreenName == "HUDScreen", 15f, "the HUD");
+		game.WaitFor(() => game.ScreenName == "HUDScreen", 15f, "the HUD");
 		return game;
 	}
 
@@ -36,36 +31,11 @@ public class DriveTests
 		get { return GameManager.Instance.PlayerPhysics; }
 	}
 
-	static void WaitFor(GameHarness game, Func<bool> condition, float seconds, string what)
-	{
-		for (float t = 0f; !condition(); t += 0.1f)
-		{
-			Assert.True(t < seconds, "Still waiting for " + what + " on " + game.ScreenName);
-			game.Wait(0.1f);
-		}
-	}
-
-	static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
 	/// <summary>The nearest bot racer that drives with physics (they do within 150 m of the player).</summary>
 	static VehiclePhysics NearestBot(GameHarness game)
 	{
 		VehicleProxy bot = null;
-		WaitFor(game, () => (bot = UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(p => p.proxyName == "BotRacer" && p.Mode == VehicleProxy.ProxyMode.Physics)
+		game.WaitFor(() => (bot = UnityEngine.Object.FindObjectsOfType<VehicleProxy>().Where(p => p.proxyName == "BotRacer" && p.Mode == VehicleProxy.ProxyMode.Physics)
 			.OrderBy(p => p.Distance).FirstOrDefault()) != null, 20f, "a bot near the player");
 		return bot.VehiclePhysics;
 	}
@@ -122,7 +92,7 @@ public class DriveTests
 			Assert.True(Transient.GetFloat("PLAYER_BOOST_AMOUNT") > 0f);
 			PressKey(game, KeyCode.W);
 			Assert.True(PlayerCar.BoostActive);
-			WaitFor(game, () => !PlayerCar.BoostActive, 1f, "the boost to run out");
+			game.WaitFor(() => !PlayerCar.BoostActive, 1f, "the boost to run out");
 			Assert.Equal("0.0", game.Label("HUDScreen/BoostBar/Boost"));
 			// The upgrade fills the bar, for its cash, and holds ten times as much.
 			game.Click("UpgradeBoostButton");
@@ -223,7 +193,7 @@ public class DriveTests
 		bot.SetPosition(PlayerCar.transform.position + PlayerCar.transform.forward * 10f);
 		bot.SetForward(PlayerCar.transform.forward);
 		bot.Rigidbody.velocity = PlayerCar.Rigidbody.velocity;
-		log = CaptureLog(() =>
+		log = GameHarness.CaptureLog(() =>
 		{
 			for (float t = 0f; !bot.IsDamaged; t += 0.1f)
 			{
@@ -257,10 +227,10 @@ public class DriveTests
 			Assert.Same(manager.crashCamera, ActiveCamera);
 			Assert.Same(bot.transform, manager.crashCamera.target);
 			Assert.True(Player.GetComponent<VehicleDamage>().IsInvincible);
-			WaitFor(game, () => Time.timeScale == manager.takedownTimeScale, 2f, "the slow motion");
+			game.WaitFor(() => Time.timeScale == manager.takedownTimeScale, 2f, "the slow motion");
 			Assert.Equal("1 takedowns", game.Label("TakedownScreen/Takedowns"));
 
-			log = CaptureLog(() => WaitFor(game, () => Time.timeScale == 1f, 8f, "full speed"));
+			log = GameHarness.CaptureLog(() => game.WaitFor(() => Time.timeScale == 1f, 8f, "full speed"));
 
 			Assert.Contains("OnTakedownEnd", log);
 			Assert.Contains("OnTakedownHideComplete", log);
@@ -305,7 +275,7 @@ public class DriveTests
 			Player.Teleport(manager.PlayerProxy.Distance, 2);
 			game.Frames(1);
 
-			string log = CaptureLog(() =>
+			string log = GameHarness.CaptureLog(() =>
 			{
 				PlayerCar.VehicleDamage.TakeDamage(1000f);
 				game.Frames(1);
@@ -317,7 +287,7 @@ public class DriveTests
 			Assert.Null(game.Label("HUDScreen/BoostBar/Boost"));
 			float distance = manager.PlayerProxy.Distance;
 
-			WaitFor(game, () => !PlayerCar.IsDamaged, 4f, "the respawn");
+			game.WaitFor(() => !PlayerCar.IsDamaged, 4f, "the respawn");
 
 			Assert.Equal(PlayerCar.VehicleDamage.maxHealth, PlayerCar.VehicleDamage.Health);
 			Assert.Same(manager.gameCamera, ActiveCamera);
@@ -384,12 +354,29 @@ public class DriveTests
 			game.Wait(0.3f);
 			Input.SetKey(KeyCode.D, false);
 
-			WaitFor(game, () => GameManager.Instance.Session == SessionType.None, 20f, "the finish");
+			game.WaitFor(() => GameManager.Instance.Session == SessionType.None, 20f, "the finish");
 
 			int bonus = Transient.GetInt("CASH_BONUS");
 			Assert.True(bonus >= 225);
 			Assert.Equal(2000 + bonus, Player.Cash);
 			Assert.Equal(bonus, StatsManager.ValueForStat("SESSION.STAT_CASH_REWARD"));
+		}
+	}
+
+	[Fact]
+	public void Respawn_AfterTheWreckIsDestroyed_BringsBackTheBoostAndMissileBars()
+	{
+		using (GameHarness game = Racing())
+		{
+			PlayerCar.VehicleDamage.TakeDamage(1000f);
+			game.Frames(1);
+			Assert.Null(game.Label("HUDScreen/BoostBar/Boost"));
+
+			game.WaitFor(() => !PlayerCar.IsDamaged, 4f, "the respawn");
+			game.Wait(0.5f);
+
+			Assert.NotNull(game.Label("HUDScreen/BoostBar/Boost"));
+			Assert.NotNull(game.Label("HUDScreen/MissilesBar/Missiles"));
 		}
 	}
 }

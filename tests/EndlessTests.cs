@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -7,22 +5,6 @@ using Xunit;
 
 public class EndlessTests
 {
-	static string NewFolder(string prefs = "")
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n" + prefs);
-		return folder;
-	}
-
-	/// <summary>A player who has finished the tutorial, on the start screen.</summary>
-	static GameHarness ReturningPlayer(string folder)
-	{
-		var game = new GameHarness(folder);
-		game.Wait(1f);
-		return game;
-	}
-
 	static Player Player
 	{
 		get { return GameManager.Instance.player; }
@@ -31,21 +13,6 @@ public class EndlessTests
 	static ReviveScreen Revive
 	{
 		get { return (ReviveScreen)typeof(EndlessManager).GetField("_reviveScreen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(EndlessManager.Instance); }
-	}
-
-	/// <summary>Runs frames until the condition holds, failing after the given game time.</summary>
-	static void WaitFor(GameHarness game, Func<bool> condition, float seconds, string what)
-	{
-		for (float t = 0f; !condition(); t += 0.1f)
-		{
-			Assert.True(t < seconds, "Still waiting for " + what + " on " + game.ScreenName);
-			game.Wait(0.1f);
-		}
-	}
-
-	static void WaitForScreen(GameHarness game, float seconds, string screen)
-	{
-		WaitFor(game, () => game.ScreenName == screen, seconds, screen);
 	}
 
 	/// <summary>Wrecks the car as a crash into a wall would.</summary>
@@ -58,7 +25,7 @@ public class EndlessTests
 	static void CrashPlayer(GameHarness game)
 	{
 		VehiclePhysics car = GameManager.Instance.PlayerPhysics;
-		WaitFor(game, () => !car.VehicleDamage.IsInvincible, 6f, "the player to be vulnerable");
+		game.WaitFor(() => !car.VehicleDamage.IsInvincible, 6f, "the player to be vulnerable");
 		Crash(car);
 	}
 
@@ -66,9 +33,9 @@ public class EndlessTests
 	static void CrashOutInIntro(GameHarness game)
 	{
 		game.Click("EndlessButton");
-		WaitForScreen(game, 3f, "EndlessIntroScreen");
+		game.WaitForScreen(3f, "EndlessIntroScreen");
 		CrashPlayer(game);
-		WaitForScreen(game, 4f, "ReviveScreen");
+		game.WaitForScreen(4f, "ReviveScreen");
 	}
 
 	/// <summary>The value on the stats screen's row with this title.</summary>
@@ -86,14 +53,14 @@ public class EndlessTests
 	[Fact]
 	public void Endless_IntroThenHud_RoadAndRacersAhead_ReviveForAnAd_ThenFinishWithBestsThatPersist()
 	{
-		string folder = NewFolder();
-		string score, time;
-		using (GameHarness game = ReturningPlayer(folder))
+		string folder, score, time;
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
+			folder = game.DataFolder;
 			game.Click("EndlessButton");
-			WaitForScreen(game, 3f, "EndlessIntroScreen");
+			game.WaitForScreen(3f, "EndlessIntroScreen");
 			Assert.Equal("Endless", game.Label("EndlessIntroScreen/Title"));
-			WaitForScreen(game, 12f, "HUDScreen");
+			game.WaitForScreen(12f, "HUDScreen");
 
 			Track track = Track.Instance;
 			float firstSection = track.ArchivedTrackDistance;
@@ -103,14 +70,14 @@ public class EndlessTests
 
 			// A racer spawned just ahead is passed.
 			EndlessManager.Instance.SpawnBotRacer(Player.Distance + 10f);
-			WaitFor(game, () => Flashed(game, "Overtake!"), 3f, "the overtake label");
+			game.WaitFor(() => Flashed(game, "Overtake!"), 3f, "the overtake label");
 
 			CrashPlayer(game);
-			WaitForScreen(game, 4f, "ReviveScreen");
+			game.WaitForScreen(4f, "ReviveScreen");
 			game.Wait(0.5f);
 			Assert.Equal(0f, Time.timeScale);
 			game.Click("WatchAdButton");
-			WaitForScreen(game, 1f, "HUDScreen");
+			game.WaitForScreen(1f, "HUDScreen");
 			game.Wait(1f);
 			float revivedAt = Player.Distance;
 			game.Wait(0.5f);
@@ -119,7 +86,7 @@ public class EndlessTests
 			Assert.False(GameManager.Instance.PlayerPhysics.IsDamaged);
 			Assert.Equal(1f, Time.timeScale);
 
-			WaitFor(game, () => track.ArchivedTrackDistance > firstSection, 5f, "the sections behind to be removed");
+			game.WaitFor(() => track.ArchivedTrackDistance > firstSection, 5f, "the sections behind to be removed");
 			Assert.True(track.ArchivedTrackDistance + track.SectionInstances.Sum(s => s.Distance) > roadEnd, "sections ahead are built");
 
 			// Crashing out again, the player takes a racer down with them; there is one revive a run.
@@ -127,8 +94,8 @@ public class EndlessTests
 			VehicleProxy victim = EndlessManager.Instance.SpawnBotRacer(Player.Distance + 30f);
 			game.Wait(0.1f);
 			Crash(victim.VehiclePhysics, GameManager.Instance.PlayerPhysics);
-			WaitFor(game, () => Flashed(game, "Takedown!"), 3f, "the takedown label");
-			WaitFor(game, () => game.ScreenName != "HUDScreen", 8f, "the end of the run");
+			game.WaitFor(() => Flashed(game, "Takedown!"), 3f, "the takedown label");
+			game.WaitFor(() => game.ScreenName != "HUDScreen", 8f, "the end of the run");
 			Assert.Equal("EndlessFinishScreen", game.ScreenName);
 			// The overtake and the takedown score, and maybe more the car did on its own.
 			score = game.Label("EndlessFinishScreen/Score");
@@ -140,7 +107,7 @@ public class EndlessTests
 			Assert.Equal("New best score!", game.Label("EndlessFinishScreen/NewBestScore"));
 			Assert.Equal("New best time!", game.Label("EndlessFinishScreen/NewBestTime"));
 		}
-		using (GameHarness game = ReturningPlayer(folder))
+		using (GameHarness game = GameHarness.ReturningPlayer(folder))
 		{
 			game.Click("StatsButton");
 			Assert.Equal(score, StatRow("Lb City Endless Score"));
@@ -151,11 +118,11 @@ public class EndlessTests
 	[Fact]
 	public void Revive_IsRefusedOnceItsCountdownHasRunOut_WhichFinishesTheRun()
 	{
-		using (GameHarness game = ReturningPlayer(NewFolder()))
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			CrashOutInIntro(game);
 
-			WaitForScreen(game, 4f, "EndlessFinishScreen");
+			game.WaitForScreen(4f, "EndlessFinishScreen");
 			Assert.Equal(SessionType.None, GameManager.Instance.Session);
 			game.Wait(0.5f);
 			Assert.Equal(1f, Time.timeScale);
@@ -171,7 +138,7 @@ public class EndlessTests
 	[Fact]
 	public void GivingUp_OnTheReviveScreen_FinishesTheRunAndLetsTimeRunAgain()
 	{
-		using (GameHarness game = ReturningPlayer(NewFolder()))
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			CrashOutInIntro(game);
 			game.Wait(0.5f);
@@ -184,7 +151,7 @@ public class EndlessTests
 			Assert.Equal(1f, Time.timeScale);
 
 			game.Click("RetryButton");
-			WaitForScreen(game, 3f, "EndlessIntroScreen");
+			game.WaitForScreen(3f, "EndlessIntroScreen");
 			float start = Player.Distance;
 			game.Wait(0.5f);
 			Assert.True(Player.Distance > start, "the next run drives");
@@ -194,15 +161,16 @@ public class EndlessTests
 	[Fact]
 	public void Bests_AreOnlyReplacedWhenBeaten()
 	{
-		string folder = NewFolder("LIFETIME.STAT_LB_CITY_ENDLESS_TIME\tf\t999\nLIFETIME.STAT_LB_CITY_ENDLESS_SCORE\tf\t0\n");
-		using (GameHarness game = ReturningPlayer(folder))
+		string folder;
+		using (GameHarness game = GameHarness.ReturningPlayer(extraPrefs: "LIFETIME.STAT_LB_CITY_ENDLESS_TIME\tf\t999\nLIFETIME.STAT_LB_CITY_ENDLESS_SCORE\tf\t0\n"))
 		{
+			folder = game.DataFolder;
 			game.Click("EndlessButton");
-			WaitForScreen(game, 3f, "EndlessIntroScreen");
+			game.WaitForScreen(3f, "EndlessIntroScreen");
 			VehicleProxy racer = EndlessManager.Instance.SpawnBotRacer(Player.Distance + 30f);
 			game.Wait(0.1f);
 			Crash(racer.VehiclePhysics, GameManager.Instance.PlayerPhysics);
-			WaitFor(game, () => Flashed(game, "Takedown!"), 3f, "the takedown label");
+			game.WaitFor(() => Flashed(game, "Takedown!"), 3f, "the takedown label");
 
 			GameManager.Instance.OnFinshEndless();
 			Assert.Equal("EndlessFinishScreen", game.ScreenName);
@@ -213,7 +181,7 @@ public class EndlessTests
 			Assert.Equal("16:39.00", game.Label("EndlessFinishScreen/BestTime"));
 			Assert.Null(game.Label("EndlessFinishScreen/NewBestTime"));
 		}
-		using (GameHarness game = ReturningPlayer(folder))
+		using (GameHarness game = GameHarness.ReturningPlayer(folder))
 		{
 			Assert.Equal(999f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_TIME"));
 			Assert.Equal(1f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_SCORE"));

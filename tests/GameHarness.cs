@@ -33,6 +33,44 @@ public sealed class GameHarness : IDisposable
 		Frames(1);
 	}
 
+	/// <summary>
+	/// Starts the game for a player who has finished the tutorial (so the start screen shows) and runs
+	/// it for the given time. A folder that already holds prefs (a restart) is played as it is.
+	/// </summary>
+	public static GameHarness ReturningPlayer(string folder = null, string extraPrefs = "", float wait = 1f)
+	{
+		folder = folder ?? Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		string prefs = Path.Combine(folder, "playerprefs.txt");
+		if (!File.Exists(prefs))
+		{
+			File.WriteAllText(prefs, "TUTORIAL_COMPLETED\ti\t1\n" + extraPrefs);
+		}
+		var game = new GameHarness(folder);
+		if (wait > 0f)
+		{
+			game.Wait(wait);
+		}
+		return game;
+	}
+
+	/// <summary>What the game writes to the console while the action runs.</summary>
+	public static string CaptureLog(Action action)
+	{
+		TextWriter console = Console.Out;
+		var log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+
 	static Dictionary<FieldInfo, object> _gameStatics;
 
 	/// <summary>
@@ -81,6 +119,36 @@ public sealed class GameHarness : IDisposable
 	public void Wait(float seconds)
 	{
 		Frames(Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime)));
+	}
+
+	/// <summary>Runs frames until the condition holds, failing after the given game time.</summary>
+	public void WaitFor(Func<bool> condition, float seconds, string what)
+	{
+		for (float t = 0f; !condition(); t += 0.1f)
+		{
+			Xunit.Assert.True(t < seconds, "Still waiting for " + what + " on " + ScreenName);
+			Wait(0.1f);
+		}
+	}
+
+	public void WaitForScreen(float seconds, params string[] screens)
+	{
+		WaitFor(() => screens.Contains(ScreenName), seconds, string.Join(" or ", screens));
+	}
+
+	/// <summary>After a race: waits for the results, taking the win screen's prize, until the finished screen shows.</summary>
+	public void WaitForRaceFinishedScreen()
+	{
+		WaitFor(() => ScreenName == "RaceWinScreen" || ScreenName == "RaceFinishedScreen", 10f, "the results");
+		if (ScreenName == "RaceWinScreen")
+		{
+			WaitFor(() => ButtonNames().Contains("ContinueButton") || ScreenName == "RaceFinishedScreen", 10f, "the prize");
+			if (ScreenName == "RaceWinScreen")
+			{
+				Click("ContinueButton");
+			}
+			WaitFor(() => ScreenName == "RaceFinishedScreen", 10f, "the finished screen");
+		}
 	}
 
 	public List<UIButton> Buttons()

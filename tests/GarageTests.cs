@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,20 +5,6 @@ using Xunit;
 public class GarageTests
 {
 	const string Rows = "GarageScreen/Vehicles/Viewport/Content/";
-
-	/// <summary>A player who has finished the tutorial, so the start screen (play, garage) shows.</summary>
-	static GameHarness ReturningPlayer(string folder = null)
-	{
-		if (folder == null)
-		{
-			folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
-		}
-		var game = new GameHarness(folder);
-		game.Wait(1f);
-		return game;
-	}
 
 	static VehicleInfo Car(string id)
 	{
@@ -47,7 +31,7 @@ public class GarageTests
 	public void Garage_ShowsCarsBuysEquipsAndMaximises_AndTheCarStaysAfterARestart()
 	{
 		string folder;
-		using (var game = ReturningPlayer())
+		using (var game = GameHarness.ReturningPlayer())
 		{
 			folder = game.DataFolder;
 			Assert.Equal("StartScreen", game.ScreenName);
@@ -108,7 +92,7 @@ public class GarageTests
 			Assert.Equal("StartScreen", game.ScreenName);
 		}
 
-		using (var game = ReturningPlayer(folder))
+		using (var game = GameHarness.ReturningPlayer(folder))
 		{
 			Assert.Equal("CAR_RACER", PlayerCar);
 			game.Click("PlayButton");
@@ -135,7 +119,7 @@ public class GarageTests
 	[Fact]
 	public void Garage_WithoutEnoughCash_BuyOpensTheStoreOnCashAndCars_AndTakesNothing()
 	{
-		using (var game = ReturningPlayer())
+		using (var game = GameHarness.ReturningPlayer())
 		{
 			GameManager.Instance.player.SpendCash(1000);
 			game.Click("GarageButton");
@@ -157,7 +141,7 @@ public class GarageTests
 	[Fact]
 	public void Garage_Filters_ListPurchasedUnlockedAndLockedCars_AndEquipIgnoresAnUnboughtCar()
 	{
-		using (var game = ReturningPlayer())
+		using (var game = GameHarness.ReturningPlayer())
 		{
 			game.Click("GarageButton");
 			game.Wait(0.5f);

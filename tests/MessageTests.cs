@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -7,15 +6,6 @@ using Xunit;
 
 public class MessageTests
 {
-	/// <summary>A player who has finished the tutorial, so the start screen (play, garage) shows.</summary>
-	static GameHarness ReturningPlayer()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
-		return new GameHarness(folder);
-	}
-
 	static AlertManager Alerts<T>() where T : Component
 	{
 		return UnityEngine.Object.FindObjectOfType<T>().GetComponent<AlertManager>();
@@ -25,22 +15,6 @@ public class MessageTests
 	static string BoxLabel(GameHarness game, string name)
 	{
 		return game.Labels().Where(l => l.Key.Contains("/MessageBoxManager/Message Box") && l.Key.EndsWith("/" + name)).Select(l => l.Value).FirstOrDefault();
-	}
-
-	static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
 	}
 
 	[Fact]
@@ -120,7 +94,7 @@ public class MessageTests
 	[Fact]
 	public void SpeechAlert_AtRaceStart_HidesAfterItsDuration_AndGoesBackToThePool()
 	{
-		using (var game = ReturningPlayer())
+		using (var game = GameHarness.ReturningPlayer(wait: 0f))
 		{
 			game.Wait(2f);
 			game.Click("PlayButton");
@@ -206,7 +180,7 @@ public class MessageTests
 			AlertManager alerts = Alerts<AchievementDisplayManager>();
 
 			AlertInstance instance = null;
-			string log = CaptureLog(() => instance = alerts.CreateAlertInstance(null, "message", "title", null, 1f));
+			string log = GameHarness.CaptureLog(() => instance = alerts.CreateAlertInstance(null, "message", "title", null, 1f));
 			Assert.Null(instance);
 			Assert.Contains("AlertManager.Add - Inavlid alert prefab", log);
 
@@ -249,7 +223,7 @@ public class MessageTests
 	[Fact]
 	public void Screenshot_FromTheGarage_WritesAPngOfTheRequestedSize_AndSignals()
 	{
-		using (var game = ReturningPlayer())
+		using (var game = GameHarness.ReturningPlayer(wait: 0f))
 		{
 			game.Wait(2f);
 			game.Click("GarageButton");
@@ -295,7 +269,7 @@ public class MessageTests
 			Assert.Same(target, Camera.main.targetTexture);
 
 			string missing = Path.Combine(game.DataFolder, "missing.png");
-			string log = CaptureLog(() => ScreenshotHelper.ResizeImageFile(missing, 10, 10));
+			string log = GameHarness.CaptureLog(() => ScreenshotHelper.ResizeImageFile(missing, 10, 10));
 			Assert.Contains("ResizeImageFile - " + missing + " does not exist", log);
 			Assert.False(File.Exists(missing));
 			ScreenshotHelper.sigScreenshotTaken = null;

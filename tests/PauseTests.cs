@@ -1,44 +1,23 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class PauseTests
 {
-	/// <summary>A player who has finished the tutorial, on the start screen.</summary>
-	static GameHarness ReturningPlayer()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
-		var game = new GameHarness(folder);
-		game.Wait(2f);
-		return game;
-	}
-
-	static void WaitForScreen(GameHarness game, float seconds, string screen)
-	{
-		for (float t = 0f; game.ScreenName != screen; t += 0.1f)
-		{
-			Assert.True(t < seconds, "Still waiting for " + screen + " on " + game.ScreenName);
-			game.Wait(0.1f);
-		}
-	}
-
 	/// <summary>Starts the first race from the start screen and waits for its intro countdown.</summary>
 	static void StartRace(GameHarness game)
 	{
 		game.Click("PlayButton");
 		game.Wait(1f);
 		game.Click("StartRaceButton");
-		WaitForScreen(game, 8f, "RaceIntroScreen");
+		game.WaitForScreen(8f, "RaceIntroScreen");
 	}
 
 	static void StartRaceToHud(GameHarness game)
 	{
 		StartRace(game);
-		WaitForScreen(game, 10f, "HUDScreen");
+		game.WaitForScreen(10f, "HUDScreen");
 		game.Wait(0.5f);
 	}
 
@@ -47,26 +26,10 @@ public class PauseTests
 		get { return GameManager.Instance.PlayerProxy.Distance; }
 	}
 
-	static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
 	[Fact]
 	public void Pause_InARace_ShowsThePauseScreenAndStopsTheCar_ResumeBringsBackTheHudAndTheCarMovesOn()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			StartRaceToHud(game);
 			Assert.True(GameManager.Instance.playerControls.activeSelf);
@@ -99,7 +62,7 @@ public class PauseTests
 	[Fact]
 	public void Quit_FromThePauseScreen_NoLeavesTheRunPaused_YesFinishesItCancelledOnRaceSelect()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			StartRaceToHud(game);
 			game.Click("PauseButton");
@@ -117,7 +80,7 @@ public class PauseTests
 
 			game.Click("QuitButton");
 			game.Wait(0.5f);
-			string log = CaptureLog(() =>
+			string log = GameHarness.CaptureLog(() =>
 			{
 				game.Click("YesButton");
 				game.Wait(1f);
@@ -137,7 +100,7 @@ public class PauseTests
 	[Fact]
 	public void PauseDuringTheIntro_ResumeStillStartsTheRace_AndQuittingLeavesNoRaceRunning()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			StartRace(game);
 			game.Click("PauseButton");
@@ -148,10 +111,10 @@ public class PauseTests
 			Assert.False(RaceManager.Instance.IsRaceActive);
 			Assert.False(GameManager.Instance.playerControls.activeSelf);
 
-			string log = CaptureLog(() =>
+			string log = GameHarness.CaptureLog(() =>
 			{
 				game.Click("ResumeButton");
-				WaitForScreen(game, 10f, "HUDScreen");
+				game.WaitForScreen(10f, "HUDScreen");
 				game.Wait(0.5f);
 			});
 
@@ -160,13 +123,13 @@ public class PauseTests
 			Assert.True(GameManager.Instance.playerControls.activeSelf);
 		}
 
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			StartRace(game);
 			game.Click("PauseButton");
 			game.Click("QuitButton");
 			game.Wait(0.5f);
-			string log = CaptureLog(() =>
+			string log = GameHarness.CaptureLog(() =>
 			{
 				game.Click("YesButton");
 				game.Wait(2f);
@@ -184,7 +147,7 @@ public class PauseTests
 	[Fact]
 	public void SystemPause_OutsideARunOnlyStopsTime_InARunOpensThePauseScreenThatStaysOnResume()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			Engine.ApplicationPause(true);
 			game.Frames(1);
@@ -222,12 +185,12 @@ public class PauseTests
 	[Fact]
 	public void DoubleTaps_OnPauseAndResume_OnlyWarn_AndOneResumeEndsThePause()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			StartRaceToHud(game);
 
 			// The HUD is still fading out when the second tap lands.
-			string log = CaptureLog(() =>
+			string log = GameHarness.CaptureLog(() =>
 			{
 				game.Click("PauseButton");
 				game.Click("PauseButton");
@@ -236,7 +199,7 @@ public class PauseTests
 			game.Wait(0.5f);
 			Assert.Equal("PauseScreen", game.ScreenName);
 
-			log = CaptureLog(() =>
+			log = GameHarness.CaptureLog(() =>
 			{
 				game.Click("ResumeButton");
 				game.Click("ResumeButton");

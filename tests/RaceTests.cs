@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -8,21 +6,6 @@ using Xunit;
 
 public class RaceTests
 {
-	/// <summary>A player who has finished the tutorial, on the start screen (play, garage).</summary>
-	static GameHarness ReturningPlayer(string folder = null)
-	{
-		folder = folder ?? Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		string prefs = Path.Combine(folder, "playerprefs.txt");
-		if (!File.Exists(prefs))
-		{
-			File.WriteAllText(prefs, "TUTORIAL_COMPLETED\ti\t1\n");
-		}
-		var game = new GameHarness(folder);
-		game.Wait(2f);
-		return game;
-	}
-
 	static Player Player
 	{
 		get { return GameManager.Instance.player; }
@@ -36,21 +19,6 @@ public class RaceTests
 	static Race Race(string id)
 	{
 		return RaceManager.Instance.GetRace(id);
-	}
-
-	/// <summary>Runs frames until the condition holds, failing after the given game time.</summary>
-	static void WaitFor(GameHarness game, Func<bool> condition, float seconds, string what)
-	{
-		for (float t = 0f; !condition(); t += 0.1f)
-		{
-			Assert.True(t < seconds, "Still waiting for " + what + " on " + game.ScreenName);
-			game.Wait(0.1f);
-		}
-	}
-
-	static void WaitForScreen(GameHarness game, float seconds, params string[] screens)
-	{
-		WaitFor(game, () => screens.Contains(game.ScreenName), seconds, string.Join(" or ", screens));
 	}
 
 	/// <summary>Taps the select button of the row whose label (e.g. "Title") reads this text.</summary>
@@ -70,7 +38,7 @@ public class RaceTests
 	[Fact]
 	public void RaceSelect_ListsWorldsAndRaces_AndSelectingARowOrWorldChangesTheRace()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			game.Click("PlayButton");
 			game.Wait(1f);
@@ -115,7 +83,7 @@ public class RaceTests
 	public void Race_FromStartButtonToPrize_PaysThePlaceAndUnlocksTheNextRaceForGood()
 	{
 		string folder;
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			folder = game.DataFolder;
 			game.Click("PlayButton");
@@ -125,12 +93,12 @@ public class RaceTests
 
 			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
 			Assert.Equal(2, Player.RaceTokens);
-			WaitFor(game, () => Bots().Length == 2, 5f, "the bots");
+			game.WaitFor(() => Bots().Length == 2, 5f, "the bots");
 			Assert.All(Bots(), bot => Assert.InRange(bot.Distance - GameManager.Instance.PlayerProxy.Distance, 100f, 300f));
 			// A bot near the player drives with physics; once it pulls away it runs on as a proxy.
-			WaitFor(game, () => Bots().Any(bot => bot.Mode == VehicleProxy.ProxyMode.Physics), 1f, "a bot with physics");
-			WaitFor(game, () => Bots().All(bot => bot.Mode == VehicleProxy.ProxyMode.ProxyOnly), 10f, "the bots as proxies");
-			WaitForScreen(game, 8f, "RaceIntroScreen");
+			game.WaitFor(() => Bots().Any(bot => bot.Mode == VehicleProxy.ProxyMode.Physics), 1f, "a bot with physics");
+			game.WaitFor(() => Bots().All(bot => bot.Mode == VehicleProxy.ProxyMode.ProxyOnly), 10f, "the bots as proxies");
+			game.WaitForScreen(8f, "RaceIntroScreen");
 			Assert.Equal("\"Downtown Dash\"", game.Label("RaceIntroScreen/RaceName"));
 			Assert.True(Player.AutoAccelerate.SpeedLimiter);
 
@@ -140,11 +108,11 @@ public class RaceTests
 			game.Wait(0.3f);
 			Input.SetKey(KeyCode.A, false);
 			Assert.True(Mathf.DeltaAngle(heading, Player.transform.eulerAngles.y) < -1f);
-			WaitForScreen(game, 10f, "HUDScreen");
+			game.WaitForScreen(10f, "HUDScreen");
 
 			Assert.False(Player.AutoAccelerate.SpeedLimiter);
 			Assert.Matches("^#[1-3]$", game.Label("HUDScreen/Position"));
-			WaitForScreen(game, 30f, "RaceWinScreen", "RaceFinishedScreen");
+			game.WaitForScreen(30f, "RaceWinScreen", "RaceFinishedScreen");
 
 			Assert.Equal(SessionType.None, GameManager.Instance.Session);
 			Assert.Equal("RaceWinScreen", game.ScreenName);
@@ -154,7 +122,7 @@ public class RaceTests
 			Assert.Empty(Bots());
 			// The mission (finish first) doubles a first place's prize.
 			int prize = place == 0 ? 2000 : 1000 >> place;
-			WaitFor(game, () => Transient.GetInt("RACE_PRIZE") == prize, 3f, "the prize " + prize);
+			game.WaitFor(() => Transient.GetInt("RACE_PRIZE") == prize, 3f, "the prize " + prize);
 			Assert.Equal("$" + prize.ToString("N0"), game.Label("RaceWinScreen/Prize"));
 			Assert.Equal(2000, Player.Cash);
 
@@ -162,14 +130,14 @@ public class RaceTests
 			{
 				game.Click("ContinueButton");
 			}
-			WaitForScreen(game, 3f, "RaceFinishedScreen");
+			game.WaitForScreen(3f, "RaceFinishedScreen");
 
 			Assert.Equal(2000 + prize + Transient.GetInt("CASH_BONUS"), Player.Cash);
 			Assert.Equal(place, Race("RACE_CITY_1").BestPosition);
 			Assert.False(Race("RACE_CITY_2").IsLocked);
 		}
 
-		using (GameHarness game = ReturningPlayer(folder))
+		using (GameHarness game = GameHarness.ReturningPlayer(folder, wait: 2f))
 		{
 			game.Click("PlayButton");
 			game.Wait(1f);
@@ -183,7 +151,7 @@ public class RaceTests
 	[Fact]
 	public void RaceWinScreen_PaysByPlace_LessWhatAnEarlierPlacePaid_AndAddsTheMission()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			RaceWinScreen screen = (RaceWinScreen)typeof(RaceManager).GetField("_raceWinScreen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(RaceManager.Instance);
 			Race race = Race("RACE_CITY_1");
@@ -209,7 +177,7 @@ public class RaceTests
 				if (c.mission)
 				{
 					// The mission step hides the screen itself.
-					WaitForScreen(game, 4f, "RaceFinishedScreen");
+					game.WaitForScreen(4f, "RaceFinishedScreen");
 				}
 				else
 				{
@@ -227,7 +195,7 @@ public class RaceTests
 	[Fact]
 	public void StartRace_SpendsAToken_AndWithNoneLeftOpensTheStoreWithRaceTokenItems()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			game.Click("PlayButton");
 			game.Wait(1f);
@@ -254,7 +222,7 @@ public class RaceTests
 	[Fact]
 	public void LockedRace_OpensTheStore_WithTheLockedRacesItemsFromStartAndTheRacesItemsFromItsRow()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			game.Click("PlayButton");
 			game.Wait(1f);
@@ -283,7 +251,7 @@ public class RaceTests
 	[Fact]
 	public void Race_FinishedBehindTheBots_ShowsTheFinishedScreen_UnlocksTheNextWorld_AndIgnoresEarlyOrForeignTriggers()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer(wait: 2f))
 		{
 			Race("RACE_CITY_2").SetLocked(false);
 			game.Click("PlayButton");
@@ -291,7 +259,7 @@ public class RaceTests
 			game.Click("Race Row (1)/RaceButton");
 
 			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
-			WaitForScreen(game, 8f, "RaceIntroScreen");
+			game.WaitForScreen(8f, "RaceIntroScreen");
 			VehicleProxy player = GameManager.Instance.PlayerProxy;
 			VehicleProxy[] bots = Bots();
 			Assert.Equal(3, bots.Length);
@@ -303,12 +271,12 @@ public class RaceTests
 			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
 			Assert.True(Player.AutoAccelerate.SpeedLimiter);
 
-			WaitForScreen(game, 10f, "HUDScreen");
+			game.WaitForScreen(10f, "HUDScreen");
 			foreach (VehicleProxy bot in bots)
 			{
 				bot.Distance = player.Distance + 5000f;
 			}
-			WaitForScreen(game, 30f, "RaceWinScreen", "RaceFinishedScreen");
+			game.WaitForScreen(30f, "RaceWinScreen", "RaceFinishedScreen");
 
 			Assert.Equal("RaceFinishedScreen", game.ScreenName);
 			Assert.Equal("#4", game.Label("RaceFinishedScreen/Position"));

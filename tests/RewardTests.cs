@@ -30,22 +30,6 @@ public class RewardTests
 		return game;
 	}
 
-	static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
 	[Fact]
 	public void TimedRewards_StoreShowsCountdownAndCollect_CollectingPaysWithTheBoxAndMovesOn()
 	{
@@ -59,7 +43,7 @@ public class RewardTests
 			Assert.Equal("$100", cash.labels["Cash"]);
 			Assert.Single(game.ButtonNames(), "CollectButton");
 
-			string log = CaptureLog(() => game.Click("CollectButton"));
+			string log = GameHarness.CaptureLog(() => game.Click("CollectButton"));
 			game.Wait(0.5f);
 
 			Assert.Contains("PLAYER REWARD COLLECTED REWARD_DAILY_TOKENS", log);
@@ -81,7 +65,7 @@ public class RewardTests
 		{
 			var cash = RewardRow("Free cash");
 
-			string log = CaptureLog(() => cash.row.CollectReward());
+			string log = GameHarness.CaptureLog(() => cash.row.CollectReward());
 			game.Wait(0.5f);
 
 			Assert.Contains("IsReady False", log);
@@ -167,36 +151,23 @@ public class RewardTests
 	[Fact]
 	public void SessionBonus_IsPaidAtTheRaceEnd_AndTheBonusVideoPaysTheDouble()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
-		using (var game = new GameHarness(folder))
+		using (var game = GameHarness.ReturningPlayer())
 		{
-			game.Wait(1f);
 			Player player = GameManager.Instance.player;
 			game.Click("PlayButton");
 			game.Wait(0.5f);
 			game.Click("StartRaceButton");
-			WaitFor(game, () => game.ScreenName == "HUDScreen", 15f, "the race HUD");
+			game.WaitFor(() => game.ScreenName == "HUDScreen", 15f, "the race HUD");
 			// What the session's combos earned (ComboManager keeps it here).
 			Transient.SetInt("CASH_BONUS", 150);
 			int cash = player.Cash;
 
-			WaitFor(game, () => !GameManager.Instance.InSession, 30f, "the finish line");
+			game.WaitFor(() => !GameManager.Instance.InSession, 30f, "the finish line");
 
 			Assert.Equal(cash + 150, player.Cash);
 			Assert.Equal(150f, StatsManager.ValueForStat("LIFETIME.STAT_CASH_REWARD"));
 			Assert.Equal(300, Transient.GetInt("DOUBLE_CASH_REWARD"));
-			WaitFor(game, () => game.ScreenName == "RaceWinScreen" || game.ScreenName == "RaceFinishedScreen", 10f, "the results");
-			if (game.ScreenName == "RaceWinScreen")
-			{
-				WaitFor(game, () => game.ButtonNames().Contains("ContinueButton") || game.ScreenName == "RaceFinishedScreen", 10f, "the prize");
-				if (game.ScreenName == "RaceWinScreen")
-				{
-					game.Click("ContinueButton");
-				}
-				WaitFor(game, () => game.ScreenName == "RaceFinishedScreen", 10f, "the finished screen");
-			}
+			game.WaitForRaceFinishedScreen();
 			Assert.Equal("$150", game.Label("RaceFinishedScreen/CashBonus"));
 			Assert.Equal("$300", game.Label("DoubleCashButton/DoubleCash"));
 			cash = player.Cash;
@@ -210,21 +181,12 @@ public class RewardTests
 		}
 	}
 
-	static void WaitFor(GameHarness game, Func<bool> condition, float seconds, string what)
-	{
-		for (float t = 0f; !condition(); t += 0.1f)
-		{
-			Assert.True(t < seconds, "Still waiting for " + what + " on " + game.ScreenName);
-			game.Wait(0.1f);
-		}
-	}
-
 	[Fact]
 	public void RewardedAd_UnknownId_LogsAndPaysNothing()
 	{
 		using (var game = OpenStore())
 		{
-			string log = CaptureLog(() =>
+			string log = GameHarness.CaptureLog(() =>
 			{
 				AdManager.Instance.PlayRewardedVideo("AD_UNKNOWN");
 				game.Wait(0.5f);

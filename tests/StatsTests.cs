@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -8,46 +6,6 @@ using Xunit;
 
 public class StatsTests
 {
-	/// <summary>A player who has finished the tutorial, on the start screen.</summary>
-	static GameHarness ReturningPlayer(string folder = null)
-	{
-		folder = folder ?? Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		string prefs = Path.Combine(folder, "playerprefs.txt");
-		if (!File.Exists(prefs))
-		{
-			File.WriteAllText(prefs, "TUTORIAL_COMPLETED\ti\t1\n");
-		}
-		var game = new GameHarness(folder);
-		game.Wait(1f);
-		return game;
-	}
-
-	static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
-	static void WaitFor(GameHarness game, Func<bool> condition, float seconds, string what)
-	{
-		for (float t = 0f; !condition(); t += 0.1f)
-		{
-			Assert.True(t < seconds, "Still waiting for " + what + " on " + game.ScreenName);
-			game.Wait(0.1f);
-		}
-	}
-
 	/// <summary>The stats screen's rows: title and value.</summary>
 	static Dictionary<string, string> StatRows(GameHarness game)
 	{
@@ -68,7 +26,7 @@ public class StatsTests
 	[Fact]
 	public void StatsScreen_ListsTheUserFacingLifetimeStats_AndABuyChangesItsValue()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			Dictionary<string, string> rows = StatRows(game);
 
@@ -93,7 +51,7 @@ public class StatsTests
 	[Fact]
 	public void Race_HudShowsTheMissionAndItsCompletion_ThenTheResultKeepsTheMissionBestTimeAndStats()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			RaceManager.Instance.GetRace("RACE_CITY_2").SetLocked(false);
 			game.Click("PlayButton");
@@ -101,7 +59,7 @@ public class StatsTests
 			game.Click("Race Row (1)/SelectButton");
 			game.Wait(0.5f);
 			game.Click("StartRaceButton");
-			WaitFor(game, () => game.ScreenName == "HUDScreen", 15f, "the race HUD");
+			game.WaitFor(() => game.ScreenName == "HUDScreen", 15f, "the race HUD");
 
 			Assert.Equal("Upgrade your boost", game.Label("HUDScreen/Task"));
 			Assert.Null(game.Label("HUDScreen/TaskCompleted"));
@@ -110,9 +68,9 @@ public class StatsTests
 
 			Assert.Equal("Mission complete!", game.Label("HUDScreen/TaskCompleted"));
 
-			string log = CaptureLog(() => game.Click("UpgradeMissilesButton"));
+			string log = GameHarness.CaptureLog(() => game.Click("UpgradeMissilesButton"));
 			Assert.Contains("Achievement unlocked! ACH_UPGRADE_BOOST", log);
-			WaitFor(game, () => GameManager.Instance.Session == SessionType.None, 30f, "the finish line");
+			game.WaitFor(() => GameManager.Instance.Session == SessionType.None, 30f, "the finish line");
 
 			Race race = RaceManager.Instance.GetRace("RACE_CITY_2");
 			Assert.NotEqual(Race.MissionState.NotCompleted, race.MissionStatus);
@@ -121,16 +79,7 @@ public class StatsTests
 			Assert.Equal(time, race.BestTime);
 			Assert.Equal((int)(time * 100), SocialManager.Instance.GetLeaderboard("LB_RACE_CITY_2").Value);
 
-			WaitFor(game, () => game.ScreenName == "RaceWinScreen" || game.ScreenName == "RaceFinishedScreen", 10f, "the results");
-			if (game.ScreenName == "RaceWinScreen")
-			{
-				WaitFor(game, () => game.ButtonNames().Contains("ContinueButton") || game.ScreenName == "RaceFinishedScreen", 10f, "the prize");
-				if (game.ScreenName == "RaceWinScreen")
-				{
-					game.Click("ContinueButton");
-				}
-				WaitFor(game, () => game.ScreenName == "RaceFinishedScreen", 10f, "the finished screen");
-			}
+			game.WaitForRaceFinishedScreen();
 			game.Click("ContinueButton");
 			game.Wait(1f);
 			game.Click("BackButton");
@@ -148,7 +97,7 @@ public class StatsTests
 		UnityPurchasing.ApprovePurchasesForTests = true;
 		try
 		{
-			using (GameHarness game = ReturningPlayer())
+			using (GameHarness game = GameHarness.ReturningPlayer())
 			{
 				folder = game.DataFolder;
 				game.Click("GarageButton");
@@ -158,7 +107,7 @@ public class StatsTests
 				Assert.False(PrefsManager.GetSecuredBool("Achievement.ACH_BUY_ALL_CARS"));
 
 				game.Click("LockedFilterButton");
-				string log = CaptureLog(() =>
+				string log = GameHarness.CaptureLog(() =>
 				{
 					game.Click("BuyIAPButton");
 					game.Wait(0.2f);
@@ -176,7 +125,7 @@ public class StatsTests
 			UnityPurchasing.ApprovePurchasesForTests = false;
 		}
 
-		using (GameHarness game = ReturningPlayer(folder))
+		using (GameHarness game = GameHarness.ReturningPlayer(folder))
 		{
 			Assert.True(PrefsManager.GetSecuredBool("Achievement.ACH_BUY_ALL_CARS"));
 		}
@@ -185,12 +134,12 @@ public class StatsTests
 	[Fact]
 	public void Achievement_FromStats_WaitsForEveryStatToReachItsTarget_AndIsKeptForTheNetwork()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			StatsManager.UpdateStat("STAT_BOOST_UPGRADES", 1);
 			Assert.False(PrefsManager.GetSecuredBool("Achievement.ACH_UPGRADE_BOOST"));
 
-			string log = CaptureLog(() => StatsManager.UpdateStat("STAT_MISSILE_UPGRADES", 1));
+			string log = GameHarness.CaptureLog(() => StatsManager.UpdateStat("STAT_MISSILE_UPGRADES", 1));
 
 			Assert.Contains("Achievement unlocked! ACH_UPGRADE_BOOST", log);
 			Assert.DoesNotContain("Reporting achievement", log);
@@ -203,10 +152,10 @@ public class StatsTests
 	[Fact]
 	public void AchievementsAndLeaderboardsButtons_TryToSignIn_AndLogTheFailure()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
-			string achievements = CaptureLog(() => game.Click("AchievementsButton"));
-			string leaderboards = CaptureLog(() => game.Click("LeaderboardsButton"));
+			string achievements = GameHarness.CaptureLog(() => game.Click("AchievementsButton"));
+			string leaderboards = GameHarness.CaptureLog(() => game.Click("LeaderboardsButton"));
 
 			Assert.Contains("Failed to authenticate", achievements);
 			Assert.DoesNotContain("Showing achievements UI", achievements);
@@ -220,7 +169,7 @@ public class StatsTests
 	public void Leaderboard_KeepsTheBestTime_MarkedForTheNetwork_AndItSurvivesARestart()
 	{
 		string folder;
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			folder = game.DataFolder;
 			LeaderboardProxy board = SocialManager.Instance.GetLeaderboard("LB_RACE_CITY_1");
@@ -242,7 +191,7 @@ public class StatsTests
 			Assert.Equal(120, endless.Value);
 		}
 
-		using (GameHarness game = ReturningPlayer(folder))
+		using (GameHarness game = GameHarness.ReturningPlayer(folder))
 		{
 			Assert.Equal(6000, SocialManager.Instance.GetLeaderboard("LB_RACE_CITY_1").Value);
 			Assert.Equal(60f, RaceManager.Instance.GetRace("RACE_CITY_1").BestTime);
@@ -252,7 +201,7 @@ public class StatsTests
 	[Fact]
 	public void StatRules_MinMaxIncrementalAndValue_KeepTheirValueAndSayWhenItChanged()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			// stat (of its type), updates in turn, then the value and whether each update changed it
 			var cases = new (string stat, float[] updates, float value, bool[] changed)[]
@@ -283,7 +232,7 @@ public class StatsTests
 	public void LifetimeStats_SaveAtOnceInTheMenu_OnlyAtTheEndOfASession_AndASessionStartResetsTheSessionStats()
 	{
 		string folder;
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			folder = game.DataFolder;
 			StatsManager.UpdateStat("STAT_RACE_FIRSTS", 1);
@@ -309,7 +258,7 @@ public class StatsTests
 			Assert.Equal(2f, PrefsManager.GetFloat("LIFETIME.STAT_RACE_FIRSTS"));
 		}
 
-		using (GameHarness game = ReturningPlayer(folder))
+		using (GameHarness game = GameHarness.ReturningPlayer(folder))
 		{
 			Assert.Equal("2 races", StatRows(game)["Race Firsts"]);
 		}
@@ -318,7 +267,7 @@ public class StatsTests
 	[Fact]
 	public void TaskCriteria_CompareTheStatWithTheTarget_AndCompletionHoldsUntilReset()
 	{
-		using (GameHarness game = ReturningPlayer())
+		using (GameHarness game = GameHarness.ReturningPlayer())
 		{
 			// criteria, the stat's value, met
 			var cases = new (string criteria, float value, bool met)[]
@@ -357,7 +306,7 @@ public class StatsTests
 			first.Reset();
 			Assert.False(first.IsTaskComplete);
 
-			string log = CaptureLog(() => Assert.Null(GameManager.Instance.TaskManager.CreateTaskInstance("TASK_UNKNOWN", 0f, false)));
+			string log = GameHarness.CaptureLog(() => Assert.Null(GameManager.Instance.TaskManager.CreateTaskInstance("TASK_UNKNOWN", 0f, false)));
 			Assert.Contains("No task found for id=TASK_UNKNOWN", log);
 		}
 	}

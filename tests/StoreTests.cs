@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -10,17 +8,6 @@ using Xunit;
 public class StoreTests
 {
 	const string Box = "MessageBoxManager/Message Box (0)";
-
-	/// <summary>A player who has finished the tutorial, so the start screen (play, garage) shows.</summary>
-	static GameHarness ReturningPlayer()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "playerprefs.txt"), "TUTORIAL_COMPLETED\ti\t1\n");
-		var game = new GameHarness(folder);
-		game.Wait(1f);
-		return game;
-	}
 
 	static Player Player
 	{
@@ -46,26 +33,10 @@ public class StoreTests
 		game.Wait(0.3f);
 	}
 
-	static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
 	[Fact]
 	public void Store_ListsItemsWithPrices_AndAnUnpaidPurchaseChangesNothing()
 	{
-		using (var game = ReturningPlayer())
+		using (var game = GameHarness.ReturningPlayer())
 		{
 			game.Click("StoreButton");
 			game.Wait(0.3f);
@@ -77,7 +48,7 @@ public class StoreTests
 			Assert.Contains("PlayEndlessButton", game.ButtonNames());
 			Assert.Contains("RestoreButton", game.ButtonNames());
 
-			string log = CaptureLog(() => Buy(game, "IAP_RACE_TOKENS_INFINITE"));
+			string log = GameHarness.CaptureLog(() => Buy(game, "IAP_RACE_TOKENS_INFINITE"));
 			Assert.Contains("OnPurchaseFailed: FAIL. Product: 'com.game.tokens_infinite', PurchaseFailureReason: PaymentDeclined", log);
 			Assert.DoesNotContain("ProcessPurchase", log);
 			Assert.Equal(2000, Player.Cash);
@@ -85,7 +56,7 @@ public class StoreTests
 			Assert.False(InAppPurchaseManager.Instance.FindProduct("IAP_RACE_TOKENS_INFINITE").IsOwned);
 			Assert.Null(game.Label(Box + "/Title"));
 
-			log = CaptureLog(() => game.Click("RestoreButton"));
+			log = GameHarness.CaptureLog(() => game.Click("RestoreButton"));
 			Assert.Contains("RestorePurchases FAIL. Not supported on this platform.", log);
 
 			game.Click("BackButton");
@@ -113,7 +84,7 @@ public class StoreTests
 		UnityPurchasing.ApprovePurchasesForTests = true;
 		try
 		{
-			using (var game = ReturningPlayer())
+			using (var game = GameHarness.ReturningPlayer())
 			{
 				game.Click("StoreButton");
 				game.Wait(0.3f);
