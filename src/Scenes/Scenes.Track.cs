@@ -19,14 +19,14 @@ public static partial class Scenes
 			("fences", ListOf(fence)), ("minNPCs", minNPCs), ("maxNPCs", maxNPCs), ("raceTriggers", placements));
 	}
 
-	/// <summary>A unit box: the placeholder art of fence pieces.</summary>
-	static Mesh Box(string name)
+	/// <summary>A box, one wide, the placeholder art of fence pieces; length runs along the road.</summary>
+	static Mesh Box(string name, float height, float length)
 	{
 		var mesh = new Mesh { name = name };
 		var v = new List<Vector3>();
 		for (int i = 0; i < 8; i++)
 		{
-			v.Add(new Vector3((i & 1) - 0.5f, (i >> 1 & 1), (i >> 2 & 1) - 0.5f));
+			v.Add(new Vector3((i & 1) - 0.5f, (i >> 1 & 1) * height, ((i >> 2 & 1) - 0.5f) * length));
 		}
 		mesh.SetVertices(v);
 		mesh.SetTriangles(new List<int> { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 }, 0);
@@ -44,7 +44,7 @@ public static partial class Scenes
 
 	static void MakeWorlds()
 	{
-		var fencePiece = new FenceBlueprint.Section { meshLODGroup = So<MeshLODGroup>("Fence LOD", ("_meshes", ListOf(Box("Fence")))) };
+		var fencePiece = new FenceBlueprint.Section { meshLODGroup = So<MeshLODGroup>("Fence LOD", ("_meshes", ListOf(Box("Fence", 3f, 10f)))) };
 		FenceBlueprint fence = So<FenceBlueprint>("FENCE_BARRIER", ("sections", ListOf(fencePiece)), ("offset", 1f));
 
 		// The player is placed 50 m in and reaches the race intro (after the interstitial and a quip) at about 165 m.
