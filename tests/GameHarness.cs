@@ -26,6 +26,8 @@ public sealed class GameHarness : IDisposable
 		DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "racing-game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataFolder);
 		Engine.Reset();
+		// The same random world every run, as a test needs.
+		UnityEngine.Random.InitState(1);
 		ResetGameStatics();
 		Application.persistentDataPath = DataFolder;
 		Scenes.Register();
