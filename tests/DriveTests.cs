@@ -379,4 +379,26 @@ public class DriveTests
 			Assert.NotNull(game.Label("HUDScreen/MissilesBar/Missiles"));
 		}
 	}
+
+	[Fact]
+	public void SteeringIntoTheFence_RunsTheCarAlongIt_OnTheRoad()
+	{
+		using (GameHarness game = Racing())
+		{
+			int respawns = 0;
+			GameManager.Instance.sigPlayerRespawned += () => respawns++;
+			VehicleProxy proxy = GameManager.Instance.PlayerProxy;
+			float distance = proxy.Distance;
+
+			Input.SetKey(KeyCode.D, true);
+			game.Wait(2.5f);
+			Input.SetKey(KeyCode.D, false);
+
+			float halfWidth = Track.Instance.GetSectionInstanceForDistance(proxy.Distance).Section.paths.maxRoadWidth * 0.5f;
+			Assert.InRange(proxy.TrackPosition.offset, halfWidth - 3f, halfWidth);
+			Assert.True(PlayerCar.transform.position.y > -2f);
+			Assert.True(proxy.Distance > distance + 25f);
+			Assert.Equal(0, respawns);
+		}
+	}
 }

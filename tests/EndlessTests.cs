@@ -187,4 +187,28 @@ public class EndlessTests
 			Assert.Equal(1f, StatsManager.ValueForStat("LIFETIME.STAT_LB_CITY_ENDLESS_SCORE"));
 		}
 	}
+
+	[Fact]
+	public void StuckCar_IsPutBackOnTheRoad20mBehind_AtSpeed()
+	{
+		using (GameHarness game = GameHarness.ReturningPlayer())
+		{
+			game.Click("EndlessButton");
+			game.WaitForScreen(20f, "HUDScreen");
+			int respawns = 0;
+			GameManager.Instance.sigPlayerRespawned += () => respawns++;
+			VehiclePhysics car = GameManager.Instance.PlayerPhysics;
+			float distance = Player.Distance;
+
+			for (int i = 0; i < 90 && respawns == 0; i++)
+			{
+				car.Rigidbody.velocity = Vector3.zero;
+				game.Frames(1);
+			}
+
+			Assert.Equal(1, respawns);
+			Assert.InRange(Player.Distance, distance - 25f, distance - 15f);
+			Assert.True(car.Rigidbody.velocity.magnitude > 20f);
+		}
+	}
 }

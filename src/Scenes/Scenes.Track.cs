@@ -6,8 +6,9 @@ public static partial class Scenes
 	static SectionBlueprint Section(string name, float distance, float minTurn, float maxTurn, int minNPCs, int maxNPCs, FenceBlueprint fence,
 		params (RaceTriggerType type, float distance)[] triggers)
 	{
-		// Two oncoming lanes, the centre strip, and three forward lanes (racers start in lanes 1 to 3).
-		var lanes = ListOf(new LaneBlueprint { type = LaneBlueprint.Type.Oncoming }, new LaneBlueprint { type = LaneBlueprint.Type.Oncoming },
+		// Three oncoming lanes, the centre strip, and three forward lanes (racers start in lanes 1 to 3): the road is as
+		// wide on both sides of its centre, as OutOfBoundsMonitor's off-road check expects.
+		var lanes = ListOf(new LaneBlueprint { type = LaneBlueprint.Type.Oncoming }, new LaneBlueprint { type = LaneBlueprint.Type.Oncoming }, new LaneBlueprint { type = LaneBlueprint.Type.Oncoming },
 			new LaneBlueprint { type = LaneBlueprint.Type.Center, width = 1f }, new LaneBlueprint { type = LaneBlueprint.Type.Forward },
 			new LaneBlueprint { type = LaneBlueprint.Type.Forward }, new LaneBlueprint { type = LaneBlueprint.Type.Forward });
 		var placements = new List<SectionBlueprint.RaceTriggerPlacement>();

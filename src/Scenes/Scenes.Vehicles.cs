@@ -81,6 +81,7 @@ public static partial class Scenes
 		Add<BoostCollector>(go, ("AmbientBoost", 0.05f), ("OncomingBoost", 0.25f), ("DriftBoost", 0.5f), ("TakedownBoost", 1f));
 		Add<NearMissMonitor>(go);
 		Add<PlayerCombos>(go);
+		Add<OutOfBoundsMonitor>(go);
 
 		GameObject hud = Part("Vehicle HUD", go.transform);
 		Slider damage = Add<Slider>(Part("Damage", hud.transform));
