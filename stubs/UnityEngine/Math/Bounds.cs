@@ -63,16 +63,6 @@ namespace UnityEngine
 			Encapsulate(bounds.center + bounds.extents);
 		}
 
-		public void Expand(float amount)
-		{
-			_extents += new Vector3(amount, amount, amount) * 0.5f;
-		}
-
-		public void Expand(Vector3 amount)
-		{
-			_extents += amount * 0.5f;
-		}
-
 		public bool Contains(Vector3 point)
 		{
 			Vector3 lo = min;
@@ -97,45 +87,6 @@ namespace UnityEngine
 		public float SqrDistance(Vector3 point)
 		{
 			return (ClosestPoint(point) - point).sqrMagnitude;
-		}
-
-		// Slab test; distance is 0 when the ray starts inside.
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			distance = 0f;
-			float tMin = float.NegativeInfinity;
-			float tMax = float.PositiveInfinity;
-			Vector3 lo = min;
-			Vector3 hi = max;
-			for (int i = 0; i < 3; i++)
-			{
-				float o = ray.origin[i];
-				float d = ray.direction[i];
-				if (Math.Abs(d) < 1e-12f)
-				{
-					if (o < lo[i] || o > hi[i])
-					{
-						return false;
-					}
-					continue;
-				}
-				float t1 = (lo[i] - o) / d;
-				float t2 = (hi[i] - o) / d;
-				tMin = Math.Max(tMin, Math.Min(t1, t2));
-				tMax = Math.Min(tMax, Math.Max(t1, t2));
-			}
-			if (tMax < tMin || tMax < 0f)
-			{
-				return false;
-			}
-			distance = Math.Max(tMin, 0f);
-			return true;
-		}
-
-		public bool IntersectRay(Ray ray)
-		{
-			float distance;
-			return IntersectRay(ray, out distance);
 		}
 
 		public static bool operator ==(Bounds lhs, Bounds rhs)
