@@ -70,27 +70,12 @@ namespace UnityEngine
 			_mouseHeld[button] = down;
 		}
 
-		// The touches stay until the host changes them; after a frame Began becomes Stationary and Ended/Canceled ones go.
-		public static void SetTouches(params Touch[] touches) { _touches = touches ?? new Touch[0]; }
-
-		public static bool GetKey(KeyCode key) { return _held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
 
 		public static bool GetMouseButton(int button)
 		{
 			return _mouseHeld[button] || (button == 0 && SimulatedTouch() != null);
-		}
-
-		public static bool GetMouseButtonDown(int button)
-		{
-			Touch? t = button == 0 ? SimulatedTouch() : null;
-			return _mouseDown[button] || (t != null && t.Value.phase == TouchPhase.Began);
-		}
-
-		public static bool GetMouseButtonUp(int button)
-		{
-			return _mouseUp[button];
 		}
 
 		public static Vector3 mousePosition
@@ -104,7 +89,6 @@ namespace UnityEngine
 
 		public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
 		public static int touchCount { get { return _touches.Length; } }
-		public static Touch GetTouch(int index) { return _touches[index]; }
 
 		static Touch? SimulatedTouch()
 		{

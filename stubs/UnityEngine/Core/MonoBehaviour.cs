@@ -23,7 +23,5 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(routine); }
-
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 	}
 }

@@ -97,8 +97,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
 		public Transform parent
 		{
 			get { return _parent; }
@@ -198,8 +196,6 @@ namespace UnityEngine
 			Vector3 v = _localRotation * Vector3.Scale(_localScale, vector);
 			return _parent == null ? v : _parent.TransformVector(v);
 		}
-
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{

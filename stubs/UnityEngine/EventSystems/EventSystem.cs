@@ -17,8 +17,6 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public Vector2 position;
-		public Vector2 pressPosition;
-		public int pointerId;
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 	}

@@ -13,8 +13,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction> _listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { _listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
-		public void RemoveAllListeners() { _listeners.Clear(); }
 
 		public void Invoke()
 		{
@@ -29,8 +27,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
-		public void RemoveAllListeners() { _listeners.Clear(); }
 
 		public void Invoke(T0 arg0)
 		{

@@ -84,11 +84,6 @@ namespace UnityEngine
 			return Vector3.Max(min, Vector3.Min(max, point));
 		}
 
-		public float SqrDistance(Vector3 point)
-		{
-			return (ClosestPoint(point) - point).sqrMagnitude;
-		}
-
 		public static bool operator ==(Bounds lhs, Bounds rhs)
 		{
 			return lhs.center == rhs.center && lhs.extents == rhs.extents;

@@ -40,12 +40,6 @@ namespace UnityEngine
 			set { _colors = value != null ? (Color[])value.Clone() : new Color[0]; }
 		}
 
-		public Color32[] colors32
-		{
-			get { return Array.ConvertAll(_colors, c => (Color32)c); }
-			set { _colors = value != null ? Array.ConvertAll(value, c => (Color)c) : new Color[0]; }
-		}
-
 		public Vector2[] uv
 		{
 			get { return (Vector2[])_uvs[0].Clone(); }
@@ -210,10 +204,6 @@ namespace UnityEngine
 		}
 
 		public void Optimize()
-		{
-		}
-
-		public void UploadMeshData(bool markNoLongerReadable)
 		{
 		}
 	}

@@ -12,7 +12,6 @@ namespace UnityEngine
 
 		// Filled by the physics step for the colliders it simulates.
 		internal Rigidbody _stepBody;
-		internal bool _stepHasShape;
 		internal PhysicsShape _stepShape;
 		internal Vector3 _stepMin, _stepMax;
 

@@ -20,7 +20,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 Point(Vector3 v) { return o + x * v.x + y * v.y + z * v.z; }
-		public Vector3 Vector(Vector3 v) { return x * v.x + y * v.y + z * v.z; }
 
 		public Vector3 InversePoint(Vector3 p) { return InverseVector(p - o); }
 

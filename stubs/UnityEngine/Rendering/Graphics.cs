@@ -41,7 +41,6 @@ namespace UnityEngine
 
 		public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_level = index; }
-		public static int GetQualityLevel() { return s_level; }
 
 		internal static void ResetStatics()
 		{

@@ -37,12 +37,6 @@ namespace UnityEngine
 			set { SetColor("_Color", value); }
 		}
 
-		public Texture mainTexture
-		{
-			get { return GetTexture("_MainTex"); }
-			set { SetTexture("_MainTex", value); }
-		}
-
 		public void SetFloat(string name, float value) { _properties[name] = value; }
 		public void SetColor(string name, Color value) { _properties[name] = (Vector4)value; }
 		public void SetVector(string name, Vector4 value) { _properties[name] = value; }
@@ -52,8 +46,6 @@ namespace UnityEngine
 		public float GetFloat(string name) { return _properties.TryGetValue(name, out var v) && v is float f ? f : 0f; }
 		public Color GetColor(string name) { return GetVector(name); }
 		public Vector4 GetVector(string name) { return _properties.TryGetValue(name, out var v) && v is Vector4 f ? f : Vector4.zero; }
-		public Texture GetTexture(string name) { return _properties.TryGetValue(name, out var v) ? v as Texture : null; }
-		public Matrix4x4 GetMatrix(string name) { return _properties.TryGetValue(name, out var v) && v is Matrix4x4 f ? f : Matrix4x4.identity; }
 	}
 
 	public sealed class MaterialPropertyBlock
@@ -77,7 +69,5 @@ namespace UnityEngine
 		public float GetFloat(string name) { return _properties.TryGetValue(name, out var v) && v is float f ? f : 0f; }
 		public Color GetColor(string name) { return GetVector(name); }
 		public Vector4 GetVector(string name) { return _properties.TryGetValue(name, out var v) && v is Vector4 f ? f : Vector4.zero; }
-		public Texture GetTexture(string name) { return _properties.TryGetValue(name, out var v) ? v as Texture : null; }
-		public Matrix4x4 GetMatrix(string name) { return _properties.TryGetValue(name, out var v) && v is Matrix4x4 f ? f : Matrix4x4.identity; }
 	}
 }

@@ -6,6 +6,5 @@ namespace UnityEngine
 		[System.NonSerialized] Mesh _mesh;
 
 		public void SetMesh(Mesh mesh) { _mesh = mesh; }
-		public Mesh GetMesh() { return _mesh; }
 	}
 }

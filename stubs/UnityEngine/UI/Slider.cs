@@ -16,18 +16,6 @@ namespace UnityEngine.UI
 			set { _fillRect = value; UpdateVisuals(); }
 		}
 
-		public float minValue
-		{
-			get { return _minValue; }
-			set { _minValue = value; this.value = _value; }
-		}
-
-		public float maxValue
-		{
-			get { return _maxValue; }
-			set { _maxValue = value; this.value = _value; }
-		}
-
 		public float value
 		{
 			get { return _value; }

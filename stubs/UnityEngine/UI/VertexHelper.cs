@@ -11,9 +11,6 @@ namespace UnityEngine.UI
 		readonly List<Vector2> _uv0s = new List<Vector2>();
 		readonly List<int> _indices = new List<int>();
 
-		public int currentVertCount => _positions.Count;
-		public int currentIndexCount => _indices.Count;
-
 		public void Clear()
 		{
 			_positions.Clear();
@@ -34,13 +31,6 @@ namespace UnityEngine.UI
 			_normals.Add(v.normal);
 			_colors.Add(v.color);
 			_uv0s.Add(v.uv0);
-		}
-
-		public void AddTriangle(int idx0, int idx1, int idx2)
-		{
-			_indices.Add(idx0);
-			_indices.Add(idx1);
-			_indices.Add(idx2);
 		}
 
 		// Indices are taken as given (relative to the helper's first vertex), as Unity does.
