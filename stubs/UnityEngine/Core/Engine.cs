@@ -130,7 +130,6 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			PlayerPrefs.Reset();
-			Resources.Reset();
 			Application.Reset();
 			ResetPhysics();
 			ResetUI();

@@ -9,18 +9,6 @@ namespace UnityEngine
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 
-		// pivot is given 0..1 across the rect and kept in pixels, as Unity does.
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-		{
-			return new Sprite
-			{
-				texture = texture,
-				rect = rect,
-				pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-				pixelsPerUnit = pixelsPerUnit,
-			};
-		}
-
 		public Bounds bounds
 		{
 			get
