@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -64,7 +65,12 @@ public static class Program
 				RunFrames(Mathf.Max(1, Mathf.RoundToInt(float.Parse(words[1]) / FrameTime)));
 				break;
 			case "click":
-				Click(string.Join(" ", words.Skip(1)));
+				string target = string.Join(" ", words.Skip(1));
+				int inAt = target.IndexOf(" in ");
+				Click(inAt < 0 ? target : target.Substring(0, inAt), inAt < 0 ? null : target.Substring(inAt + 4));
+				break;
+			case "drag":
+				Drag(string.Join(" ", words[1 .. ^2]), float.Parse(words[^2]), float.Parse(words[^1]));
 				break;
 			case "key":
 				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2] == "down");
@@ -87,7 +93,7 @@ public static class Program
 				RunFrames(1);
 				break;
 			default:
-				Console.WriteLine("Unknown command: " + words[0] + " (wait S, click NAME, key KEY down|up, pointer X Y down|up, screen, buttons, system pause|resume)");
+				Console.WriteLine("Unknown command: " + words[0] + " (wait S, click NAME [in TEXT], drag NAME DX DY, key KEY down|up, pointer X Y down|up, screen, buttons, system pause|resume)");
 				break;
 		}
 	}
@@ -110,15 +116,67 @@ public static class Program
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	static void Click(string name)
+	/// <summary>
+	/// The active objects that take a tap (a button, a list row, a list) named NAME, its path ending, or,
+	/// for a pooled or instantiated copy, its prefab's name ("Race Row" for "Race Row (2)").
+	/// </summary>
+	static List<GameObject> Tappable(string name)
 	{
-		UIButton button = ActiveButtons().FirstOrDefault(b => b.name == name || PathOf(b.transform).EndsWith("/" + name));
-		if (button == null)
+		return Object.FindObjectsOfType<MonoBehaviour>()
+			.Where(c => c.isActiveAndEnabled && (c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler))
+			.Select(c => c.gameObject).Distinct()
+			.Where(go => go.name == name || PathOf(go.transform).EndsWith("/" + name) || Regex.Replace(go.name, @" ?\((Clone|\d+)\)$", "") == name)
+			.ToList();
+	}
+
+	/// <summary>Whether the row the object sits in (or, outside a list, its parent) shows an active label with this text.</summary>
+	static bool ShowsLabel(GameObject go, string text)
+	{
+		ScrollListItem row = go.GetComponentInParent<ScrollListItem>();
+		Transform scope = row != null ? row.transform : go.transform.parent ?? go.transform;
+		return Labels().Any(l => l.Value == text && (l.Key == scope || l.Key.IsChildOf(scope)));
+	}
+
+	/// <summary>A finger's tap: pointer down, then up and click.</summary>
+	static void Click(string name, string inLabel)
+	{
+		GameObject target = Tappable(name).FirstOrDefault(go => inLabel == null || ShowsLabel(go, inLabel));
+		if (target == null)
 		{
-			Console.WriteLine("No active button named " + name);
+			Console.WriteLine("No active button or row named " + name + (inLabel == null ? "" : " in " + inLabel));
 			return;
 		}
-		ExecuteEvents.Execute(button.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+		var pointer = new PointerEventData(null);
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
+		RunFrames(1);
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
+		RunFrames(1);
+	}
+
+	/// <summary>A finger pressed on the named list, moved by DX, DY pixels over a few frames and lifted.</summary>
+	static void Drag(string name, float dx, float dy)
+	{
+		GameObject target = Tappable(name).FirstOrDefault();
+		if (target == null)
+		{
+			Console.WriteLine("No active list named " + name);
+			return;
+		}
+		const int Steps = 10;
+		Vector3 start = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0f);
+		var pointer = new PointerEventData(null) { position = start };
+		Input.SetMouse(start, true);
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
+		for (int i = 1; i <= Steps; i++)
+		{
+			RunFrames(1);
+			pointer.position = start + new Vector3(dx, dy, 0f) * i / Steps;
+			Input.SetMouse(pointer.position, true);
+		}
+		RunFrames(1);
+		Input.SetMouse(pointer.position, false);
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
 		RunFrames(1);
 	}
 
@@ -132,12 +190,20 @@ public static class Program
 	{
 		UIScreen screen = UIScreenManager.Instance != null ? UIScreenManager.Instance.Screen : null;
 		Console.WriteLine("Screen: " + (screen != null ? screen.name : "(none)"));
-		foreach (TypogenicText label in Object.FindObjectsOfType<TypogenicText>())
+		foreach (var label in Labels())
 		{
-			if (label.isActiveAndEnabled && !string.IsNullOrEmpty(label.Text))
+			if (!string.IsNullOrEmpty(label.Value))
 			{
-				Console.WriteLine("  " + PathOf(label.transform) + ": " + label.Text);
+				Console.WriteLine("  " + PathOf(label.Key) + ": " + label.Value);
 			}
 		}
+	}
+
+	/// <summary>The active labels, Typogenic and UI text, with what they show.</summary>
+	static List<KeyValuePair<Transform, string>> Labels()
+	{
+		return Object.FindObjectsOfType<TypogenicText>().Where(l => l.isActiveAndEnabled).Select(l => new KeyValuePair<Transform, string>(l.transform, l.Text))
+			.Concat(Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(l => l.isActiveAndEnabled).Select(l => new KeyValuePair<Transform, string>(l.transform, l.text)))
+			.ToList();
 	}
 }
