@@ -165,6 +165,12 @@ public class GarageTests
 			Assert.DoesNotContain("BuyIAPButton", game.ButtonNames());
 			game.Click("UnlockedFilterButton");
 			Assert.Equal(new[] { "CAR_RACER", "CAR_BEAST" }, Listed(game));
+			Assert.Contains("BuyButton", game.ButtonNames());
+
+			// An empty filter selects no car, so there is nothing to buy.
+			game.Click("LockedFilterButton");
+			Assert.Empty(Listed(game));
+			Assert.DoesNotContain("BuyButton", game.ButtonNames());
 		}
 	}
 }

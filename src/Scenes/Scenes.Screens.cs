@@ -304,8 +304,11 @@ public static partial class Scenes
 		Set(list, "itemPrefab", item);
 
 		Set(garage, "vehicleList", list);
-		// GarageScreen never toggles the buy button: it shows through the value the screen writes for it.
-		UIButton buy = Button("BuyButton", t, () => garage.BuySelected());
+		// GarageScreen never toggles the buy button: it shows through the value the screen writes for
+		// it, and only while the filter lists a car (the screen keeps that value with no selection).
+		GameObject buyValid = Part("Buy", t);
+		Add<TransientBoolVisibility>(buyValid, ("id", "VEHICLE_VALID"), ("showWhenValueIs", true));
+		UIButton buy = Button("BuyButton", buyValid.transform, () => garage.BuySelected());
 		Add<TransientBoolVisibility>(buy.gameObject, ("id", "GARAGE_VEHICLE_IS_NOT_LOCKED_AND_NOT_PURCHASED"), ("showWhenValueIs", true));
 		Value("Cost", buy.transform, "GARAGE_VEHICLE_COST", TransientType.Int, "UNIT_CASH");
 		Set(garage, "buyButton", buy.gameObject);
