@@ -5,7 +5,7 @@ using UnityEngine;
 /// Builds the road ahead of the player and removes it behind. Section blueprints come from the
 /// queue (a race's list) or, when it runs dry, from blueprintSupplier (endless, tutorial). Each
 /// goes through the generators in turn, each on its own worker thread:
-/// blueprint -> nodes (Track.AddSection) -> paths -> ground mesh -> fences -> traffic
+/// blueprint -> nodes -> paths (Track.AddSection) -> ground mesh -> fences -> traffic
 /// (Track.DisplaySection, then the NPCs are spawned).
 /// </summary>
 public class TrackGenerator : SingletonBehaviour<TrackGenerator>
@@ -269,13 +269,14 @@ public class TrackGenerator : SingletonBehaviour<TrackGenerator>
 
 	private void OnNodesComplete(SectionBlueprintInstance blueprintInstance, Section section)
 	{
-		_pendingSections--;
-		Track.Instance.AddSection(section);
 		_pathsGenerator.AddInputThing(section, section.PathsBuffer);
 	}
 
+	// The track hands its sections out by distance (even past its end), so one joins only with its paths.
 	private void OnPathsComplete(Section section, SectionPaths paths)
 	{
+		_pendingSections--;
+		Track.Instance.AddSection(section);
 		_groundGenerator.AddInputThing(section, section.MeshBuffer);
 	}
 

@@ -116,6 +116,22 @@ public class EndlessTests
 	}
 
 	[Fact]
+	public void Start_FromTheStartScreen_EverySectionOnTheTrackHasItsPaths()
+	{
+		using (GameHarness game = GameHarness.ReturningPlayer())
+		{
+			// The out-of-bounds check reads the paths of whichever section a car is in, from its first frame.
+			Track track = Track.Instance;
+			int withoutPaths = 0;
+			track.sigTrackPathChanged += () => withoutPaths += track.SectionInstances.Count(s => s.Section.paths == null);
+			game.Click("EndlessButton");
+			game.Wait(1f);
+			Assert.True(track.SectionInstances.Count > 0, "a road");
+			Assert.Equal(0, withoutPaths);
+		}
+	}
+
+	[Fact]
 	public void Revive_IsRefusedOnceItsCountdownHasRunOut_WhichFinishesTheRun()
 	{
 		using (GameHarness game = GameHarness.ReturningPlayer())
