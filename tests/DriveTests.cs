@@ -185,7 +185,7 @@ public class DriveTests
 	/// The nearest bot drops back to the player's car, and the player's car, boosting, rams it from
 	/// behind (again when it gets away) until it is wrecked.
 	/// </summary>
-	static VehiclePhysics RamABot(GameHarness game, out string log)
+	internal static VehiclePhysics RamABot(GameHarness game, out string log)
 	{
 		game.Click("UpgradeBoostButton");
 		PressKey(game, KeyCode.W);

@@ -64,9 +64,11 @@ public class StatsTests
 			Assert.Equal("Upgrade your boost", game.Label("HUDScreen/Task"));
 			Assert.Null(game.Label("HUDScreen/TaskCompleted"));
 
-			game.Click("UpgradeBoostButton");
+			// Upgrades the boost, then wrecks a bot racer with it.
+			DriveTests.RamABot(game, out _);
 
 			Assert.Equal("Mission complete!", game.Label("HUDScreen/TaskCompleted"));
+			Assert.Equal(1f, StatsManager.ValueForStat("SESSION.STAT_TAKEDOWNS_TOTAL"));
 
 			string log = GameHarness.CaptureLog(() => game.Click("UpgradeMissilesButton"));
 			Assert.Contains("Achievement unlocked! ACH_UPGRADE_BOOST", log);
@@ -78,15 +80,19 @@ public class StatsTests
 			Assert.True(time > 1f);
 			Assert.Equal(time, race.BestTime);
 			Assert.Equal((int)(time * 100), SocialManager.Instance.GetLeaderboard("LB_RACE_CITY_2").Value);
+			Assert.Equal(1f, StatsManager.ValueForStat("LIFETIME.STAT_RACE_TAKEDOWNS_MIN"));
 
 			game.WaitForRaceFinishedScreen();
 			game.Click("ContinueButton");
 			game.Wait(1f);
+			Assert.Equal("Mission complete!", game.Label("Race Row (1)/MissionYes"));
+			Assert.Null(game.Label("Race Row (1)/MissionNo"));
 			game.Click("BackButton");
 			game.Wait(1f);
 			Dictionary<string, string> rows = StatRows(game);
 			Assert.Equal("1", rows["Boost Upgrades"]);
 			Assert.Equal("1", rows["Missile Upgrades"]);
+			Assert.Equal("1 takedown", rows["Takedowns Total"]);
 		}
 	}
 

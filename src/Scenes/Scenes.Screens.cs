@@ -263,10 +263,12 @@ public static partial class Scenes
 		Add<MeshRenderer>(medal);
 		var medals = ListOf(new Mesh { name = "Gold" }, new Mesh { name = "Silver" }, new Mesh { name = "Bronze" });
 		foreach (var (field, name) in new[] { ("_name", "Name"), ("_raceNumber", "Number"), ("_bestTime", "BestTime"), ("_friendUserName", "FriendName"), ("_friendTime", "FriendTime"),
-			("_notPlaced", "NotPlaced"), ("_bestPosition", "BestPosition"), ("_missionCompleteYes", "MissionYes"), ("_missionCompleteNo", "MissionNo") })
+			("_notPlaced", "NotPlaced"), ("_bestPosition", "BestPosition") })
 		{
 			Set(item, field, Label(name, r, ""));
 		}
+		Set(item, "_missionCompleteYes", Label("MissionYes", r, "MISSION_COMPLETE_LABEL"));
+		Set(item, "_missionCompleteNo", Label("MissionNo", r, "MISSION_NOT_COMPLETE_LABEL"));
 		Set(item, "_bestPositionMeshFilter", Add<MeshFilter>(medal));
 		Set(item, "_bestPositionMeshes", medals);
 		Set(item, "_maximumRaceMesh", new Mesh { name = "Maximum" });
