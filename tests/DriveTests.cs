@@ -166,16 +166,16 @@ public class DriveTests
 			Assert.Equal("1.0", game.Label("HUDScreen/MissilesBar/Missiles"));
 			Assert.Equal(5, Player.VehicleInfo.MissileLevel);
 			Assert.Equal(6, Player.GetComponent<MissileLauncher>().missileCount);
+			// At the maximum level the upgrade is gone: no second tap can charge for it.
+			Assert.DoesNotContain("UpgradeMissilesButton", game.ButtonNames());
+			Assert.Null(game.Label("HUDScreen/UpgradeMissilesCost"));
 
+			// Too dear: the player sees the cost, with no button to tap.
 			Assert.True(Player.SpendCash(1850));
-			Assert.True(Transient.GetBool("UPGRADE_BOOST_UNAFFORDABLE"));
-			string boost = game.Label("HUDScreen/BoostBar/Boost");
-
-			game.Click("UpgradeBoostButton");
-
+			game.Frames(1);
+			Assert.DoesNotContain("UpgradeBoostButton", game.ButtonNames());
+			Assert.Equal("$100", game.Label("HUDScreen/UpgradeBoostCost"));
 			Assert.Equal(50, Player.Cash);
-			Assert.Equal(0, Player.VehicleInfo.BoostLevel);
-			Assert.Equal(boost, game.Label("HUDScreen/BoostBar/Boost"));
 			Assert.Equal(1f, StatsManager.ValueForStat("SESSION.STAT_MISSILE_UPGRADES"));
 			Assert.Equal(0f, StatsManager.ValueForStat("SESSION.STAT_BOOST_UPGRADES"));
 		}

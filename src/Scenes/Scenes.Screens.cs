@@ -110,10 +110,8 @@ public static partial class Scenes
 		Add<TransientBoolVisibility>(Label("TaskCompleted", hud.transform, "MISSION_COMPLETE_LABEL").gameObject, ("id", "RACE_TASK_COMPLETED"), ("showWhenValueIs", true));
 		Wallet(hud.transform);
 		Button("PauseButton", hud.transform, () => PauseManager.Instance.PauseGame());
-		UIButton upgradeBoost = Button("UpgradeBoostButton", hud.transform, () => _playerRef().UpgradeBoost());
-		Value("Cost", upgradeBoost.transform, "UPGRADE_BOOST_COST", TransientType.Int, "UNIT_CASH");
-		UIButton upgradeMissiles = Button("UpgradeMissilesButton", hud.transform, () => _playerRef().UpgradeMissiles());
-		Value("Cost", upgradeMissiles.transform, "UPGRADE_MISSILE_COST", TransientType.Int, "UNIT_CASH");
+		UpgradeButton(hud.transform, "UpgradeBoost", "BOOST", () => _playerRef().UpgradeBoost());
+		UpgradeButton(hud.transform, "UpgradeMissiles", "MISSILE", () => _playerRef().UpgradeMissiles());
 		Button("QuitButton", hud.transform, () => game().OnQuitSession());
 		BoostAndMissileBars(hud.transform, "UNIT_FILL");
 
@@ -158,7 +156,7 @@ public static partial class Scenes
 		Button("GiveUpButton", revive.transform, () => { game().timeScale = 1; game().OnFinshEndless(); });
 
 		Button("PauseButton", tutorial.transform, () => PauseManager.Instance.PauseGame());
-		Button("UpgradeBoostButton", tutorial.transform, () => _playerRef().UpgradeBoost());
+		UpgradeButton(tutorial.transform, "UpgradeBoost", "BOOST", () => _playerRef().UpgradeBoost());
 		BoostAndMissileBars(tutorial.transform, "UNIT_NULL");
 		Value("Takedowns", takedown.transform, "TAKEDOWN_COUNT_LABEL", TransientType.String);
 		Value("Unlock", takedown.transform, "TAKEDOWN_UNLOCK_COUNT_LABEL", TransientType.String);
@@ -194,6 +192,19 @@ public static partial class Scenes
 			Value(bar, barGo.transform, amountId, TransientType.Float, unitId);
 			Add<TransientBoolVisibility>(barGo, ("id", visibleId), ("showWhenValueIs", true));
 		}
+	}
+
+	/// <summary>
+	/// An upgrade's button with its cost, while the player can buy it (Player publishes the item's
+	/// values); while it is too dear, the cost alone; at the maximum level, neither.
+	/// </summary>
+	static void UpgradeButton(Transform screen, string name, string item, Action onClick)
+	{
+		UIButton button = Button(name + "Button", screen, onClick);
+		Value("Cost", button.transform, "UPGRADE_" + item + "_COST", TransientType.Int, "UNIT_CASH");
+		Add<TransientBoolVisibility>(button.gameObject, ("id", "UPGRADE_" + item + "_AVAILABLE"), ("showWhenValueIs", true));
+		TransientLabel cost = Value(name + "Cost", screen, "UPGRADE_" + item + "_COST", TransientType.Int, "UNIT_CASH");
+		Add<TransientBoolVisibility>(cost.gameObject, ("id", "UPGRADE_" + item + "_UNAFFORDABLE"), ("showWhenValueIs", true));
 	}
 
 	/// <summary>The player's cash and race tokens.</summary>
