@@ -275,4 +275,29 @@ public class MessageTests
 			ScreenshotHelper.sigScreenshotTaken = null;
 		}
 	}
+
+	[Fact]
+	public void Screenshot_WithoutACamera_CapturesTheScreen_AndWithASizeResizesItAndSignals()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			string taken = null;
+			ScreenshotHelper.sigScreenshotTaken = file => taken = file;
+			string screen = Path.Combine(game.DataFolder, "screen.png");
+			string small = Path.Combine(game.DataFolder, "small.png");
+
+			ScreenshotHelper.TakeScreenShot(screen, null);
+			ScreenshotHelper.TakeScreenShot(small, null, 64, 32);
+			game.Frames(3);
+
+			var image = new Texture2D(2, 2);
+			Assert.True(image.LoadImage(File.ReadAllBytes(screen)));
+			Assert.Equal(new Vector2(Screen.width, Screen.height), new Vector2(image.width, image.height));
+			Assert.True(image.LoadImage(File.ReadAllBytes(small)));
+			Assert.Equal(new Vector2(64f, 32f), new Vector2(image.width, image.height));
+			Assert.Equal(small, taken);
+			ScreenshotHelper.sigScreenshotTaken = null;
+		}
+	}
 }

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Application: an Android player (not the editor); the host sets persistentDataPath.
+// Stand-in for UnityEngine.Application: an Android player (not the editor); the host sets persistentDataPath; screen captures are written after a later frame renders.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -52,12 +53,25 @@ namespace UnityEngine
 		{
 			systemLanguage = SystemLanguage.English;
 			targetFrameRate = -1;
+			_captures.Clear();
 		}
 
-		// No screen to capture: the request is logged.
+		static readonly List<(string file, int frame)> _captures = new List<(string, int)>();
+
+		// The screen is written once a later frame has rendered, as on a phone: a PNG of the screen's
+		// size, blank as the stand-in renderer draws nothing.
 		public static void CaptureScreenshot(string filename)
 		{
-			Debug.Log("CaptureScreenshot: " + filename);
+			_captures.Add((filename, Time.frameCount));
+		}
+
+		internal static void WriteCaptures()
+		{
+			foreach (var capture in _captures.FindAll(c => c.frame < Time.frameCount))
+			{
+				File.WriteAllBytes(capture.file, new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false).EncodeToPNG());
+				_captures.Remove(capture);
+			}
 		}
 	}
 }

@@ -81,6 +81,7 @@ namespace UnityEngine
 				if (camera.enabled)
 					camera.Render();
 			}
+			Application.WriteCaptures();
 		}
 	}
 }
