@@ -364,6 +364,26 @@ public class DriveTests
 	}
 
 	[Fact]
+	public void DoubleTap_AlongTheKerb_DriftsUntilTheCarLinesUp_AndTheRaceFinishes()
+	{
+		using (GameHarness game = Racing())
+		{
+			// Left alone the car drifts over to the left kerb; the double tap comes along it.
+			game.WaitFor(() => Across < -11.5f, 10f, "the car at the kerb");
+			PressKey(game, KeyCode.A);
+			game.Frames(1);
+			Input.SetKey(KeyCode.A, true);
+			game.Frames(1);
+			Assert.True(PlayerCar.IsDrifting);
+			game.Wait(0.3f);
+			Input.SetKey(KeyCode.A, false);
+
+			game.WaitFor(() => !PlayerCar.IsDrifting, 5f, "the drift to end");
+			game.WaitFor(() => GameManager.Instance.Session == SessionType.None, 20f, "the finish");
+		}
+	}
+
+	[Fact]
 	public void Respawn_AfterTheWreckIsDestroyed_BringsBackTheBoostAndMissileBars()
 	{
 		using (GameHarness game = Racing())

@@ -367,8 +367,9 @@ namespace UnityEngine
 			return true;
 		}
 
-		// Box against one triangle: SAT for the overlap, then the triangle's face normal for the push,
-		// so a box sliding over a mesh does not catch on the edges between triangles.
+		// Box against one triangle, from its front only (faces in Unity's collision meshes are one-sided):
+		// SAT for the overlap, then the triangle's face normal for the push, so a box sliding over a mesh
+		// does not catch on the edges between triangles.
 		public static bool BoxTriangle(in Obb A, Vector3 a, Vector3 b, Vector3 c, float margin, List<PhysicsContact> outContacts)
 		{
 			Vector3 e0 = b - a, e1 = c - b, e2 = a - c;
@@ -389,7 +390,7 @@ namespace UnityEngine
 					if (SeparatedOnAxis(A, a, b, c, cr / m, margin)) return false;
 				}
 			}
-			if (Vector3.Dot(A.c - a, n) < 0f) n = -n;
+			if (Vector3.Dot(A.c - a, n) < 0f) return false;
 			float planeD = Vector3.Dot(a, n);
 			float depth = planeD - (Vector3.Dot(A.c, n) - A.Radius(n));
 			int before = outContacts.Count;
