@@ -384,6 +384,42 @@ public class DriveTests
 	}
 
 	[Fact]
+	public void Stuck_OnItsRoof_TheCarComesToRest_AndIsPutBackOnTheRoad()
+	{
+		using (GameHarness game = Racing())
+		{
+			int respawns = 0;
+			GameManager.Instance.sigPlayerRespawned += () => respawns++;
+			PlayerCar.transform.rotation = Quaternion.AngleAxis(180f, PlayerCar.transform.forward) * PlayerCar.transform.rotation;
+			// Invincible, as after a revive or a takedown, so landing on its roof does not wreck it; just
+			// above the road, still rolling a little.
+			Player.SetIsInvincible(true);
+			PlayerCar.SetPosition(PlayerCar.transform.position + Vector3.up * 1.25f);
+			PlayerCar.Rigidbody.velocity = Vector3.zero;
+			PlayerCar.Rigidbody.angularVelocity = PlayerCar.transform.forward * 0.5f;
+
+			game.WaitFor(() => respawns > 0, 5f, "the stuck check");
+			Assert.True(PlayerCar.transform.up.y > 0.9f);
+		}
+	}
+
+	[Fact]
+	public void Wreck_ThrownAtTheBarrier_LandsBackOnTheRoad()
+	{
+		using (GameHarness game = Racing())
+		{
+			VehicleProxy proxy = GameManager.Instance.PlayerProxy;
+			PlayerCar.VehicleDamage.TakeDamage(1000f);
+			// The explosion's strongest throw, at top speed almost straight at the (left, mirrored) barrier.
+			PlayerCar.Rigidbody.velocity = PlayerCar.transform.forward * 20f - PlayerCar.transform.right * 35f + Vector3.up * 14f;
+
+			game.WaitFor(() => !PlayerCar.IsDamaged, 6f, "the respawn");
+			float halfWidth = Track.Instance.GetSectionInstanceForDistance(proxy.Distance).Section.paths.maxRoadWidth * 0.5f;
+			Assert.InRange(proxy.TrackPosition.offset, -halfWidth, halfWidth);
+		}
+	}
+
+	[Fact]
 	public void Respawn_AfterTheWreckIsDestroyed_BringsBackTheBoostAndMissileBars()
 	{
 		using (GameHarness game = Racing())

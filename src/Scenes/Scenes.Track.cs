@@ -45,7 +45,10 @@ public static partial class Scenes
 
 	static void MakeWorlds()
 	{
-		var fencePiece = new FenceBlueprint.Section { meshLODGroup = So<MeshLODGroup>("Fence LOD", ("_meshes", ListOf(Box("Fence", 3f, 10f)))) };
+		// Barriers higher than a wreck's explosion throws it (8 to 14 m/s up, VehiclePhysics), so no car
+		// lands off the road, where a respawn would keep its offset. They collide through their mesh,
+		// whose mirrored copies on the left still face the road (quads from the bounds would face away).
+		var fencePiece = new FenceBlueprint.Section { meshLODGroup = So<MeshLODGroup>("Fence LOD", ("_meshes", ListOf(Box("Fence", 12f, 10f)))), collision = FenceBlueprint.Section.CollisionType.Mesh };
 		FenceBlueprint fence = So<FenceBlueprint>("FENCE_BARRIER", ("sections", ListOf(fencePiece)), ("offset", 1f));
 
 		// The player is placed 50 m in and reaches the race intro (after the interstitial and a quip) at about 165 m.

@@ -211,6 +211,15 @@ namespace UnityEngine
 				_groups[g] = group;
 			}
 			_groupCounts.Clear();
+			// Against the ground and walls, then each contact on its own: the centre of a group can't
+			// stop a spin, so a box rocking on its corners would never come to rest.
+			foreach (PhysicsContact c in _contacts)
+			{
+				if (c.depth > 0f && (b1 == null || b2 == null))
+				{
+					_groups.Add(c);
+				}
+			}
 
 			Vector3 total = Vector3.zero;
 			for (int it = 0; it < VelocityIterations; it++)
