@@ -67,10 +67,13 @@ namespace UnityEngine
 
 		internal static void WriteCaptures()
 		{
-			foreach (var capture in _captures.FindAll(c => c.frame < Time.frameCount))
+			for (int i = _captures.Count - 1; i >= 0; i--)
 			{
-				File.WriteAllBytes(capture.file, new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false).EncodeToPNG());
-				_captures.Remove(capture);
+				if (_captures[i].frame < Time.frameCount)
+				{
+					File.WriteAllBytes(_captures[i].file, new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false).EncodeToPNG());
+					_captures.RemoveAt(i);
+				}
 			}
 		}
 	}
