@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.GameCenter;
 
@@ -122,8 +123,8 @@ public class AchievementProxy {
 			if (statInstance == null) {
 				// error, we cant locate the required statistic
 				Debug.LogError("Achievement '" + this.id + "' unable to find required statistic '" + statId + "'");
-				// Stops at the first stat it cannot find, so any later stats are not watched and
-				// the count check below reports the mismatch.
+				// Stops at the first stat it cannot find, so any later stats are not watched; the
+				// count check below reports the mismatch and Check never awards it.
 				break;
 			} else {
 				// Subscribes to the stat for the lifetime of the stat instance; nothing here
@@ -142,7 +143,7 @@ public class AchievementProxy {
 				continue;
 			}
 			
-			this.targetValues.Add(float.Parse(val));
+			this.targetValues.Add(float.Parse(val, CultureInfo.InvariantCulture));
 		}
 		
 		// some sanity checks
@@ -201,9 +202,13 @@ public class AchievementProxy {
 			return true;
 		}
 
+		// a stat that could not be found can never be met
+		if (this.stats.Count != this.targetValues.Count) {
+			return false;
+		}
+
 		for (int i = 0; i < this.stats.Count; i++) {
 			StatInstance statInstance = this.stats[i];
-			// Relies on targetValues being at least as long as stats; a shorter list throws here.
 			float value = this.targetValues[i];
 
 			// Every listed stat must be met, so one unset stat blocks the achievement. Stat types

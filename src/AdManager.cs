@@ -26,6 +26,8 @@ public class AdManager : SingletonBehaviour<AdManager> {
 		SupersonicEvents.onRewardedVideoInitSuccessEvent += OnRewardedVideoInitSuccess;
 		SupersonicEvents.onRewardedVideoInitFailEvent += OnRewardedVideoInitFail;
 		SupersonicEvents.onRewardedVideoAdRewardedEvent += OnSupersonicRewardedAdCompleted;
+		SupersonicEvents.onRewardedVideoAdClosedEvent += OnRewardedVideoAdClosed;
+		SupersonicEvents.onRewardedVideoShowFailEvent += OnRewardedVideoShowFail;
         SupersonicEvents.onVideoAvailabilityChangedEvent += OnVideoAvailabilityChangedEvent;
 	}
 
@@ -117,6 +119,18 @@ public class AdManager : SingletonBehaviour<AdManager> {
 		Transient.SetBool("REWARDED_VIDEO_AVAILABLE", IsRewardedVideoAvailable);
 	}
 
+	//Invoked when the video closes, with or without a reward.
+	private void OnRewardedVideoAdClosed() {
+		Debug.Log("AdManager.OnRewardedVideoAdClosed");
+		PauseManager.Instance.AddSystemPause("VideoAd", false);
+	}
+
+	//Invoked when the video fails to show.
+	private void OnRewardedVideoShowFail(SupersonicError error) {
+		Debug.Log("AdManager.OnRewardedVideoShowFail error " + error.getCode() + error.getDescription());
+		PauseManager.Instance.AddSystemPause("VideoAd", false);
+	}
+
 	private void OnSupersonicRewardedAdCompleted(SupersonicPlacement placement) {
         string rewardedAdId = placement.getPlacementName();
 		OnRewardedVideoAdCompleted(rewardedAdId);
@@ -144,8 +158,8 @@ public class AdManager : SingletonBehaviour<AdManager> {
 			_sigRewardedAdCompleteTransient += callback;
 		}
 
-		// This pause reason is cleared only in the reward callback, so an ad closed without a
-		// reward leaves the system paused.
+		// This pause reason is cleared when the video closes or fails to show, and by the reward
+		// callback.
 		PauseManager.Instance.AddSystemPause("VideoAd", true);
 		Supersonic.Agent.showRewardedVideo(rewardedAdId);
 

@@ -19,8 +19,7 @@ public class Analytics : SingletonBehaviour<Analytics> {
 
         _builder = new EventHitBuilder();
 
-        // Only the version is guarded; the device events below still go through GoogleAnalytics,
-        // which may be null if no component was found.
+        // GoogleAnalytics may be null if no component was found; events are then dropped.
         if(_googleAnalytics != null) {
             _googleAnalytics.bundleVersion = Application.version;
         }
@@ -49,7 +48,9 @@ public class Analytics : SingletonBehaviour<Analytics> {
         Analytics.Instance._builder.SetEventAction(action);
         Analytics.Instance._builder.SetEventLabel(label);
         Analytics.Instance._builder.SetEventValue(value);
-        Analytics.Instance.GoogleAnalytics.LogEvent(Analytics.Instance._builder);
+        if(Analytics.Instance.GoogleAnalytics != null) {
+            Analytics.Instance.GoogleAnalytics.LogEvent(Analytics.Instance._builder);
+        }
     }
 
     public static void LogEvent(string category, string action, long value = 1) {
@@ -62,15 +63,21 @@ public class Analytics : SingletonBehaviour<Analytics> {
         // Blank label, so a label from an earlier event is not resent.
         Analytics.Instance._builder.SetEventLabel(string.Empty);
         Analytics.Instance._builder.SetEventValue(value);
-        Analytics.Instance.GoogleAnalytics.LogEvent(Analytics.Instance._builder);
+        if(Analytics.Instance.GoogleAnalytics != null) {
+            Analytics.Instance.GoogleAnalytics.LogEvent(Analytics.Instance._builder);
+        }
     }
 
     private void OnSessionStart() {
-        GoogleAnalytics.StartSession();
+        if(GoogleAnalytics != null) {
+            GoogleAnalytics.StartSession();
+        }
     }
 
     private void OnSessionFinish() {
-        GoogleAnalytics.StopSession();
+        if(GoogleAnalytics != null) {
+            GoogleAnalytics.StopSession();
+        }
 
         List<StatInstance> statInstances = StatsManager.Instance.SessionStatInstances;
         for(int i = 0; i < statInstances.Count; ++i) {

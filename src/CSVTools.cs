@@ -10,7 +10,11 @@ public class CSVTools {
 	/// ahead.
 	/// </summary>
 	private static string SPLIT_RE = @",(?=(?:[^\""]*\""[^\""]*\"")*(?![^\""]*\""))";
-	private static string LINE_SPLIT_RE = @"\r\n|\n\r|\n|\r";
+	/// <summary>
+	/// Splits on newlines outside double quotes, with the same lookahead as SPLIT_RE over the rest of
+	/// the text.
+	/// </summary>
+	private static string LINE_SPLIT_RE = @"(?:\r\n|\n\r|\n|\r)(?=(?:[^\""]*\""[^\""]*\"")*(?![^\""]*\""))";
 	private static char[] TRIM_CHARS = { '\"' };
 	private static char DELIM_CHAR = ',';
 
@@ -40,10 +44,10 @@ public class CSVTools {
 			else {
 				firstVal = false;
 			}
-			// Only comma and newline trigger quoting; embedded quotes are not escaped.
-			if (e.Current.Contains(",") || e.Current.Contains("\n")) {
+			// Comma, newline and quote trigger quoting; an embedded quote is written doubled.
+			if (e.Current.Contains(",") || e.Current.Contains("\n") || e.Current.Contains("\r") || e.Current.Contains("\"")) {
 				sb.Append("\"");
-				sb.Append(e.Current);
+				sb.Append(e.Current.Replace("\"", "\"\""));
 				sb.Append("\"");
 			}
 			else {
@@ -54,8 +58,7 @@ public class CSVTools {
 
 	public static List<Dictionary<string,string>> ParseCSV(string text, List<Dictionary<string,string>> list) {
 		if (list == null) list = new List<Dictionary<string,string>>();
-		// Lines are split on any newline first, so quoted values containing a newline break into
-		// separate lines.
+		// Lines are split on newlines outside quotes, so a quoted value keeps its newlines.
 		string[] lines = Regex.Split (text, LINE_SPLIT_RE);
 		if (lines.Length <= 1) return list;
 		
@@ -70,8 +73,12 @@ public class CSVTools {
 			// Extra values beyond the header, or missing trailing ones, are ignored.
 			for (var j = 0; j < header.Length && j < values.Length; j++ ) {
 				string value = values[j];
-				// Strips surrounding quotes and removes every backslash from the value.
-				value = value.TrimStart(TRIM_CHARS).TrimEnd(TRIM_CHARS).Replace("\\", "");
+				// Strips one pair of surrounding quotes, reads a doubled quote inside them as one, and
+				// removes every backslash from the value.
+				if (value.Length > 1 && value[0] == TRIM_CHARS[0] && value[value.Length - 1] == TRIM_CHARS[0]) {
+					value = value.Substring(1, value.Length - 2).Replace("\"\"", "\"");
+				}
+				value = value.Replace("\\", "");
 				entry[header[j]] = value;
 			}
 			list.Add (entry);

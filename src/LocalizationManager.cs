@@ -80,8 +80,7 @@ public class LocalizationManager : SingletonBehaviour<LocalizationManager> {
 				break;
 
 			case SystemLanguage.Polish:
-				// Polish currently maps to "it" as well.
-				language = "it";
+				language = "pl";
 				break;
 
 			case SystemLanguage.Russian:

@@ -41,11 +41,12 @@ public class RewardInstance
 	
 	#region METHODS //********************************************
 	/// <summary>
-	/// Dropping all subscribers lets the pooled instance be reused without old handlers firing.
+	/// Dropping all subscribers lets the pooled instance be reused without old handlers firing;
+	/// the reward is dropped without a signal, so no bound row is asked to show a null reward.
 	/// </summary>
 	public void Clear()
 	{
-		SetReward(null);
+		_reward = null;
 		
         sigCollected = null;
         sigRewardChanged = null;

@@ -159,8 +159,8 @@ public class RewardManager : SingletonBehaviour<RewardManager>
 	
 	#region CALLBACKS //*****************************************
 	/// <summary>
-	/// With a follow-up reward the same instance is reused and restarted now; otherwise it is
-	/// returned to the pool.
+	/// With a follow-up reward the same instance is reused and restarted now; otherwise, or when
+	/// the follow-up id is not in the table, it is returned to the pool.
 	/// </summary>
 	private void OnRewardInstanceCollected(RewardInstance rewardInstance)
 	{
@@ -171,10 +171,10 @@ public class RewardManager : SingletonBehaviour<RewardManager>
 			sigRewardCollected(reward);
 		}
 		
-		if (!string.IsNullOrEmpty(reward.NextReward))
+		// GetReward returns null for an unknown id.
+		Reward nextReward = string.IsNullOrEmpty(reward.NextReward) ? null : GetReward(reward.NextReward);
+		if (nextReward != null)
 		{
-			// GetReward returns null for an unknown id.
-			Reward nextReward = GetReward(reward.NextReward);							
 			rewardInstance.SetReward(nextReward);
 			rewardInstance.Start();
 		}

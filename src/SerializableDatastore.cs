@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 [System.Serializable]
 public class DatastoreElementValue {
@@ -20,8 +21,7 @@ public class DatastoreElement : ISerializationCallbackReceiver {
 	private string _string;
 
 	/// <summary>
-	/// Only String and Float are written to _string; an Int value is not copied and so does not
-	/// survive serialization.
+	/// String, Float and Int values are written to _string, numbers in the invariant culture.
 	/// </summary>
 	public void OnBeforeSerialize() {
 		if (type == DatastoreElementType.String) {
@@ -34,7 +34,14 @@ public class DatastoreElement : ISerializationCallbackReceiver {
 				// throws here.
 				floatValue = (float)value;
 			}
-			_string = floatValue.ToString();
+			_string = floatValue.ToString(CultureInfo.InvariantCulture);
+		}
+		else if (type == DatastoreElementType.Int) {
+			int intValue = 0;
+			if (value != null) {
+				intValue = (int)value;
+			}
+			_string = intValue.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -45,8 +52,14 @@ public class DatastoreElement : ISerializationCallbackReceiver {
 		else if (type == DatastoreElementType.Float) {
 			float floatValue;
 			// On parse failure value keeps whatever it held before deserialization.
-			if (float.TryParse(_string, out floatValue)) {
+			if (float.TryParse(_string, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue)) {
 				value = floatValue;
+			}
+		}
+		else if (type == DatastoreElementType.Int) {
+			int intValue;
+			if (int.TryParse(_string, NumberStyles.Integer, CultureInfo.InvariantCulture, out intValue)) {
+				value = intValue;
 			}
 		}
 	}

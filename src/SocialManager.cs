@@ -25,6 +25,10 @@ public class SocialManager : SingletonBehaviour <SocialManager> {
 
     protected override void Awake() {
         base.Awake();
+        // a duplicate has deactivated itself and must not set up the platform again
+        if (_instance != this) {
+            return;
+        }
 
         if (StatsManager.Instance == null) {
             Debug.LogError ("StatsManager not initialised before SocalManager!");

@@ -128,9 +128,11 @@ public class StatInstance
 		_hasBeenSet = false;
 		_value = 0f;
 		_prefix = null;
-		_serialize = false;
+		SetSerialize(false);
 		_userFacing = false;
 
+		StatsManager.sigOnSessionStart -= OnSessionStarted;
+		StatsManager.sigOnSessionFinish -= OnSessionFinished;
 		sigOnChanged = null;
 	}	
 	
@@ -138,6 +140,9 @@ public class StatInstance
 	{
 		if (_statId != statId)
 		{
+			// Taken off first, so a reused instance holds one subscription whatever its ids.
+			StatsManager.sigOnSessionStart -= OnSessionStarted;
+			StatsManager.sigOnSessionFinish -= OnSessionFinished;
 			StatsManager.sigOnSessionStart += OnSessionStarted;
 			StatsManager.sigOnSessionFinish += OnSessionFinished;
 			_statId = statId;

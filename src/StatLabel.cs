@@ -60,6 +60,15 @@ public class StatLabel : MonoBehaviour
 			}
 		}
 	}
+
+	void OnDestroy()
+	{
+		// The stat outlives this label, so its handler comes off here.
+		if (_statInstance != null)
+		{
+			_statInstance.sigOnChanged -= UpdateLabel;
+		}
+	}
 	#endregion // *******************************************
 	
 	#region METHODS //***************************************

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Format units for stats
@@ -49,7 +50,7 @@ public class StatUnit
 		_pluralId = row ["PluralId"];
 		// Throws if the Type text is not an enum name.
 		_unitType = (Type)Enum.Parse (typeof(Type), row ["Type"]);
-		_offset = float.Parse (row ["Offset"]);
+		_offset = float.Parse (row ["Offset"], CultureInfo.InvariantCulture);
 		_stringFormat = row ["StringFormat"];
 	}			
 	#endregion //*************************************************

@@ -43,15 +43,23 @@ public class StatVisibility : MonoBehaviour
 			if (_statInstance != null)
 			{
 				_statInstance.sigOnChanged += OnStatChanged;				
+				OnStatChanged(_statInstance, _statInstance.Value);
 			}
 			else
 			{
 				Debug.LogError("No stat " + stat + " for label " + name);
 			}
-			
-			OnStatChanged(_statInstance, _statInstance.Value);
 		}
 	}	
+
+	void OnDestroy()
+	{
+		// The stat outlives this object, so its handler comes off here.
+		if (_statInstance != null)
+		{
+			_statInstance.sigOnChanged -= OnStatChanged;
+		}
+	}
 	#endregion //***************************************
 	
 	#region CALLBACKS //********************************

@@ -231,11 +231,11 @@ public class TaskInstance {
     /// </summary>
     /// <param name="difficulty">Value between 0.0 - 1.0</param>
     public void SetDifficulty(float difficulty) {
-        // Changing difficulty keeps stat progress but does not recheck completion until the next
-        // stat change.
+        // Changing difficulty keeps stat progress and rechecks completion against the new targets.
         if (_difficulty != difficulty) {
             _difficulty = difficulty;
             UpdateTargetValues();
+            CheckTaskCompletion();
         }
     }
 
@@ -418,10 +418,11 @@ public class TaskManager : Singleton<TaskManager> {
         // Show alert?
         if (showAlert) {
             GameObject prefab = defaultAlertPrefab;
-            if (alertManager != null && prefab != null) {
+            // A task completed inside SetTask above has already fired the completion that hides the
+            // alert, so it gets none.
+            if (alertManager != null && prefab != null && !taskInstance.IsTaskComplete) {
                 AlertInstance alertInstance = alertManager.CreateAlertInstance(prefab, taskInstance.LocalizedText, string.Empty, null, 0f);
-                // The alert is hidden on completion; a task completed inside SetTask above does
-                // not fire this handler.
+                // The alert is hidden on completion.
                 taskInstance.sigOnTaskComplete += (TaskInstance item) => {
                     alertInstance.Hide();
                 };

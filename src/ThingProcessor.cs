@@ -53,9 +53,11 @@ public abstract class ThingProcessor<TInput, TOutput> : IThingProcessor, IScript
     public virtual void Start() {
         Reset();
 
-        // Clearing both events keeps stale signals from a previous run from waking the new thread.
+        // Clearing both events keeps stale signals from a previous run from waking the new thread,
+        // and an item a stopped run left unfinalised is not finalised by the new one.
         _inputWait.Reset();
         _processedWait.Reset();
+        _readyForFinalising = false;
 
         _isRunning = true;
         _thread = new Thread(SafeProcessThings);

@@ -18,4 +18,18 @@ public class CsvDataTests
 		Assert.Equal("1,2", rows[0]["targetValues"]);
 		Assert.Equal("ACH_TWO", rows[1]["id"]);
 	}
+
+	[Fact]
+	public void BuildCSV_ValuesWithQuotesAndNewlines_ParseBackUnchanged()
+	{
+		var rows = new List<Dictionary<string, string>>
+		{
+			new Dictionary<string, string> { { "id", "TIP_1" }, { "en-US", "Say \"hi\", then go" }, { "fr", "\"Salut\"" } },
+			new Dictionary<string, string> { { "id", "TIP_2" }, { "en-US", "Two\nlines" }, { "fr", "Deux\r\nlignes" } },
+		};
+
+		List<Dictionary<string, string>> parsed = CSVTools.ParseCSV(CSVTools.BuildCSV(rows), null);
+
+		Assert.Equal(rows, parsed);
+	}
 }

@@ -252,4 +252,17 @@ public class OptionsTests
 			Assert.Equal("Infinite tokens", LocalizationManager.Localize("IAP_RACE_TOKENS_INFINITE"));
 		}
 	}
+
+	[Fact]
+	public void Language_OnAPolishDevice_IsPolish_AndLabelsFallBackToTheFirstLanguage()
+	{
+		using (var game = new GameHarness())
+		{
+			Application.systemLanguage = SystemLanguage.Polish;
+			game.Wait(3f);
+
+			Assert.Equal("pl", LocalizationManager.Instance.Language);
+			Assert.Equal("3 tokens", game.Label("HomeScreen/RaceTokens"));
+		}
+	}
 }

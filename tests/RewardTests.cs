@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -130,6 +131,28 @@ public class RewardTests
 	}
 
 	[Fact]
+	public void TimedReward_WhoseNextRewardIsNotInTheTable_EndsItsChainWhenCollected()
+	{
+		using (var game = OpenStore())
+		{
+			Reward reward = RewardManager.Instance.GetReward("REWARD_DAILY_TOKENS");
+			typeof(Reward).GetField("_nextReward", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reward, "REWARD_NO_SUCH_ID");
+
+			string log = GameHarness.CaptureLog(() =>
+			{
+				game.Click("CollectButton");
+				game.Wait(0.5f);
+			});
+
+			Assert.DoesNotContain("Exception", log);
+			Assert.Equal(5, GameManager.Instance.player.RaceTokens);
+			Assert.Equal(new[] { "Free cash" }, Rows<RewardListItem>().Select(r => r.labels["Title"]));
+			Assert.Equal(1, PrefsManager.GetSecuredInt("REWARD_COUNT"));
+			Assert.Equal("REWARD_HOURLY_CASH", PrefsManager.GetString("REWARD_1_ID"));
+		}
+	}
+
+	[Fact]
 	public void RewardedAd_WatchPlaysTheAdWhileTheGamePauses_ThenPaysItsAmount()
 	{
 		using (var game = OpenStore())
@@ -145,6 +168,22 @@ public class RewardTests
 			Assert.False(PauseManager.IsSystemPaused);
 			Assert.Equal(2250, GameManager.Instance.player.Cash);
 			Assert.Equal("$250", game.Label(Box + "/Cash"));
+		}
+	}
+
+	[Fact]
+	public void RewardedAd_ClosedBeforeItsEnd_PaysNothing_AndTheGameRunsOn()
+	{
+		using (var game = OpenStore())
+		{
+			Rows<RewardedAdListItem>().Single().row.PlayRewardedAd();
+			UnityEngine.Object.FindObjectOfType<SupersonicRewardedVideo>().closedEarly = true;
+
+			game.Wait(0.5f);
+
+			Assert.False(PauseManager.IsSystemPaused);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Equal(2000, GameManager.Instance.player.Cash);
 		}
 	}
 

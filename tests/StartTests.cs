@@ -19,4 +19,27 @@ public class StartTests
 			Assert.Equal("2,000", game.Label("HomeScreen/Cash"));
 		}
 	}
+
+	[Fact]
+	public void Start_WithoutAnAnalyticsTracker_DropsTheEventsAndSessionsRunOn()
+	{
+		using (var game = new GameHarness())
+		{
+			for (int i = 0; i < 600 && Analytics.Instance == null; i++)
+			{
+				game.Frames(1);
+			}
+			UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<GoogleAnalyticsV4>());
+
+			string log = GameHarness.CaptureLog(() =>
+			{
+				game.Wait(3f);
+				StatsManager.OnSessionStart();
+				StatsManager.OnSessionFinish();
+			});
+
+			Assert.DoesNotContain("Exception", log);
+			Assert.Equal("HomeScreen", game.ScreenName);
+		}
+	}
 }

@@ -231,6 +231,23 @@ public class WidgetTests
 			StatsManager.UpdateStat("STAT_RACE_POSITION", 0);
 			Assert.Equal("Winner!", game.Label("RaceFinishedScreen/Winner"));
 
+			// An unknown stat is reported and changes nothing; a destroyed widget leaves its stat.
+			StatVisibility winner = InUI<StatVisibility>("Winner");
+			string log = GameHarness.CaptureLog(() =>
+			{
+				winner.stat = "SESSION.NO_SUCH_STAT";
+				game.Frames(2);
+			});
+			Assert.Contains("No stat SESSION.NO_SUCH_STAT for label Winner", log);
+			Assert.DoesNotContain("Exception", log);
+			Assert.Equal("Winner!", game.Label("RaceFinishedScreen/Winner"));
+			winner.stat = "SESSION.STAT_RACE_POSITION";
+			game.Frames(1);
+			Object.Destroy(winner.gameObject);
+			game.Frames(1);
+			StatInstance position = StatsManager.Instance.GetStatInstanceById("SESSION.STAT_RACE_POSITION");
+			Assert.DoesNotContain(position.sigOnChanged.GetInvocationList(), h => h.Target is StatVisibility);
+
 			Assert.Null(game.Label("RaceFinishedScreen/NewBestTime"));
 			Transient.SetBool("NEW_BEST_TIME_RACE", true);
 			Assert.NotNull(game.Label("RaceFinishedScreen/NewBestTime"));

@@ -1,4 +1,4 @@
-// Stand-in for Supersonic (Supersonic ad SDK, Supersonic.Agent): a rewarded video is available once initRewardedVideo has been called; showing it rewards its placement on the next frame.
+// Stand-in for Supersonic (Supersonic ad SDK, Supersonic.Agent): a rewarded video is available once initRewardedVideo has been called; showing it rewards its placement on the next frame and closes, unless the player closes it first.
 using UnityEngine;
 
 public class Supersonic
@@ -37,6 +37,7 @@ public class Supersonic
 	{
 		if (!_rewardedVideoInitialised)
 		{
+			SupersonicEvents.RaiseRewardedVideoShowFail(new SupersonicError(509, "Show Fail - No ads to show"));
 			return;
 		}
 		GameObject go = new GameObject("SupersonicRewardedVideo");
@@ -53,14 +54,20 @@ public class Supersonic
 	}
 }
 
-// The video "plays" for one frame, then rewards its placement and goes away.
+// The video "plays" for one frame, then rewards its placement, closes and goes away; one the player
+// closes early (closedEarly) closes without a reward.
 public class SupersonicRewardedVideo : MonoBehaviour
 {
 	public string placementName;
+	public bool closedEarly;
 
 	private void Update()
 	{
 		Destroy(gameObject);
-		SupersonicEvents.RaiseRewardedVideoAdRewarded(new SupersonicPlacement(placementName));
+		if (!closedEarly)
+		{
+			SupersonicEvents.RaiseRewardedVideoAdRewarded(new SupersonicPlacement(placementName));
+		}
+		SupersonicEvents.RaiseRewardedVideoAdClosed();
 	}
 }

@@ -8,6 +8,8 @@ public static class SupersonicEvents
 	public static event Action<SupersonicError> onRewardedVideoInitFailEvent;
 #pragma warning restore CS0067
 	public static event Action<SupersonicPlacement> onRewardedVideoAdRewardedEvent;
+	public static event Action onRewardedVideoAdClosedEvent;
+	public static event Action<SupersonicError> onRewardedVideoShowFailEvent;
 	public static event Action<bool> onVideoAvailabilityChangedEvent;
 
 	internal static void RaiseRewardedVideoInitSuccess()
@@ -25,6 +27,24 @@ public static class SupersonicEvents
 		if (onRewardedVideoAdRewardedEvent != null)
 		{
 			onRewardedVideoAdRewardedEvent(placement);
+		}
+	}
+
+	internal static void RaiseRewardedVideoAdClosed()
+	{
+		onRewardedVideoAdClosedEvent = WithoutDestroyedTargets(onRewardedVideoAdClosedEvent);
+		if (onRewardedVideoAdClosedEvent != null)
+		{
+			onRewardedVideoAdClosedEvent();
+		}
+	}
+
+	internal static void RaiseRewardedVideoShowFail(SupersonicError error)
+	{
+		onRewardedVideoShowFailEvent = WithoutDestroyedTargets(onRewardedVideoShowFailEvent);
+		if (onRewardedVideoShowFailEvent != null)
+		{
+			onRewardedVideoShowFailEvent(error);
 		}
 	}
 
