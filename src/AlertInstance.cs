@@ -130,7 +130,9 @@ public class AlertInstance
 
 	public void HideImmediately()
     {
-        // Only the prefab is told. The state flags change only if it raises its hide signals.
+        // Marked as hiding, so the prefab's hide signal completes the hide and the alert goes back
+        // to the pool.
+        _isHiding = true;
         _prefabInstance.HideImmediately();
     }
     

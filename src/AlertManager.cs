@@ -40,12 +40,15 @@ public class AlertManager : MonoBehaviour
 
     public void Clear()
     {
-        // Hide, not Return: each alert goes back to the pool when its hide completes. Walks
-        // backwards so an alert leaving Active does not shift those still to visit.
+        // Hide, not Return: each alert goes back to the pool when its hide completes. Queued alerts
+        // are still hidden, so they leave the queue and are hidden at once. Walks backwards so an
+        // alert leaving Active does not shift those still to visit.
+        _alertQueue.Clear();
         for (int i = _alerts.Active.Count - 1; i >= 0; i--)
         {
             var instance = _alerts.Active[i];
-            instance.Hide();
+            if (instance.IsHidden) instance.HideImmediately();
+            else instance.Hide();
         }
     }
 

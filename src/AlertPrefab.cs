@@ -104,6 +104,9 @@ public class AlertPrefab : MonoBehaviour {
             // Zero-length update applies the Show flag this frame, avoiding one frame in the
             // pre-show pose after activation.
             _animator.Update(0);
+        } else {
+            // Without an Animator no animation event ends the show, so it completes at once.
+            this.OnShowCompleted();
         }
     }
 
@@ -119,6 +122,10 @@ public class AlertPrefab : MonoBehaviour {
         }
         if(this.sigHideStarted != null) {
             this.sigHideStarted();
+        }
+        // Without an Animator no animation event ends the hide, so it completes at once.
+        if(_animator == null) {
+            this.OnHideCompleted();
         }
     }
 

@@ -61,6 +61,7 @@ public class BestFitter : MonoBehaviour {
     private void UpdateBestFit() {
         InitProperties();
 
+        bool first = true;
         for (int i = 0; i < _transforms.Count; i++) {
             RectTransform rectTransform = _transforms[i];
             if (rectTransform == null) {
@@ -69,9 +70,10 @@ public class BestFitter : MonoBehaviour {
 
             rectTransform.GetWorldCorners(_corners);
 
-            // Bounds restart from the first child's corner, so a null first entry leaves the
-            // previous result as the base.
-            if (i == 0) {
+            // Bounds restart from the first entry that is not null, so no earlier result stays in
+            // them.
+            if (first) {
+                first = false;
                 _bounds.center = _corners[0];
                 _bounds.size = Vector2.zero;
             }

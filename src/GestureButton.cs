@@ -45,6 +45,8 @@ public class GestureButton : GestureAction {
 	{
 		if (_activeId == id) {
 			Vector2 delta = position - _lastPosition;
+			// Positions are screen fractions, so the move is scaled to pixels as hotspotRadius is.
+			delta.Scale(new Vector2(Screen.width, Screen.height));
 			// Movement within hotspotRadius since the previous position counts as pressed; a
 			// faster move releases.
 			if (delta.magnitude <= hotspotRadius && _isDown == false) {

@@ -158,7 +158,8 @@ public class GestureManager : SingletonBehaviour<GestureManager> {
 			GestureTouch touch = _touchPool.Active[j];
 
 			// is the GestureAction already engaged with this touch?
-			if (touch.state == GestureTouch.State.Down) {
+			// A touch locked by an earlier action this frame is not offered to the others.
+			if (touch.state == GestureTouch.State.Down && !touch.locked) {
 				// we have a new touch
 
 				// if you haven't already engaged with this touch, we

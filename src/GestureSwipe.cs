@@ -103,12 +103,12 @@ public class GestureSwipe : GestureAction {
 			else {
 				// horizontal	
 				if(dir.x < 0f) {
-					// right
-					sigSwipeRight.Invoke();
-				}
-				else {
 					// left
 					sigSwipeLeft.Invoke();
+				}
+				else {
+					// right
+					sigSwipeRight.Invoke();
 				}
 			}
 

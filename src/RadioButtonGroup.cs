@@ -40,6 +40,14 @@ public class RadioButtonGroup : MonoBehaviour
 		UpdateButtons();
 	}
 
+	private void OnDestroy()
+	{
+		if (!string.IsNullOrEmpty(_transientId))
+		{
+			Transient.RemoveChangedSignal(_transientId, OnTransientValue);
+		}
+	}
+
 	//! Sets the selected value to the passed value
 	private void SetSelected(int selected)
 	{

@@ -232,7 +232,16 @@ public class ScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 			return;
 		}
 		
-		_items.Remove(item);
+		int removedIx = _items.IndexOf(item);
+		_items.RemoveAt(removedIx);
+		// Raw indexes past the removed item move down one, so the selection stays on its item.
+		for (int i = 0; i < _activeItems.Count; ++i)
+		{
+			if (_activeItems[i] > removedIx)
+			{
+				_activeItems[i]--;
+			}
+		}
 		item.enabled = false;
 		item.gameObject.SetActive(false);
 		RefreshActiveItems();

@@ -14,6 +14,9 @@ public class ScrollListItem : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 	
 	//! True if we're dragging it around
 	private bool _isDragging;
+
+	//! Where the press began
+	private Vector2 _pressPosition;
 	
 	//! The parent list (it will pass control events there)
 	public ScrollList ParentList
@@ -45,7 +48,8 @@ public class ScrollListItem : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
 		}
 		
-		_isDragging = true;
+		// A press is a drag only if the pointer is let go away from here.
+		_pressPosition = eventData.position;
 	}
 	
 	public void OnPointerUp(PointerEventData eventData)
@@ -55,7 +59,8 @@ public class ScrollListItem : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 			_parentList.OnPointerUp(eventData);
 		}
 
-		// The select event fires only if no press began on this item.
+		_isDragging = eventData.position != _pressPosition;
+		// The select event fires only for a tap, not for a press that dragged the list.
 		if (!_isDragging)
 		{
 			// Select is raised on this GameObject so an ISelectHandler here can act on the tap.

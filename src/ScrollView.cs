@@ -202,18 +202,20 @@ public class ScrollView : MonoBehaviour, IPointerDownHandler, IPointerUpHandler 
         } else if (_autoScroll.magnitude > 0.0f) {
             offset = _autoScroll * dt;
         } else {
-            // Friction uses scaled deltaTime while everything else uses unscaled time.
-            _velocity = _velocity - (_velocity * _friction * Time.deltaTime);
+            // Friction uses unscaled time as the motion does, so a fling slows while the game is
+            // paused.
+            _velocity = _velocity - (_velocity * _friction * dt);
 
             offset = _velocity * dt;
         }
 
-        if (_horizontal) {
-            // Offsets are in content units and become a fraction of the content size here.
+        if (_horizontal && _contentSize.x != 0.0f) {
+            // Offsets are in content units and become a fraction of the content size here; an
+            // empty axis has no size to scroll over.
             scrollValue.x += offset.x / _contentSize.x;
         }
 
-        if (_vertical) {
+        if (_vertical && _contentSize.y != 0.0f) {
             scrollValue.y += offset.y / _contentSize.y;
         }
 

@@ -154,10 +154,11 @@ namespace Scripts.Core.Tools.UIShapes
 
         private void UpdateFade(float timeDelta)
         {
-            var v = _alpha;
+            var v = 1f;
 
             // Per-frame step is a fraction of the full range; e.g. duration 0.5 at 60 fps adds
-            // about 0.033 per frame. With duration zero or less the step is the current alpha.
+            // about 0.033 per frame. With duration zero or less the step is the full range, so the
+            // fade ends at once.
             if (_fadeDuration > 0f)
                 v = (timeDelta / _fadeDuration);
 
