@@ -148,6 +148,22 @@ public class DriveTests
 			game.Wait(0.5f);
 			Assert.NotEqual(0, npc.Lane);
 			Assert.True(npc.Lane < 0 ? npc.Distance < distance : npc.Distance > distance);
+
+			// A swipe to the left on the right half is a left swipe, and its fast move lets go of the steering.
+			GestureSwipe swipe = UnityEngine.Object.FindObjectOfType<GestureSwipe>();
+			var swipes = new List<string>();
+			swipe.sigSwipeLeft.AddListener(() => swipes.Add("left"));
+			swipe.sigSwipeRight.AddListener(() => swipes.Add("right"));
+			var steering = new List<bool>();
+			InputManager.Instance.sigDigitalRight += (pressed, position) => steering.Add(pressed);
+			Input.SetMouse(new Vector3(1500f, 500f, 0f), true);
+			game.Frames(1);
+			Input.SetMouse(new Vector3(1100f, 500f, 0f), true);
+			game.Frames(1);
+			Assert.Equal(new[] { true, false }, steering);
+			Assert.Equal(new[] { "left" }, swipes);
+			Input.SetMouse(new Vector3(1100f, 500f, 0f), false);
+			game.Frames(1);
 		}
 	}
 

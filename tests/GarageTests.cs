@@ -171,6 +171,13 @@ public class GarageTests
 			game.Click("LockedFilterButton");
 			Assert.Empty(Listed(game));
 			Assert.DoesNotContain("BuyButton", game.ButtonNames());
+
+			// A filter group that is gone no longer marks the buttons.
+			UIButton locked = game.Buttons().Single(b => b.name == "LockedFilterButton");
+			UnityEngine.Object.Destroy(locked.transform.parent.GetComponent<RadioButtonGroup>());
+			game.Frames(1);
+			Transient.SetInt("VEHICLE_FILTER", 0);
+			Assert.False(locked.IsDisabled);
 		}
 	}
 }

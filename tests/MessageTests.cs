@@ -158,6 +158,10 @@ public class MessageTests
 			game.Wait(5f);
 			AlertManager[] managers = UnityEngine.Object.FindObjectsOfType<AlertManager>();
 			Assert.Contains(managers, m => m.ActiveAlerts.Any(a => !a.IsHidden));
+			// One achievement shows and the other waits in the queue.
+			SocialManager.Instance.SetAchievementEarned("ACH_BUY_ALL_CARS");
+			SocialManager.Instance.SetAchievementEarned("ACH_MAXIMISE_ALL_CARS");
+			game.Frames(1);
 
 			game.Click("PauseButton");
 			game.Wait(0.5f);
@@ -168,6 +172,26 @@ public class MessageTests
 
 			Assert.Equal("HomeScreen", game.ScreenName);
 			Assert.DoesNotContain(managers, m => m.ActiveAlerts.Any(a => !a.IsHidden));
+			Assert.Equal(0, Alerts<AchievementDisplayManager>().ActiveAlertCount);
+		}
+	}
+
+	[Fact]
+	public void Alert_WithoutAnAnimator_ShowsAndHidesAfterItsDuration()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			AlertManager alerts = Alerts<AchievementDisplayManager>();
+			var prefab = new GameObject("Plain Alert");
+			prefab.AddComponent<RectTransform>();
+			prefab.AddComponent<AlertPrefab>();
+
+			AlertInstance alert = alerts.CreateAlertInstance(prefab, "message", "title", null, 1f);
+			game.Wait(0.5f);
+			Assert.False(alert.IsHidden);
+			game.Wait(1f);
+			Assert.Equal(0, alerts.ActiveAlertCount);
 		}
 	}
 
@@ -202,22 +226,34 @@ public class MessageTests
 			ScrollView credits = UnityEngine.Object.FindObjectOfType<CreditsScreen>().GetComponentInChildren<ScrollView>();
 			Assert.Equal(new Vector2(0f, 1f), credits.ScrollValue);
 
-			Input.SetMouse(new Vector3(100f, 100f, 0f), true);
-			ExecuteEvents.Execute(credits.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
-			game.Frames(1);
-			Input.SetMouse(new Vector3(100f, 102f, 0f), true);
-			game.Frames(1);
-			Input.SetMouse(new Vector3(100f, 102f, 0f), false);
-			ExecuteEvents.Execute(credits.gameObject, new PointerEventData(null), ExecuteEvents.pointerUpHandler);
-			game.Wait(3f);
-			Assert.True(credits.ScrollValue.y < 1f);
+			Fling(game, credits);
+			float flung = credits.ScrollValue.y;
+			Assert.True(flung < 1f);
 
 			game.Click("BackButton");
 			game.Wait(0.5f);
 			game.Click("CreditsButton");
 			game.Frames(1);
 			Assert.Equal(new Vector2(0f, 1f), credits.ScrollValue);
+
+			// With the game's time stopped (as the revive screen stops it) the fling slows just the same.
+			GameManager.Instance.timeScale = 0f;
+			Fling(game, credits);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(flung, credits.ScrollValue.y, 3);
 		}
+	}
+
+	static void Fling(GameHarness game, ScrollView list)
+	{
+		Input.SetMouse(new Vector3(100f, 100f, 0f), true);
+		ExecuteEvents.Execute(list.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
+		game.Frames(1);
+		Input.SetMouse(new Vector3(100f, 102f, 0f), true);
+		game.Frames(1);
+		Input.SetMouse(new Vector3(100f, 102f, 0f), false);
+		ExecuteEvents.Execute(list.gameObject, new PointerEventData(null), ExecuteEvents.pointerUpHandler);
+		game.Wait(3f);
 	}
 
 	[Fact]

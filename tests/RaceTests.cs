@@ -68,6 +68,14 @@ public class RaceTests
 			Assert.Equal("RACE_CITY_2", RaceManager.Instance.Race.Id);
 			Assert.True(Transient.GetBool("RACE_LOCKED"));
 
+			// A tap on a row itself (pointer down and up where it went down) selects it too.
+			GameObject row = UnityEngine.Object.FindObjectsOfType<RaceListItem>().First(r => r.isActiveAndEnabled && r.name == "Race Row (0)").gameObject;
+			var tap = new PointerEventData(null);
+			ExecuteEvents.Execute(row, tap, ExecuteEvents.pointerDownHandler);
+			ExecuteEvents.Execute(row, tap, ExecuteEvents.pointerUpHandler);
+			game.Wait(1f);
+			Assert.Equal("RACE_CITY_1", RaceManager.Instance.Race.Id);
+
 			SelectRow(game, "Title", "Desert");
 
 			Assert.Equal("Desert", game.Label("RaceSelectScreen/World"));

@@ -79,6 +79,24 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void Store_ClosingATimedRewardRow_KeepsTheSelectedRowLaterInTheList()
+	{
+		using (var game = GameHarness.ReturningPlayer())
+		{
+			game.Click("StoreButton");
+			game.Wait(0.3f);
+			StoreList store = UnityEngine.Object.FindObjectOfType<StoreList>();
+			ScrollList list = store.GetComponent<ScrollList>();
+			RewardListItem reward = (RewardListItem)list.Items.First(i => i is RewardListItem);
+			list.SetSelection(list.IndexOf(reward) + 2);
+			ScrollListItem selected = list.Selected;
+
+			store.CloseTimedRewardItem(reward);
+			Assert.Same(selected, list.Selected);
+		}
+	}
+
+	[Fact]
 	public void Store_ApprovedPurchases_PayCashTokensInfiniteTokensAllRacesAndACar()
 	{
 		UnityPurchasing.ApprovePurchasesForTests = true;

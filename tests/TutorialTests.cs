@@ -107,6 +107,8 @@ public class TutorialTests
 
 			game.Click("UpgradeBoostButton");
 			Assert.Equal(new[] { "You're ready to race!" }, AlertTexts(game));
+			// The task's alert, hidden at once, goes back to the pool.
+			Assert.Equal(1, UnityEngine.Object.FindObjectsOfType<AlertManager>().Single(m => m.name == "TutorialAlerts").ActiveAlertCount);
 		}
 	}
 

@@ -173,6 +173,11 @@ public class WidgetTests
 			Assert.Equal(0.5f * alpha, background.colors[0].a, 2);
 			game.Wait(4f);
 			Assert.All(bars, b => Assert.Equal(0f, b.Alpha));
+
+			// A fade in of no duration ends at once.
+			UIQuad quad = null;
+			Build<UIQuad>(new Vector2(10f, 10f), s => { quad = s; s.Alpha = 0f; s.FadeIn(0f); });
+			Assert.Equal(1f, quad.Alpha);
 		}
 	}
 
