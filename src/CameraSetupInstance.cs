@@ -273,7 +273,7 @@ public class CameraSetupInstance : MonoBehaviour
 			orthographicSize = Mathf.Lerp(
 				orthographicSize, 
 				orthographicSizeMax, 
-				setup.zoomSpeed * zoomInDeltaScale * Time.deltaTime
+				setup.zoomSpeed * zoomInDeltaScale * timeDelta
 				);
 		}
 		else

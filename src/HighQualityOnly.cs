@@ -20,6 +20,11 @@ public class HighQualityOnly : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        QualityManager.sigQualityChanged -= OnQualityChanged;
+    }
+
     private void OnQualityChanged(int quality)
     {
         gameObject.SetActive(quality >= _qualityThreshold);

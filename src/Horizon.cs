@@ -41,6 +41,13 @@ public class Horizon : MonoBehaviour
         WorldManager.sigWorldChanged += OnWorldChanged;
     }
 
+    void OnDestroy()
+    {
+        WorldManager.sigWorldChanged -= OnWorldChanged;
+        // The generated mesh is not saved with the scene, so it is destroyed here or it leaks.
+        DestroyImmediate(_mesh);
+    }
+
     void InitProperties()
     {
         if (_camera == null)

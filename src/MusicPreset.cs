@@ -59,6 +59,7 @@ public class MusicPresetInstance {
     public void SetPreset(MusicPreset preset) {
         _preset = preset;
         _clipIndex = 0;
+        _playbackTime = 0.0f;
     }
 
     public AudioClip GetCurrentClip() {

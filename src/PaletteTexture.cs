@@ -17,8 +17,7 @@ public class PaletteTexture : MonoBehaviour {
 			Color[] generatedColors = provider.GenerateColors(paletteWidth, paletteHeight);
 
 			colors = new Color[num];
-			// Index 0 is never written here, so it stays the default Color.
-			for (int i = 1; i < num; i++){
+			for (int i = 0; i < num; i++){
 				// A provider that returns fewer colours than cells gets the rest filled with
 				// random opaque colours.
 				if (i < generatedColors.Length)

@@ -65,6 +65,12 @@ public class ScreenshotHelper : SingletonBehaviour<ScreenshotHelper>
 	public static RenderTexture _renderTexture;
 	private IEnumerator TakeScreenshotFromCamera(string filename, Camera camera)
 	{
+		// One capture at a time: a second one waits until the first has restored its camera and
+		// released its texture, so it neither overwrites the first's texture nor restores to it.
+		while (_renderTexture != null)
+		{
+			yield return null;
+		}
 		// Screen-sized temporary target. It must be released below or the pool keeps it.
 		_renderTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 32);
 		RenderTexture prevRenderTarget = camera.targetTexture;
@@ -77,15 +83,16 @@ public class ScreenshotHelper : SingletonBehaviour<ScreenshotHelper>
 		screenShot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 		screenShot.Apply();
 		RenderTexture.active = null;
-		byte[] bytes = screenShot.EncodeToPNG();
-		Destroy(screenShot);
-		
-		File.WriteAllBytes(filename, bytes);
-		// Restores the camera's original target so normal rendering resumes.
+		// Restores the camera's original target so normal rendering resumes, before the write,
+		// which may fail.
 		camera.targetTexture = prevRenderTarget;
 		
 		RenderTexture.ReleaseTemporary(_renderTexture);
 		_renderTexture = null;
+		byte[] bytes = screenShot.EncodeToPNG();
+		Destroy(screenShot);
+		
+		File.WriteAllBytes(filename, bytes);
 	}
 	
 	public static void ResizeImageFile(string filename, int width, int height)

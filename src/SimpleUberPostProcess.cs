@@ -85,10 +85,10 @@ public class SimpleUberPostProcess : PostEffectsBase
 	}
 
 	void OnDisable() {
-		// Accumulation textures come from GetTemporary but are destroyed here.
-		DestroyImmediate(_accumTexture1);
+		// Accumulation textures come from GetTemporary, so they go back to the pool.
+		RenderTexture.ReleaseTemporary(_accumTexture1);
 		_accumTexture1 = null;
-		DestroyImmediate(_accumTexture2);
+		RenderTexture.ReleaseTemporary(_accumTexture2);
 		_accumTexture2 = null;
 	}
 

@@ -220,10 +220,8 @@ public class VOGuyManager : MonoBehaviour
 			AudioClip clip = preset.NextClip;
 			if (clip != null)
 			{
-				// NextClip is read again here and below, so the clip played and the length used
-				// may differ from the clip checked for null.
-				_audioSource.PlayOneShot(preset.NextClip, _volume);
-				_minTimeTillNextComment = preset.NextClip.length;
+				_audioSource.PlayOneShot(clip, _volume);
+				_minTimeTillNextComment = clip.length;
 			}
 		}
 	}

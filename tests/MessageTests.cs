@@ -277,6 +277,32 @@ public class MessageTests
 	}
 
 	[Fact]
+	public void Screenshot_FromACamera_TwiceInOneFrameOrIntoAMissingFolder_GivesTheCameraItsTargetBack()
+	{
+		using (var game = new GameHarness())
+		{
+			game.Wait(3f);
+			Camera camera = new GameObject("Shot Camera").AddComponent<Camera>();
+			string first = Path.Combine(game.DataFolder, "first.png");
+			string second = Path.Combine(game.DataFolder, "second.png");
+
+			ScreenshotHelper.TakeScreenShot(first, camera);
+			ScreenshotHelper.TakeScreenShot(second, camera);
+			game.Frames(3);
+			Assert.True(File.Exists(first) && File.Exists(second));
+			Assert.Null(camera.targetTexture);
+
+			string log = GameHarness.CaptureLog(() =>
+			{
+				ScreenshotHelper.TakeScreenShot(Path.Combine(game.DataFolder, "missing", "shot.png"), camera);
+				game.Frames(2);
+			});
+			Assert.Contains("DirectoryNotFoundException", log);
+			Assert.Null(camera.targetTexture);
+		}
+	}
+
+	[Fact]
 	public void Screenshot_WithoutACamera_CapturesTheScreen_AndWithASizeResizesItAndSignals()
 	{
 		using (var game = new GameHarness())

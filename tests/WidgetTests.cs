@@ -238,6 +238,36 @@ public class WidgetTests
 	}
 
 	[Fact]
+	public void LogoPalette_TakesEveryCellFromItsProvider_TheFirstToo()
+	{
+		using (var game = StartAtHome())
+		{
+			PaletteTexture palette = InUI<PaletteTexture>("Logo");
+			((FixedPalette)palette.provider).colors[0] = Color.red;
+			palette.enabled = false;
+			palette.enabled = true;
+			Assert.Equal(Color.red, palette.texture.GetPixel(0, 0));
+			Assert.Equal(Color.white, palette.texture.GetPixel(3, 1));
+		}
+	}
+
+	[Fact]
+	public void WorldParts_OnceDestroyed_NoLongerListenToTheWorldAndQualitySignals()
+	{
+		using (var game = StartAtHome())
+		{
+			Horizon horizon = InWorld<Horizon>("Horizon");
+			HighQualityOnly stars = InWorld<HighQualityOnly>("Stars");
+			Object.Destroy(horizon.gameObject);
+			Object.Destroy(stars.gameObject);
+			game.Frames(1);
+
+			Assert.DoesNotContain(WorldManager.sigWorldChanged.GetInvocationList(), d => d.Target == (object)horizon);
+			Assert.DoesNotContain(QualityManager.sigQualityChanged.GetInvocationList(), d => d.Target == (object)stars);
+		}
+	}
+
+	[Fact]
 	public void DeveloperPanels_ShowOnlyInDevelopmentBuilds_AndUnlockEveryCar()
 	{
 		using (var game = StartAtHome())
