@@ -55,10 +55,14 @@ public class SplashScreen : MonoBehaviour
             _isShowing = true;
             Handheld.PlayFullScreenMovie(movieFilename, Color.black, _movieControlMode, _movieScalingMode);
 
-            // First thing - show the intro screen, if assigned
+            // First thing - show the intro screen, if assigned; without one the next scene loads at once
             if (_loadingScreen != null)
             {
                 _loadingScreen.Show();
+            }
+            else
+            {
+                LoadNextScene();
             }
         }
 
@@ -74,7 +78,7 @@ public class SplashScreen : MonoBehaviour
             }
 
             // Decrease hide timer once our transition screen is done showing
-            if (_hideTimer == 0 && !_loadingScreen.IsHiding)
+            if (_hideTimer == 0 && (_loadingScreen == null || !_loadingScreen.IsHiding))
             {
                 // We're safe to hide if the scene has loaded
                 if (_nextSceneLoaded)
@@ -91,7 +95,14 @@ public class SplashScreen : MonoBehaviour
                 // stays negative and neither branch rearms it.
                 if (_hideTimer <= 0)
                 {
-                    _loadingScreen.Hide();
+                    if (_loadingScreen != null)
+                    {
+                        _loadingScreen.Hide();
+                    }
+                    else
+                    {
+                        OnLoadingHideCompleted(null);
+                    }
                 }
             }
         }
