@@ -69,14 +69,18 @@ public class RaceWinScreen : UIScreen
                 {
                     _medalPrizeFinished = true;
                     Animator.SetBool("ShowMedal", false);
+
+                    // With no mission step to follow, the medal step hides the screen.
+                    if (!_needsMissionPrize)
+                    {
+                        Hide();
+                    }
                 }
                 if (_needsMissionPrize && _missionPrizeStarted && !_missionPrizeFinished)
                 {
                     _missionPrizeFinished = true;
                     Animator.SetBool("ShowMissionComplete", false);
 
-                    // Only the mission step hides the screen, so a medal without a completed
-                    // mission leaves it shown.
                     Hide();
                 }
             }
@@ -112,17 +116,14 @@ public class RaceWinScreen : UIScreen
             _cashPrize = raceCashPrize[racePosition];
         }
 
-        // Improving a past best pays only the prizes above the old place: old third to new first
-        // pays 1000 minus 500 minus 250, so 250.
+        // Improving a past best pays only what the old place's prize lacked: old third to new first
+        // pays 1000 minus 250, so 750.
         if (race.BestPosition > racePosition)
         {
             // Subtract out old prize
-            for (int i = racePosition + 1; i <= race.BestPosition; i++)
+            if (race.BestPosition < raceCashPrize.Length)
             {
-                if (i < raceCashPrize.Length)
-                {
-                    _cashPrize -= raceCashPrize[i];
-                }
+                _cashPrize -= raceCashPrize[race.BestPosition];
             }
         }
         else if (race.BestPosition >= 0) // Had complished this race at a place already.

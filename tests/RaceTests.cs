@@ -161,7 +161,7 @@ public class RaceTests
 				(-1, 0, false, 1000),
 				(-1, 1, false, 500),
 				(-1, 2, false, 250),
-				(2, 0, false, 250),
+				(2, 0, false, 750),
 				(0, 0, false, 250),
 				(1, 2, false, 62),
 				(-1, 0, true, 2000),
@@ -174,17 +174,8 @@ public class RaceTests
 				int cash = Player.Cash;
 
 				screen.Show(race, c.place, c.mission);
-				if (c.mission)
-				{
-					// The mission step hides the screen itself.
-					game.WaitForScreen(4f, "RaceFinishedScreen");
-				}
-				else
-				{
-					game.Wait(1f);
-					game.Click("ContinueButton");
-					game.Wait(0.5f);
-				}
+				// The last step, the mission's or else the medal's, hides the screen itself.
+				game.WaitForScreen(4f, "RaceFinishedScreen");
 
 				Assert.Equal(c.prize, Transient.GetInt("RACE_PRIZE"));
 				Assert.Equal(cash + c.prize, Player.Cash);
