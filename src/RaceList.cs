@@ -101,6 +101,9 @@ public class RaceList : MonoBehaviour
                 _race.sigLockedChanged += OnRaceLockedChanged;
             }
 
+            // The rebuild above read the previous race's flag, so it is read again for this one.
+            UpdateRaceLockedTransient();
+
             // FindIndex gives -1 when the race is not in this world.
             int selectIx = _races.FindIndex(x => x == race);
             if (_scrollList.SelectedIx != selectIx)

@@ -76,6 +76,14 @@ public class RaceTests
 			Assert.Equal("LOCKED", game.Label("Race Row (0)/Locked"));
 			Assert.Equal("WORLD_DESERT", Transient.GetString("WORLD_SELECT"));
 			Assert.True(Transient.GetBool("WORLD_LOCKED"));
+
+			// A race set from outside the list, in another world, brings its own locked flag.
+			RaceManager.Instance.SetRace("RACE_CITY_1");
+			game.Wait(1f);
+			Assert.Equal("City", game.Label("RaceSelectScreen/World"));
+			Assert.False(Transient.GetBool("RACE_LOCKED"));
+			game.Click("StartRaceButton");
+			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
 		}
 	}
 
