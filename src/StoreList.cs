@@ -116,6 +116,6 @@ public class StoreList : MonoBehaviour
         timedRewardItem.SetRewardInstance(null);
         _scrollList.RemoveItem(timedRewardItem);
 
-        Destroy(timedRewardItem);
+        Destroy(timedRewardItem.gameObject);
     }
 }
