@@ -33,7 +33,7 @@ public class GarageScreen : UIScreen {
 		VehicleManager.sigVehicleMaximised += OnVehicleMaximised;
 		GameManager.Instance.PlayerProxy.sigVehicleSetupChanged += OnPlayerVehicleChanged;
 		// Brings the buttons in line with the list's initial selection.
-		OnVehicleSelectionChanged(vehicleList.SelectedVehicle);
+		OnVehicleSelectionChanged(vehicleList != null ? vehicleList.SelectedVehicle : null);
 		
 		// When the player cannot afford a purchase, the store opens on these flags.
 		if (_storeFlags.Count == 0) {
@@ -42,6 +42,12 @@ public class GarageScreen : UIScreen {
 		}
 		
 		UpdateGarageCompletion();
+	}
+	
+	void OnDestroy () {
+		VehicleManager.sigVehiclePurchased -= OnVehiclePurchased;
+		VehicleManager.sigVehicleMaximised -= OnVehicleMaximised;
+		GameManager.Instance.PlayerProxy.sigVehicleSetupChanged -= OnPlayerVehicleChanged;
 	}
 	
 	private void OnVehicleSelectionChanged(VehicleSetup vehicleSetup) {
@@ -142,7 +148,7 @@ public class GarageScreen : UIScreen {
 	}
 	
 	public void UnlockSelected() {
-		if (vehicleList.SelectedVehicleInfo != null) {
+		if (vehicleList != null && vehicleList.SelectedVehicleInfo != null) {
 			vehicleList.SelectedVehicleInfo.IsLocked = false;
 		}
 	}
