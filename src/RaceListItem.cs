@@ -76,6 +76,13 @@ public class RaceListItem : ScrollListItem, ISelectHandler
         }
     }
 
+    private void OnDestroy()
+    {
+        Transient.RemoveChangedSignal("RACE_SELECT", OnRaceSelected);
+        LocalizationManager.sigLanguageChanged -= OnLanguageChanged;
+        SetRace(null);
+    }
+
     private void OnLanguageChanged()
     {
         Refresh();
@@ -240,6 +247,9 @@ public class RaceListItem : ScrollListItem, ISelectHandler
         {
             _missionCompleteNo.enabled = !missionComplete;
         }
+
+        // The row may have shown another race, so its selected marker is set again.
+        OnRaceSelected("RACE_SELECT");
     }
 
     public void OnSelect(BaseEventData eventData)
