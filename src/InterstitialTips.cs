@@ -20,18 +20,17 @@ public class InterstitialTips : MonoBehaviour
             while (LocalizationManager.HasKey("TIP_" + (_tipsCount + 1))) _tipsCount++;
         }
 
-        // Hooks the screen and picks a first tip only when no screen was assigned in the
-        // inspector.
+        // With no screen assigned in the inspector, the screen on this object is hooked.
         if (_uiScreen == null)
         {
             _uiScreen = GetComponent<UIScreen>();
-            if (_uiScreen != null)
-            {
-                _uiScreen.sigShow += OnShow;
-            }
-
-            NextTip();
         }
+        if (_uiScreen != null)
+        {
+            _uiScreen.sigShow += OnShow;
+        }
+
+        NextTip();
     }
 
     private void OnShow(UIScreen screen)

@@ -38,6 +38,11 @@ public class RacePositionMesh : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        RaceManager.sigRaceFinished -= OnRaceFinished;
+    }
+
     private void InitProperties()
     {
         if (_meshFilter == null)

@@ -23,6 +23,12 @@ public class SessionOnly : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        GameManager.sigSessionStarted -= OnSessionStarted;
+        GameManager.sigSessionFinished -= OnSessionFinished;
+    }
+
     void OnSessionStarted(SessionType session)
     {
         // An empty list means the object is hidden for every session.
