@@ -49,6 +49,11 @@ public class StoreScreen : SingletonBehaviour<StoreScreen>
 		SetOnline(SingletonBehaviour<InAppPurchaseManager>.Instance.IsInitialized);
 	}
 	
+	private void OnDestroy()
+	{
+		InAppPurchaseManager.sigOnInitialised -= OnIAPsInitialised;
+	}
+	
 	private void InitProperties()
 	{
 		if (_uiScreen == null)

@@ -15,6 +15,12 @@ public class TakedownDisplay : MonoBehaviour
         VehicleManager.sigVehicleTakedown += OnTakedownBegin;
         GameManager.Instance.sigOnTakedownEnd += OnTakedownEnd;
     }
+
+    void OnDestroy()
+    {
+        VehicleManager.sigVehicleTakedown -= OnTakedownBegin;
+        GameManager.Instance.sigOnTakedownEnd -= OnTakedownEnd;
+    }
 	
     void OnTakedownBegin(string vehicleId, int takedowns)
     {

@@ -87,10 +87,9 @@ public class WorldListItem : ScrollListItem, ISelectHandler
 
         if (_unlockCriteria != null)
         {
-            if (_islocked)
+            if (_islocked && _races.Count > 0)
             {
-                // Uses the first race's criteria; a locked world with no races would index past
-                // the end here.
+                // Uses the first race's criteria; a world with no races has none to show.
                 _unlockCriteria.Text = RaceManager.Instance.GetRaceUnlockCriteria(_races[0]);
             }
 
