@@ -84,6 +84,14 @@ public class RaceTests
 			Assert.Equal("LOCKED", game.Label("Race Row (0)/Locked"));
 			Assert.Equal("WORLD_DESERT", Transient.GetString("WORLD_SELECT"));
 			Assert.True(Transient.GetBool("WORLD_LOCKED"));
+
+			// A race set from outside the list, in another world, brings its own locked flag.
+			RaceManager.Instance.SetRace("RACE_CITY_1");
+			game.Wait(1f);
+			Assert.Equal("City", game.Label("RaceSelectScreen/World"));
+			Assert.False(Transient.GetBool("RACE_LOCKED"));
+			game.Click("StartRaceButton");
+			Assert.Equal(SessionType.Race, GameManager.Instance.Session);
 		}
 	}
 
@@ -169,7 +177,7 @@ public class RaceTests
 				(-1, 0, false, 1000),
 				(-1, 1, false, 500),
 				(-1, 2, false, 250),
-				(2, 0, false, 250),
+				(2, 0, false, 750),
 				(0, 0, false, 250),
 				(1, 2, false, 62),
 				(-1, 0, true, 2000),
@@ -182,17 +190,8 @@ public class RaceTests
 				int cash = Player.Cash;
 
 				screen.Show(race, c.place, c.mission);
-				if (c.mission)
-				{
-					// The mission step hides the screen itself.
-					game.WaitForScreen(4f, "RaceFinishedScreen");
-				}
-				else
-				{
-					game.Wait(1f);
-					game.Click("ContinueButton");
-					game.Wait(0.5f);
-				}
+				// The last step, the mission's or else the medal's, hides the screen itself.
+				game.WaitForScreen(4f, "RaceFinishedScreen");
 
 				Assert.Equal(c.prize, Transient.GetInt("RACE_PRIZE"));
 				Assert.Equal(cash + c.prize, Player.Cash);
