@@ -109,9 +109,7 @@ public class ComboManager : SingletonBehaviour<ComboManager>
 
     _activeInstances.Clear();
     _instances.Clear();
-    // Sets the field directly without publishing, so the HUD value stays as it was until the next
-    // multiplier change.
-    _comboMultiplier = 0;
+    SetComboMultiplier(0);
   }
 
   void OnSessionStarted(SessionType session)
@@ -158,14 +156,11 @@ public class ComboManager : SingletonBehaviour<ComboManager>
 
   void OnComboTimedOut()
   {
-    // A combo of fewer than two multiplier steps is neither celebrated nor cleared here, so its
-    // instances stay pooled until a later combo completes or a session starts.
-    if (_comboMultiplier < 2)
+    // A combo of fewer than two multiplier steps is not celebrated, but it is cleared all the same.
+    if (_comboMultiplier >= 2)
     {
-      return;
+      SFXManager.PlaySFX(comboCompleteSFX);
     }
-
-    SFXManager.PlaySFX(comboCompleteSFX);
 
     Clear();
   }
@@ -310,9 +305,9 @@ public class ComboManager : SingletonBehaviour<ComboManager>
 
   void StopComboItemInternal(string id)
   {
-    // The same gate as on start: once damage or the session end blocks combos, stops are dropped
-    // and those ids stay in _activeInstances.
-    if (!CanCombo())
+    // The same gate as on start, except for an id still active: its stop always ends it. (Damage
+    // and the session end clear the combo, so their later stops find nothing to end.)
+    if (!CanCombo() && !_activeInstances.ContainsKey(id))
     {
       return;
     }

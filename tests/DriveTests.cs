@@ -364,6 +364,39 @@ public class DriveTests
 	}
 
 	[Fact]
+	public void Drifts_EachStartANewComboOnceTheLastTimedOut_AndOneEndedByACrashCountsItsStyle()
+	{
+		using (GameHarness game = Racing())
+		{
+			void Drift()
+			{
+				PressKey(game, KeyCode.D);
+				game.Frames(1);
+				Input.SetKey(KeyCode.D, true);
+				game.Frames(1);
+				Assert.True(PlayerCar.IsDrifting);
+			}
+
+			// A drift alone is a combo of one item at one times its points.
+			Drift();
+			game.Wait(0.3f);
+			Input.SetKey(KeyCode.D, false);
+			Assert.Equal(25, Transient.GetInt("CASH_BONUS"));
+			game.Wait(2f);
+
+			// That combo has timed out, so the next drift starts a new one, again at one times.
+			Drift();
+			Assert.Equal(1, Transient.GetInt("COMBO_MULTIPLIER"));
+			Assert.Equal(50, Transient.GetInt("CASH_BONUS"));
+
+			// A crash ends the drift and the combo; the drift's style counts all the same.
+			PlayerCar.VehicleDamage.TakeDamage(1000f);
+			Input.SetKey(KeyCode.D, false);
+			Assert.Equal(50f, StatsManager.ValueForStat("LIFETIME.STAT_STYLE_TOTAL"));
+		}
+	}
+
+	[Fact]
 	public void DoubleTap_AlongTheKerb_DriftsUntilTheCarLinesUp_AndTheRaceFinishes()
 	{
 		using (GameHarness game = Racing())
