@@ -152,10 +152,9 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 	/// </summary>
 	void OnGameInitialised()
 	{
-		// A saved id that no longer matches any race makes GetRace return null, and SetRace then
-		// dereferences it.
+		// A saved id that no longer matches any race (the race data changed) also falls back.
 		string id = PrefsManager.GetString(_lastRaceStartedId, string.Empty);
-		if (string.IsNullOrEmpty(id))
+		if (string.IsNullOrEmpty(id) || GetRace(id) == null)
 		{
 			id = _races[0].Id;
 		}
@@ -468,8 +467,8 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 		// isn't looking
 		UIScreenManager.Instance.ShowInterstitialScreen(OnInterstitialShowCompleted, OnInterstitialHideCompleted);
 
-		// Races without a mission task keep _taskInstance as whatever it was, but later code reads
-		// IsTaskComplete and calls Reset on it unconditionally.
+		// Races without a mission task have no task instance (the last race's was destroyed at its
+		// finish), so the code below that reads it checks for null.
 		if (!string.IsNullOrEmpty(_race.MissionTaskId))
 		{
 			_taskInstance = Singleton<TaskManager>.Instance.CreateTaskInstance(_race.MissionTaskId, _race.Difficulty, false);
@@ -608,9 +607,10 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 			Debug.Log ("playerCompetitor.RacePosition=" + playerCompetitor.RacePosition);
 			// Top-three finish or a completed mission shows the win screen; first place plus the
 			// mission gets the special music.
-			if (playerCompetitor.RacePosition < 3 || _taskInstance.IsTaskComplete)
+			bool isTaskComplete = _taskInstance != null && _taskInstance.IsTaskComplete;
+			if (playerCompetitor.RacePosition < 3 || isTaskComplete)
 			{
-				if (playerCompetitor.RacePosition == 0 && _taskInstance.IsTaskComplete)
+				if (playerCompetitor.RacePosition == 0 && isTaskComplete)
 				{
 					MusicManager.PlayPreset(_raceSuperWinMusic);
 				}
@@ -619,7 +619,7 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 					MusicManager.PlayPreset(_raceWinMusic);
 				}
 
-				_raceWinScreen.Show(_race, playerCompetitor.RacePosition, _taskInstance.IsTaskComplete);
+				_raceWinScreen.Show(_race, playerCompetitor.RacePosition, isTaskComplete);
 			}
 			else
 			{
@@ -668,7 +668,7 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 		// Unlocking happens on every completed finish, regardless of position.
 		UnlockNextRace();
 		Race.MissionState missionState = Race.MissionState.NotCompleted;
-		if (_taskInstance.IsTaskComplete)
+		if (_taskInstance != null && _taskInstance.IsTaskComplete)
 		{
 			missionState = racePosition == 0 ? Race.MissionState.CompletedInFirstPlace : Race.MissionState.CompletedInSecondOrLower;
 		}
@@ -953,7 +953,10 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 		
 		GameManager.Instance.SetUIVisibility(UIVisibility.Game);
 		UIScreenManager.Instance.SetScreen(GameManager.Instance.hudScreen);
-		_taskInstance.Reset();
+		if (_taskInstance != null)
+		{
+			_taskInstance.Reset();
+		}
 		GameManager.Instance.FinishSessionIntro();
 		
 		if (sigPlayerStarted != null)

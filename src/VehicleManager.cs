@@ -360,6 +360,7 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 
 		// Remove ref from proxy
 		proxy.SetVehiclePhysics(null);
+		_activePhysics.Remove(physics);
 
 		// The cache can also be filled lazily by GetVehicleProxy, so the entry may or may not
 		// exist.

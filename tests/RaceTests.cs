@@ -98,6 +98,7 @@ public class RaceTests
 			// A bot near the player drives with physics; once it pulls away it runs on as a proxy.
 			game.WaitFor(() => Bots().Any(bot => bot.Mode == VehicleProxy.ProxyMode.Physics), 1f, "a bot with physics");
 			game.WaitFor(() => Bots().All(bot => bot.Mode == VehicleProxy.ProxyMode.ProxyOnly), 10f, "the bots as proxies");
+			Assert.Equal(new[] { GameManager.Instance.PlayerPhysics }, VehicleManager.Instance.ActivePhysics);
 			game.WaitForScreen(8f, "RaceIntroScreen");
 			Assert.Equal("\"Downtown Dash\"", game.Label("RaceIntroScreen/RaceName"));
 			Assert.True(Player.AutoAccelerate.SpeedLimiter);
@@ -145,6 +146,16 @@ public class RaceTests
 			Assert.Null(game.Label("Race Row (1)/Locked"));
 			Assert.Matches("^00:[0-9]{2}\\.[0-9]{2}$", game.Label("Race Row (0)/BestTime"));
 			Assert.Equal(2, Player.RaceTokens);
+		}
+	}
+
+	[Fact]
+	public void Start_WithASavedLastRaceNoLongerInTheData_SelectsTheFirstRace()
+	{
+		using (GameHarness game = GameHarness.ReturningPlayer(extraPrefs: "LAST_RACE_STARTED\ts\tRACE_GONE\n", wait: 2f))
+		{
+			Assert.Equal("RACE_CITY_1", RaceManager.Instance.Race.Id);
+			Assert.Equal("2,000", game.Label("StartScreen/Cash"));
 		}
 	}
 
