@@ -1111,9 +1111,10 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         if(_useTakedownCameras)
         {
             CameraSetupInstance crashCamera = NextCrashCamera(vehiclePhysics);
+            SetupTransition activeTransition = _cameraFollow.GetActiveTransition();
             // When the crash camera is already the active shot, only its timer is restarted rather
             // than blending to it again.
-            if(_cameraFollow.GetActiveTransition().setup != crashCamera)
+            if(activeTransition == null || activeTransition.setup != crashCamera)
             {
                 float interp = CalculateTakedownTransitionDuration(vehiclePhysics.transform.position);
                 AddCameraSetup(crashCamera, interp);

@@ -54,6 +54,15 @@ public class Mansplainer : SingletonBehaviour<Mansplainer> {
 		GameManager.sigSessionStarted += OnSessionStarted;
 		GameManager.sigSessionFinished += OnSessionFinished;
 	}
+
+	void OnDestroy () {
+		if (SingletonBehaviour<InputManager>.Instance != null) {
+			SingletonBehaviour<InputManager>.Instance.sigDigitalLeft -= OnLeftThumb;
+			SingletonBehaviour<InputManager>.Instance.sigDigitalRight -= OnRightThumb;
+		}
+		GameManager.sigSessionStarted -= OnSessionStarted;
+		GameManager.sigSessionFinished -= OnSessionFinished;
+	}
 	
 	
 	/// <summary>

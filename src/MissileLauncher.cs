@@ -203,15 +203,15 @@ public class MissileLauncher : MonoBehaviour
 
 
     /// <summary>
-    /// Only missiles that had a target are in the map. The handler is removed only for those, so
-    /// pooled untargeted missiles keep this subscription when reused.
+    /// Only missiles that had a target are in the map. The handler is removed for every missile, so
+    /// a pooled missile is not subscribed twice when reused.
     /// </summary>
     private void OnMissileExploded(Missile missile)
     {
+        missile.sigMissileExploded -= OnMissileExploded;
         if(_activeTargets.ContainsKey(missile))
         {
             _activeTargets.Remove(missile);
-            missile.sigMissileExploded -= OnMissileExploded;
         }
     }
 }

@@ -897,12 +897,12 @@ public class Player : MonoBehaviour {
 
     public void SayInaneComment(System.Action callback)
     {
-        Vector3 position = _speechAlertManager.transform.localPosition;
-        position.y = _vehiclePhysics.SetupInstance.boxCollider.size.y + 0.5f;
-        _speechAlertManager.transform.localPosition = position;
-
         if (_speechAlertManager != null && _speechAlertManager.isActiveAndEnabled && _speechAlertPrefab != null)
         {
+            Vector3 position = _speechAlertManager.transform.localPosition;
+            position.y = _vehiclePhysics.SetupInstance.boxCollider.size.y + 0.5f;
+            _speechAlertManager.transform.localPosition = position;
+
             float displayDuration = 3.0f;
 
             // Random.Range with ints leaves out the upper bound, so the id ranges from QUIP_1 to

@@ -44,11 +44,15 @@ public class RaceCompetitor
     public float Difficulty { get { return _difficulty; } set { _difficulty = value; } }
 
     /// <summary>
-    /// Drops the vehicle references without unsubscribing from the proxy, and leaves _vehicleInfo
-    /// and the XP values as they were.
+    /// Unsubscribes from the proxy and drops the vehicle references; leaves _vehicleInfo and the XP
+    /// values as they were.
     /// </summary>
     public void Clear()
     {
+        if (_vehicleProxy != null)
+        {
+            _vehicleProxy.sigVehiclePhysicsChanged -= OnVehiclePhysicsChanged;
+        }
         _vehicleProxy = null;
         _vehiclePhysics = null;
         _vehicleHUD = null;

@@ -220,9 +220,9 @@ public class RacerSteering : MonoBehaviour
 				{
 					float vecOffset = targetOffset - proxyOffset;
 					float absOffset = Mathf.Abs(vecOffset);
-					// Sign of the side the target is on; if the target offset equals the proxy
-					// offset exactly this divides zero by zero.
-					float signOffset = vecOffset / absOffset;
+					// Sign of the side the target is on; a target right on the proxy's offset is
+					// pushed to the positive side.
+					float signOffset = vecOffset < 0F ? -1F : 1F;
 
 					// Pushes the target to 1.5 times the half-width from the other car, e.g. width
 					// 2, gap 0.5 gives a push of 2.5.

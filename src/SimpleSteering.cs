@@ -56,7 +56,6 @@ public class SimpleSteering : MonoBehaviour
 			return;
 		}
 
-		steering = 0F;
 		_vehicleProxy = _vehicle.GetComponentInChildren<VehicleProxy>();
 		if (_vehicleProxy == null)
 		{
@@ -101,6 +100,10 @@ public class SimpleSteering : MonoBehaviour
 			// Unlike RacerSteering, steering persists between physics steps, so this really
 			// smooths towards the new value over time.
 			steering = Mathf.Lerp(steering, newSteering, Time.deltaTime * soberness);
+		}
+		else
+		{
+			steering = 0F;
 		}
 
 		// Clamped only on output; the stored steering value itself can exceed the -1 to 1 range.

@@ -334,7 +334,8 @@ public class Track : MonoBehaviour, IScriptReloadListener
     //-----
     public Vector3 TrackToWorldPosition(TrackPosition trackPosition, float offset = 0)
     {
-        // The world point is moved along the tangent, not the normal, by the lateral offset.
+        // The tangent is the road's sideways direction (PathUtility's tangent is the path normal), so
+        // the offset moves the point across the road, as WorldToTrackPosition measures it.
         Vector3 position = GetWorldPositionForDistance(trackPosition.distance + offset);
         position += (GetWorldTangentForDistance(trackPosition.distance + offset) * trackPosition.offset);
 

@@ -238,9 +238,8 @@ public class VehicleInfo
 					sigTakedown(this);
 				}
 
-				// Unlocks only when the count lands exactly on the threshold. A count that skips
-				// past it does not unlock through this path.
-				if(_takedowns == _takedownsToUnlock)
+				// Unlocks once the count reaches the threshold, also when it skips past it.
+				if(_takedowns >= _takedownsToUnlock)
 				{
 					IsLocked = false;
 				}

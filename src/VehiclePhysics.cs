@@ -161,13 +161,17 @@ public class VehiclePhysics : MonoBehaviour, IScriptReloadListener
         _vehicleDamage = GetComponent<VehicleDamage>();
         if (_vehicleDamage != null)
         {
+            // Removed first, so a Reinit does not add the handlers a second time.
+            _vehicleDamage.sigZeroHealth -= OnZeroHealth;
             _vehicleDamage.sigZeroHealth += OnZeroHealth;
+            _vehicleDamage.sigHealthChanged -= OnHealthChanged;
             _vehicleDamage.sigHealthChanged += OnHealthChanged;
         }
 
         _setupInstance = GetComponent<VehicleSetupInstance>();
         if (_setupInstance != null)
         {
+            _setupInstance.sigSetupChanged -= OnVehicleSetupChanged;
             _setupInstance.sigSetupChanged += OnVehicleSetupChanged;
             OnVehicleSetupChanged(_setupInstance.Setup);
         }
@@ -485,7 +489,7 @@ public class VehiclePhysics : MonoBehaviour, IScriptReloadListener
                 SetBoostActive(false);
             }
         }
-        else if (autoBoost)
+        else if (autoBoost && _boostEnabled)
         {
             // if not boosting, and auto boost enabled, activate boost when filled past the threshold
             if (_boostAmount >= (_maxBoost * autoBoostThreshold))

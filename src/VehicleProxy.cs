@@ -327,7 +327,7 @@ public class VehicleProxy : MonoBehaviour
 	}
 
 	// The physics car drives with this proxy's stats once they have vehicle stats, and with its
-	// setup once it listens for setup changes (VehicleSetupInstance raises them unchecked).
+	// setup once it listens for setup changes.
 	void PushToPhysics()
 	{
 		if (_vehiclePhysics == null)

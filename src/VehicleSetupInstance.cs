@@ -17,9 +17,10 @@ public class VehicleSetupInstance : MonoBehaviour
         {
             _setup = value;
             UpdateFromSetup();
-            // This throws when nothing is subscribed, since the delegate is invoked without a null
-            // check.
-            sigSetupChanged.Invoke( _setup );
+            if (sigSetupChanged != null)
+            {
+                sigSetupChanged( _setup );
+            }
         }
         get
         {

@@ -158,8 +158,9 @@ public class GarageTests
 			Assert.Equal("CAR_ROOKIE", PlayerCar);
 			Assert.False(Car("CAR_BEAST").IsPurchased);
 
-			// The takedown that reaches the count unlocks the car: it leaves the locked list.
-			Car("CAR_BEAST").Takedowns = 1;
+			// Takedowns that reach the count unlock the car, also when the saved count (restored here)
+			// skips past it: it leaves the locked list.
+			PrefsManager.SetSecuredInt("CAR_BEAST_TAKEDOWNS", 2);
 			game.Frames(1);
 			Assert.Empty(Listed(game));
 			Assert.DoesNotContain("BuyIAPButton", game.ButtonNames());
