@@ -257,8 +257,8 @@ public class StatsManager : SingletonBehaviour<StatsManager> {
     public static bool UpdateStat(string id, float value) {
         bool modified = false;
 
-        if (SingletonBehaviour<StatsManager>.Instance != null) {
-            modified = SingletonBehaviour<StatsManager>.Instance.UpdateStatInternal(id, value);
+        if (StatsManager.Instance != null) {
+            modified = StatsManager.Instance.UpdateStatInternal(id, value);
         }
 
         return modified;
@@ -338,11 +338,11 @@ public class StatsManager : SingletonBehaviour<StatsManager> {
     /// </summary>
     public static void OnSessionStart() {
         // Reset all session stat instances
-        if (SingletonBehaviour<StatsManager>.Instance != null) {
+        if (StatsManager.Instance != null) {
             // Session instances are reset before sigOnSessionStart fires, so listeners read zeroed
             // session values.
-            for (int ix = 0; ix < SingletonBehaviour<StatsManager>.Instance._sessionStatInstances.Count; ix++) {
-                StatInstance sessionInstance = SingletonBehaviour<StatsManager>.Instance._sessionStatInstances[ix];
+            for (int ix = 0; ix < StatsManager.Instance._sessionStatInstances.Count; ix++) {
+                StatInstance sessionInstance = StatsManager.Instance._sessionStatInstances[ix];
                 sessionInstance.Reset();
             }
         }
@@ -369,8 +369,8 @@ public class StatsManager : SingletonBehaviour<StatsManager> {
     public static float ValueForStat(string id) {
         float result = 0f;
 
-        if (SingletonBehaviour<StatsManager>.Instance != null) {
-            StatInstance statInstance = SingletonBehaviour<StatsManager>.Instance.GetStatInstanceById(id);
+        if (StatsManager.Instance != null) {
+            StatInstance statInstance = StatsManager.Instance.GetStatInstanceById(id);
             if (statInstance != null) {
                 result = statInstance.Value;
             }
