@@ -39,8 +39,8 @@ public class QualityManager : SingletonBehaviour<QualityManager>
         // Maps quality to a Unity quality level: 2 gives t 0 and level 2, 1 gives 1, 0 gives 0; a
         // negative value clamps to 0.
         float t = Mathf.Clamp01(1f - _quality / 2f);
-        int untextedUserQuality = (int)Mathf.Lerp(2, 0, t);
-        QualitySettings.SetQualityLevel(untextedUserQuality);
+        int qualityLevel = (int)Mathf.Lerp(2, 0, t);
+        QualitySettings.SetQualityLevel(qualityLevel);
         int userFrameRate = 60;
 
         Application.targetFrameRate = userFrameRate;
