@@ -83,7 +83,7 @@ public class Analytics : SingletonBehaviour<Analytics> {
         for(int i = 0; i < statInstances.Count; ++i) {
             var stat = statInstances[i];
             // Stat values are truncated to whole numbers before sending, e.g. 12.7 is sent as 12.
-            LogEvent("SESSION_STAT", stat.Id, (long)(int)stat.Value);
+            LogEvent("SESSION_STAT", stat.Id, (int)stat.Value);
         }
     }
 }
