@@ -24,7 +24,7 @@ public class GameObjectPool : TypedPool<GameObject, ListOfGameObject>
 	{
 		// Filled by InitFunc; ClearFunc indexes it directly, so only objects created by this pool
 		// may be returned.
-		Dictionary<GameObject, GameObjectInfo> _lookup = new Dictionary<GameObject, GameObjectInfo>();
+		Dictionary<GameObject, GameObjectInfo> lookup = new Dictionary<GameObject, GameObjectInfo>();
 
 		// pool-specific initialization logic
 		InitFunc = delegate(GameObject item)
@@ -41,7 +41,7 @@ public class GameObjectPool : TypedPool<GameObject, ListOfGameObject>
 			info.meshRenderer = item.AddComponent<MeshRenderer>();				
 			info.meshLODSelector = item.AddComponent<MeshLODSelector>();										
 
-			_lookup[item] = info;
+			lookup[item] = info;
 		};
 
 		// pool-specific clear logic
@@ -54,7 +54,7 @@ public class GameObjectPool : TypedPool<GameObject, ListOfGameObject>
 			item.transform.localRotation = Quaternion.identity;
 			item.transform.localScale = Vector3.one;
 
-			GameObjectInfo info = _lookup[item];				
+			GameObjectInfo info = lookup[item];				
 			info.meshFilter.sharedMesh = null;
 			info.meshCollider.enabled = false;
 			info.meshCollider.sharedMesh = null;
