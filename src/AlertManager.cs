@@ -20,7 +20,7 @@ public class AlertManager : MonoBehaviour
     List<AlertInstance> _sorted = new List<AlertInstance>();
     protected Pool<AlertInstance> _alerts;
 
-    public List<AlertInstance> ActiveAlerts { get { return (List<AlertInstance>)_alerts.Active; } }
+    public List<AlertInstance> ActiveAlerts { get { return _alerts.Active; } }
     public int ActiveAlertCount { get { return _alerts.Active.Count; } }
 
     void Awake()
