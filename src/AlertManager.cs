@@ -114,9 +114,9 @@ public class AlertManager : MonoBehaviour
             // A scale below 1 takes proportional space: height 100 at scale 0.5 advances 50.
             var scale = Mathf.Clamp01(item.transform.localScale.y);
             var rect = item.GetChildBounds2D();
-            var bounds = rect.size.y;
+            var height = rect.size.y;
             // An invalid size leaves the position unchanged.
-            if (!float.IsNaN(bounds) && !float.IsInfinity(bounds))
+            if (!float.IsNaN(height) && !float.IsInfinity(height))
             {
                 if (direction == QueueDirection.BottomToTop)
                 {
