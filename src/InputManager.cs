@@ -67,12 +67,12 @@ public class InputManager : SingletonBehaviour<InputManager>
 	void Init()
 	{
 		// Needs a player vehicle to exist by then; the missile launcher is optional.
-		VehiclePhysics gvp = GameManager.Instance.PlayerPhysics;
-		sigDrift += gvp.StartDrift;
-		sigBoost += gvp.StartBoost;
-		sigStopBoost += gvp.StopBoost;
+		VehiclePhysics vehiclePhysics = GameManager.Instance.PlayerPhysics;
+		sigDrift += vehiclePhysics.StartDrift;
+		sigBoost += vehiclePhysics.StartBoost;
+		sigStopBoost += vehiclePhysics.StopBoost;
 		
-		MissileLauncher ml = gvp.GetComponent<MissileLauncher>();
+		MissileLauncher ml = vehiclePhysics.GetComponent<MissileLauncher>();
 		if(ml != null)
 		{
 			sigFireMissiles += ml.TryLaunchMissiles;
