@@ -99,9 +99,9 @@ public class InputManager : SingletonBehaviour<InputManager>
 		// Fixed positions sent with keyboard presses: left is (0.2, 0.2) and right is (0.8, 0.2).
 		const float l_position = 0.1f + 0.1f;
 		const float r_position = 1.0f - (0.1f + 0.1f);
-		const float position = 0.1f + 0.1f;
-		Vector2 leftPos = new Vector2(l_position, position);
-		Vector2 rightPos = new Vector2(r_position, position);
+		const float y_position = 0.1f + 0.1f;
+		Vector2 leftPos = new Vector2(l_position, y_position);
+		Vector2 rightPos = new Vector2(r_position, y_position);
 		
         if (Input.GetKeyDown(KeyCode.A))
         {
