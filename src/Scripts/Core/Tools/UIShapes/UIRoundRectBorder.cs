@@ -93,9 +93,9 @@ namespace Scripts.Core.Tools.UIShapes
             {
                 // Fill vertices start after the border's, so the fan is offset by the current
                 // vertex count.
-                var s = list.Count;
+                var start = list.Count;
                 DrawInnerRect(vh, center, pivot, size);
-                ShapeTopology.TriangleFan(indices, s, list.Count);
+                ShapeTopology.TriangleFan(indices, start, list.Count);
             }
 
             vh.AddUIVertexStream(list, indices);
