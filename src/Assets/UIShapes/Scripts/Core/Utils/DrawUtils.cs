@@ -80,14 +80,14 @@ namespace Assets.UIShapes.Scripts.Core.Utils
 
                 // U alternates 0/1 per point, so textures repeat once per segment pair rather than
                 // stretching along the line.
-                var g = i % 2 == 0 ? 1 : 0;
+                var u = i % 2 == 0 ? 1 : 0;
 
-                var uv0 = new Vector2(g, 0);
+                var uv0 = new Vector2(u, 0);
                 stream.Add(Vertex(current, uv0, color));
 
                 var dir = (next - prev).normalized;
                 var offset = new Vector2(-dir.y, dir.x) * width;
-                var uv1 = new Vector2(g, 1);
+                var uv1 = new Vector2(u, 1);
                 stream.Add(Vertex(current + offset, uv1, color));
             }
 
