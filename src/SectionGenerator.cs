@@ -65,7 +65,7 @@ public class SectionGenerator : ThingProcessor<SectionBlueprintInstance, Section
 		for (int i = 0; i < numNodes; ++i) {
 			// With numNodes at 1 this divides 0 by 0. Otherwise t goes from 0 at the first node to
 			// 1 at the last.
-			float t = i / (float)((numNodes - (float)1));
+			float t = i / (float)(numNodes - 1);
 			// The last step is shortened so the total length equals blueprint.distance exactly.
 			// For example, 250 at 100 spacing gives 4 nodes with steps of 100, 100 and 50.
 			float stepDistance = Mathf.Min(this.distanceBetweenNodes, remainingDistance);
