@@ -262,9 +262,7 @@ public class FenceGenerator : ThingProcessor<Section, MeshPool> {
 	/// it reports done, so the section is marked FencesComplete only after both are ready.
 	/// </summary>
 	protected override bool FinalizeThing(Section section, MeshPool fenceMeshPool) {
-		bool baked = false;
-
-		baked = this._dynamicMesh.BakeTimeSliced(fenceMeshPool);
+		bool baked = this._dynamicMesh.BakeTimeSliced(fenceMeshPool);
 
 		if (baked) {
 			this._collisionMeshStuff.Bake(section.fenceCollision);

@@ -91,9 +91,7 @@ public class PathExtruder {
 
 		// Scaling delta and points by the same factor keeps the offset in the original units.
 		_co.Execute(ref resultPaths, delta * _fixedPointScale);
-		ListOfListOfVector2 firstOutPaths = Handy.IntPathsToPaths(resultPaths, _fixedPointScale);
-
-		return firstOutPaths;
+		return Handy.IntPathsToPaths(resultPaths, _fixedPointScale);
 	}
 
 	public void DoExtrude(PathPool pathPool, float delta) {
