@@ -53,9 +53,9 @@ public class GroundGenerator : ThingProcessor<Section, SectionMesh> {
 	}
 
 	protected override bool ProcessThing(Section section, SectionMesh ground) {
-		SectionPaths s = section.paths;
+		SectionPaths paths = section.paths;
 
-		if (s == null) {
+		if (paths == null) {
 			Debug.LogError("GroundGenerator: Received invalid section paths");
 			return false;
 		}
@@ -93,15 +93,15 @@ public class GroundGenerator : ThingProcessor<Section, SectionMesh> {
 			float u1 = lane.MaxSpriteU;
 
 			if (i == 0) {
-				this.GenerateRoadPolygon(this._roadPolygon[0], s.roadEdges[0].Points, u0, s.centerLine.Distance);
+				this.GenerateRoadPolygon(this._roadPolygon[0], paths.roadEdges[0].Points, u0, paths.centerLine.Distance);
 			} else {
-				this.GenerateRoadPolygon(this._roadPolygon[0], s.LaneMarkers[i - 1].Points, u0, s.centerLine.Distance);
+				this.GenerateRoadPolygon(this._roadPolygon[0], paths.LaneMarkers[i - 1].Points, u0, paths.centerLine.Distance);
 			}
 
 			if (i == section.Blueprint.lanes.Count - 1) {
-				this.GenerateRoadPolygon(this._roadPolygon[1], s.roadEdges[1].Points, u1, s.centerLine.Distance);
+				this.GenerateRoadPolygon(this._roadPolygon[1], paths.roadEdges[1].Points, u1, paths.centerLine.Distance);
 			} else {
-				this.GenerateRoadPolygon(this._roadPolygon[1], s.LaneMarkers[i].Points, u1, s.centerLine.Distance);
+				this.GenerateRoadPolygon(this._roadPolygon[1], paths.LaneMarkers[i].Points, u1, paths.centerLine.Distance);
 			}
 
 			this._mt.Clear();
@@ -120,26 +120,26 @@ public class GroundGenerator : ThingProcessor<Section, SectionMesh> {
 		this._mt.uvScale = new Vector2(this.uvScaleTerrain, this.uvScaleTerrain);
 		this._mt.positionZ = 0.0f;
 		this._mt.Clear();
-		this._mt.AddPath(s.terrainEdges[0].Points, MeshTessellator.PathType.Line);
-		this._mt.AddPath(s.roadEdges[0].Points, MeshTessellator.PathType.Line);
+		this._mt.AddPath(paths.terrainEdges[0].Points, MeshTessellator.PathType.Line);
+		this._mt.AddPath(paths.roadEdges[0].Points, MeshTessellator.PathType.Line);
 		this._leftTerrainMeshStuff.Clear();
 		this._mt.DoTesselation(this._leftTerrainMeshStuff.Vertices, this._leftTerrainMeshStuff.UVs, this._leftTerrainMeshStuff.Indices, null);
 
 		this._mt.Clear();
-		this._mt.AddPath(s.roadEdges[1].Points, MeshTessellator.PathType.Line);
-		this._mt.AddPath(s.terrainEdges[1].Points, MeshTessellator.PathType.Line);
+		this._mt.AddPath(paths.roadEdges[1].Points, MeshTessellator.PathType.Line);
+		this._mt.AddPath(paths.terrainEdges[1].Points, MeshTessellator.PathType.Line);
 		this._rightTerrainMeshStuff.Clear();
 		this._mt.DoTesselation(this._rightTerrainMeshStuff.Vertices, this._rightTerrainMeshStuff.UVs, this._rightTerrainMeshStuff.Indices, null);
 
 		// Reversing the right edge makes the two edges form one continuous outline for the
 		// extrusion.
 		this._mt.Clear();
-		for (int i = 0; i < s.roadEdges[1].Points.Count; ++i) {
-			this._rightRoadEdge.Add(s.roadEdges[1].Points[i]);
+		for (int i = 0; i < paths.roadEdges[1].Points.Count; ++i) {
+			this._rightRoadEdge.Add(paths.roadEdges[1].Points[i]);
 		}
 		this._rightRoadEdge.Reverse();
 		this._mt.AddPath(this._rightRoadEdge, MeshTessellator.PathType.Line);
-		this._mt.AddPath(s.roadEdges[0].Points, MeshTessellator.PathType.Line);
+		this._mt.AddPath(paths.roadEdges[0].Points, MeshTessellator.PathType.Line);
 		this._edgeMeshStuff.Clear();
 		this._mt.DoExtrude(this.roadHeight, this._edgeMeshStuff.Vertices, this._edgeMeshStuff.UVs, this._edgeMeshStuff.Indices, null, false);
 
@@ -148,12 +148,12 @@ public class GroundGenerator : ThingProcessor<Section, SectionMesh> {
 		// sprite range.
 		for (int i = 0; i < this._edgeMeshStuff.UVs.Count; i += 2) {
 			Vector2 uv = this._edgeMeshStuff.UVs[i];
-			uv.y = uv.x * s.centerLine.Distance * this.uvScaleRoad;
+			uv.y = uv.x * paths.centerLine.Distance * this.uvScaleRoad;
 			uv.x = section.World.MinRoadEdgingUV.x;
 			this._edgeMeshStuff.UVs[i] = uv;
 
 			uv = this._edgeMeshStuff.UVs[i + 1];
-			uv.y = uv.x * s.centerLine.Distance * this.uvScaleRoad;
+			uv.y = uv.x * paths.centerLine.Distance * this.uvScaleRoad;
 			uv.x = section.World.MaxRoadEdgingUV.x;
 			this._edgeMeshStuff.UVs[i + 1] = uv;
 
