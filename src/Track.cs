@@ -651,19 +651,19 @@ public class Track : MonoBehaviour, IScriptReloadListener
             float instanceDistance = GetStartDistanceForSection(instance);
             float sectionDistance = distance - instanceDistance;
 
-            SectionPath laneInstance = null;
+            SectionPath lanePath = null;
             if (lane > 0)
             {
                 int laneIx = lane - 1;
-                laneInstance = instance.Section.paths.ForwardLanes[laneIx];
+                lanePath = instance.Section.paths.ForwardLanes[laneIx];
             }
             else
             {
                 int laneIx = 0 - lane - 1;
-                laneInstance = instance.Section.paths.OncomingLanes[laneIx];
+                lanePath = instance.Section.paths.OncomingLanes[laneIx];
             }
 
-            Vector3 lanePosition = laneInstance.PointAtDistance(sectionDistance);
+            Vector3 lanePosition = lanePath.PointAtDistance(sectionDistance);
             Vector3 centerPosition = instance.Section.paths.centerLine.PointAtDistance(sectionDistance);
 
             laneOffset = (lanePosition - centerPosition).magnitude;
