@@ -56,12 +56,6 @@ public Camera _camera;
 		if (label != null)
 		{
 			label.Alpha = v;
-
-			label.Alpha = v;
-
-			label.Alpha = v;
-
-			label.Alpha = v;
 		}
 
 		if (_spriteRenderer != null)
