@@ -13,11 +13,11 @@ public class PaletteTexture : MonoBehaviour {
 	private void OnEnable(){
 		if (provider != null){
 			// Cell count of the palette, for example 4 by 2 gives 8 colours.
-			int num = paletteWidth * paletteHeight;
+			int cellCount = paletteWidth * paletteHeight;
 			Color[] generatedColors = provider.GenerateColors(paletteWidth, paletteHeight);
 
-			colors = new Color[num];
-			for (int i = 0; i < num; i++){
+			colors = new Color[cellCount];
+			for (int i = 0; i < cellCount; i++){
 				// A provider that returns fewer colours than cells gets the rest filled with
 				// random opaque colours.
 				if (i < generatedColors.Length)
