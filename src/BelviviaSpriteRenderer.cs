@@ -93,8 +93,8 @@ public class BelviviaSpriteRenderer : MonoBehaviour {
             vertices.Add(new Vector3(sprite.bounds.min.x, sprite.bounds.max.y, 0.0f));
             vertices.Add(new Vector3(sprite.bounds.max.x, sprite.bounds.max.y, 0.0f));
 
-            float width = (float)sprite.texture.width;
-            float height = (float)sprite.texture.height;
+            float width = sprite.texture.width;
+            float height = sprite.texture.height;
             // The pixel rect is divided by texture size, so x 64..128 on a 256-wide texture gives
             // u 0.25..0.5.
             Vector2 uv0 = new Vector2(sprite.textureRect.min.x / width, sprite.textureRect.min.y / height);

@@ -129,14 +129,14 @@ public class ScreenshotHelper : SingletonBehaviour<ScreenshotHelper>
 		Color[] pixels = texture.GetPixels(0);
 		// Simplifies to 1/targetWidth. A 256 wide target steps u by 1/256 per column, spanning the
 		// source from 0 up to 255/256.
-		float incX = (1.0f / (float)source.width) * ((float)source.width / (float)targetWidth);
-		float incY = (1.0f / (float)source.height) * ((float)source.height / (float)targetHeight);
+		float incX = (1.0f / source.width) * ((float)source.width / targetWidth);
+		float incY = (1.0f / source.height) * ((float)source.height / targetHeight);
 		
 		for (int px = 0; px < pixels.Length; px++) 
 		{
 			// Column from px modulo width and row from integer division turn the flat index into
 			// bilinear UVs.
-			float u = incX * ((float)px % (float)targetWidth);
+			float u = incX * ((float)px % targetWidth);
 			float v = incY * (Mathf.Floor(px / targetWidth));
 			pixels[px] = source.GetPixelBilinear(u, v);
 		}
