@@ -223,7 +223,7 @@ public class DynamicMesh {
 				Mesh m = meshPool.Active[i];
 				_bakedMeshes.Add(m);
 				// The names use lodIx, which GetLOD set when the LOD was taken.
-				m.name = "LOD " + lodIx;;
+				m.name = "LOD " + lodIx;
 			}
 		}
 	}
