@@ -214,9 +214,9 @@ public class RaceListItem : ScrollListItem, ISelectHandler
             // Positions 0 to 2 go to the placed label; all others go to the not placed label, so
             // exactly one of the two is on.
             _bestPosition.enabled = ((bestPos >= 0) && (bestPos < 3));
-            if ((_bestPosition).enabled)
+            if (_bestPosition.enabled)
             {
-                _bestPosition.Text = StatsManager.Instance.FormatUnitValue("UNIT_RACE_POSITION_HASH", (int)bestPos);
+                _bestPosition.Text = StatsManager.Instance.FormatUnitValue("UNIT_RACE_POSITION_HASH", bestPos);
             }
         }
 
@@ -231,7 +231,7 @@ public class RaceListItem : ScrollListItem, ISelectHandler
                 }
                 else
                 {
-                    _notPlaced.Text = StatsManager.Instance.FormatUnitValue("UNIT_RACE_POSITION_HASH", (int)bestPos);
+                    _notPlaced.Text = StatsManager.Instance.FormatUnitValue("UNIT_RACE_POSITION_HASH", bestPos);
                 }
             }
         }
