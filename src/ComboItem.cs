@@ -39,7 +39,7 @@ public class ComboItem
 	{
 		id = row["Id"];
 		// The Type column must name an enum member; Enum.Parse throws on any other text.
-		type = (Type)(int)System.Enum.Parse(typeof(Type), row["Type"]);
+		type = (Type)System.Enum.Parse(typeof(Type), row["Type"]);
 		points = int.Parse(row["Points"]);
 		stat = row["Stat"];
 		_statMeasure = float.Parse(row["StatMeasure"]);
