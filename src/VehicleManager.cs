@@ -72,7 +72,7 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 		base.Awake();
 		for(int i = 0; i < proxySetups.Count; ++i)
 		{
-			VehicleProxySetup vps = proxySetups[i] as VehicleProxySetup;
+			VehicleProxySetup vps = proxySetups[i];
 			_setupLookup[vps.name] = vps;
 		}
 
