@@ -113,9 +113,9 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 		});
 
 		// And assign indicies
-		for(int i2 = 0; i2 < _vehicleInfos.Count; ++i2)
+		for(int i = 0; i < _vehicleInfos.Count; ++i)
 		{
-			_vehicleInfos[i2].Index = i2;
+			_vehicleInfos[i].Index = i;
 		}
 	}
 
