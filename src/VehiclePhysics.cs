@@ -584,8 +584,6 @@ public class VehiclePhysics : MonoBehaviour, IScriptReloadListener
             return;
         }
 
-        float delta2 = Time.deltaTime;
-
         Vector3 driftForwardDir = RemoveGravityFromVelocity(_rigidbody.velocity).normalized;
         Vector3 vehicleFowardDir = transform.rotation * Vector3.forward;
 
@@ -596,7 +594,7 @@ public class VehiclePhysics : MonoBehaviour, IScriptReloadListener
         VehicleStats vehicleStats = _setupInstance.Setup.vehicleStats;
         if (driftAngle < vehicleStats.DriftAngles.min)
         {
-            driftAmount -= (delta2 * vehicleStats.DriftFallOff);
+            driftAmount -= (delta * vehicleStats.DriftFallOff);
         }
         if (driftAngle > vehicleStats.DriftAngles.max)
         {
@@ -787,8 +785,7 @@ public class VehiclePhysics : MonoBehaviour, IScriptReloadListener
         // input and a 0.02 s step turn the body 1 degree this step.
         float angle = turn * speedT * _inputSteering * Time.deltaTime;
 
-        float carTurnAngle = angle;
-        Quaternion rotationTweakZ = Quaternion.AngleAxis(carTurnAngle, transform.up);
+        Quaternion rotationTweakZ = Quaternion.AngleAxis(angle, transform.up);
         _rotationTweak = rotationTweakZ * _rigidbody.rotation;
 
         float rigidbodyAngleFactor = 1;
