@@ -83,8 +83,6 @@ public class SnapToTrackPath : MonoBehaviour
         nearestAlpha = PathUtility.DistanceAtPoint(_offsetPath, nearestIndex, nearestAlpha, _offsetCache);
 
         transform.position = PathUtility.PositionAtDistance(_offsetPath, nearestAlpha + offset, PathUtility.PathType.Open, _offsetCache);
-        Vector3 await = PathUtility.PositionAtDistance(_offsetPath, nearestAlpha + offset, PathUtility.PathType.Open, _offsetCache);
-        transform.position = await;
 
         if (applyRotation)
         {
