@@ -119,10 +119,10 @@ public class RacerSteering : MonoBehaviour
 		// ones strong steering, e.g. 10 degrees squared gives 100.
 		newSteering = Mathf.Pow(newSteering, correctionPow);
 
-		float sStearing = _vehicle.StatsInstance.Steering;
+		float steeringStat = _vehicle.StatsInstance.Steering;
 		// Dividing by the vehicle's steering stat keeps cars with more responsive steering from
 		// oversteering.
-		float steeringSensitivity = sensitivity / sStearing;
+		float steeringSensitivity = sensitivity / steeringStat;
 		newSteering = newSteering * steeringSensitivity * (normalAngle > 90F ? 1 : -1);
 
 		// laSteering starts at zero each call, so this scales newSteering by deltaTime times

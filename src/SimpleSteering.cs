@@ -93,8 +93,8 @@ public class SimpleSteering : MonoBehaviour
 			float newSteering = forwardAngle;
 			newSteering = Mathf.Pow(newSteering, correctionPow);
 
-			float sStearing = _vehicle.StatsInstance.Steering;
-			float steeringSensitivity = sensitivity / sStearing;
+			float steeringStat = _vehicle.StatsInstance.Steering;
+			float steeringSensitivity = sensitivity / steeringStat;
 			newSteering = newSteering * steeringSensitivity * (normalAngle > 90F ? 1 : -1);
 
 			// Unlike RacerSteering, steering persists between physics steps, so this really
