@@ -928,10 +928,10 @@ public class GameManager : BaseGameManager, IScriptReloadListener
                 }
 
                 // hacky raycast to the ground to fix height
-                Ray forceFlowRay = new Ray(newPosition + Vector3.up * 10f, -Vector3.up * 20);
+                Ray groundRay = new Ray(newPosition + Vector3.up * 10f, -Vector3.up * 20);
                 RaycastHit hit = new RaycastHit();
                 // When the ray hits nothing the height from the track calculation is kept.
-                if (Physics.Raycast(forceFlowRay, out hit))
+                if (Physics.Raycast(groundRay, out hit))
                 {
                     newPosition.y = hit.point.y;
                 }
