@@ -523,10 +523,10 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 	void SpawnCompetitors()
 	{
 		VehicleProxy playerProxy = GameManager.Instance.PlayerProxy;
-		VehicleInfo playerNameInfo = VehicleManager.Instance.GetVehicleInfo(playerProxy.VehicleSetup.id);
+		VehicleInfo playerVehicleInfo = VehicleManager.Instance.GetVehicleInfo(playerProxy.VehicleSetup.id);
 
 		RaceCompetitor playerCompetitor = _competitors.Take();
-		playerCompetitor.SetVehicle(playerProxy, playerNameInfo);
+		playerCompetitor.SetVehicle(playerProxy, playerVehicleInfo);
 
 		// First rival sits ahead of the player by 100..200 m blended by race difficulty.
 		float distance = Mathf.Lerp(_minStartSpacing, _maxStartSpacing, _race.Difficulty);
