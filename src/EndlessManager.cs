@@ -233,10 +233,10 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
 
     SectionBlueprint sectionBlueprint = null;
 
-    SectionBlueprintInstance _trackSectionBlueprintInstance = _trackSectionBlueprints[0];
+    SectionBlueprintInstance trackSectionBlueprintInstance = _trackSectionBlueprints[0];
     _trackSectionBlueprints.RemoveAt(0);
 
-    sectionBlueprint = _trackSectionBlueprintInstance.Blueprint;
+    sectionBlueprint = trackSectionBlueprintInstance.Blueprint;
 
     sectionBlueprintInstance.Init(_world, sectionBlueprint);
 
