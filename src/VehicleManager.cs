@@ -72,7 +72,7 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 		base.Awake();
 		for(int i = 0; i < proxySetups.Count; ++i)
 		{
-			VehicleProxySetup vps = proxySetups[i] as VehicleProxySetup;
+			VehicleProxySetup vps = proxySetups[i];
 			_setupLookup[vps.name] = vps;
 		}
 
@@ -113,9 +113,9 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 		});
 
 		// And assign indicies
-		for(int i2 = 0; i2 < _vehicleInfos.Count; ++i2)
+		for(int i = 0; i < _vehicleInfos.Count; ++i)
 		{
-			_vehicleInfos[i2].Index = i2;
+			_vehicleInfos[i].Index = i;
 		}
 	}
 
