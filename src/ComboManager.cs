@@ -360,7 +360,7 @@ public class ComboManager : SingletonBehaviour<ComboManager>
       {
         SFXManager.PlaySFX(comboIncreaseSFX);
 
-        string formattedPoints = SingletonBehaviour<StatsManager>.Instance.FormatUnitValue("UNIT_CASH", points);
+        string formattedPoints = StatsManager.Instance.FormatUnitValue("UNIT_CASH", points);
 
         cashAlertManager.CreateAlertInstance(cashAlertPrefab, formattedPoints, null, null, 0.5f);
         SetBonusCash(_bonusCash + points);

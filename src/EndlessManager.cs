@@ -71,7 +71,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
     RaceManager.sigRaceTrigger += OnRaceTrigger;
     Transient.AddChangedSignal("WORLD_SELECT", OnWorldChanged);
     
-    _world = SingletonBehaviour<WorldManager>.Instance.ActiveWorld;
+    _world = WorldManager.Instance.ActiveWorld;
 
     if (_reviveScreen != null)
     {
@@ -145,7 +145,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
 
   void OnTakedown(VehiclePhysics vehiclePhysics)
   {
-    VehicleProxy vehicleProxy = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(vehiclePhysics);
+    VehicleProxy vehicleProxy = VehicleManager.Instance.GetVehicleProxy(vehiclePhysics);
     _destroyedVehicles.Add(vehicleProxy.UID);
 
     FlashScoreReason("ENDLESS_TAKEDOWN_LABEL");
@@ -169,7 +169,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
 
   public VehicleProxy SpawnBotRacer(float distance = -1)
   {
-    VehicleProxy vehicleProxy = SingletonBehaviour<VehicleManager>.Instance.SpawnVehicle("EndlessRacer");
+    VehicleProxy vehicleProxy = VehicleManager.Instance.SpawnVehicle("EndlessRacer");
 
     if (distance < 0.0f)
     {
@@ -190,7 +190,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
     vehicleProxy.sigOnDespawned += OnVehicleDespawned;
 
     // Assign vehicle setup.
-    List<VehicleSetup> setups = SingletonBehaviour<VehicleManager>.Instance.VehicleSetups;
+    List<VehicleSetup> setups = VehicleManager.Instance.VehicleSetups;
     
     if (setups.Count > 0)
     {
@@ -266,9 +266,9 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
     // revive or finish instead; the finish restores ResetOnTrack.
     GameManager.Instance.PlayerProxy.DestroyedResponse = VehicleProxy.DestroyedAction.None;
 
-    SingletonBehaviour<TrackGenerator>.Instance.blueprintSupplier = this;
+    TrackGenerator.Instance.blueprintSupplier = this;
 
-    SingletonBehaviour<UIScreenManager>.Instance.ShowInterstitialScreen(OnInterstitialShowCompleted, OnInterstitialHideCompleted);
+    UIScreenManager.Instance.ShowInterstitialScreen(OnInterstitialShowCompleted, OnInterstitialHideCompleted);
 
     // Reset transient flags.
     Transient.SetBool("NEW_BEST_SCORE_ENDLESS", false);
@@ -282,18 +282,18 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
   {
     Debug.Log("ENDLESS - OnInterstitialShowCompleted");
 
-    SingletonBehaviour<WorldManager>.Instance.SetActiveWorld(_world);
+    WorldManager.Instance.SetActiveWorld(_world);
     // Null forces the next section request to regenerate with a start line for the rebuilt track.
     _trackSectionBlueprints = null;
-    SingletonBehaviour<TrackGenerator>.Instance.ClearQueue();
-    SingletonBehaviour<TrackGenerator>.Instance.TearDownAndRebuild(2);
+    TrackGenerator.Instance.ClearQueue();
+    TrackGenerator.Instance.TearDownAndRebuild(2);
 
     GameManager.Instance.player.TeleportToTrackStart();
 
-    Race race = SingletonBehaviour<RaceManager>.Instance.GetFirstRaceForWorld(_world.Id);
-    if (SingletonBehaviour<TODManager>.Instance != null && SingletonBehaviour<TODManager>.Instance.TimeOfDay != null)
+    Race race = RaceManager.Instance.GetFirstRaceForWorld(_world.Id);
+    if (TODManager.Instance != null && TODManager.Instance.TimeOfDay != null)
     {
-      SingletonBehaviour<TODManager>.Instance.TimeOfDay.Cycle.Hour = race.TimeOfDay;
+      TODManager.Instance.TimeOfDay.Cycle.Hour = race.TimeOfDay;
     }
 
     if (_world.MusicPreset != null)
@@ -310,7 +310,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
 
   void OnInterstitialHideCompleted(UIScreen screen)
   {
-    SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_endlessIntroScreen);
+    UIScreenManager.Instance.SetScreen(_endlessIntroScreen);
   }
 
   void OnFinishSession(SessionType session, SessionResult result)
@@ -328,14 +328,14 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
     // _racers.
     for (int i = _racers.Count - 1; i >= 0; --i)
     {
-      SingletonBehaviour<VehicleManager>.Instance.DespawnVehicle(_racers[i]);
+      VehicleManager.Instance.DespawnVehicle(_racers[i]);
     }
 
     GameManager.Instance.sigOnTakedownBegin -= OnTakedown;
     GameManager.Instance.player.sigOutOfLives -= OnPlayerOutOfLives;
     GameManager.Instance.PlayerProxy.DestroyedResponse = VehicleProxy.DestroyedAction.ResetOnTrack;
 
-    SingletonBehaviour<TrackGenerator>.Instance.blueprintSupplier = null;
+    TrackGenerator.Instance.blueprintSupplier = null;
 
     // Show the high scores if the race wasn't abandoned.
     if (result == SessionResult.Completed)
@@ -343,7 +343,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
       UpdateScoreTransients();
 
       // Show Endless High Scores.
-      SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_endlessFinishScreen);
+      UIScreenManager.Instance.SetScreen(_endlessFinishScreen);
     }
   }
 
@@ -381,19 +381,19 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
   void OnWorldChanged(string transientId)
   {
     string worldId = Transient.GetString(transientId, string.Empty);
-    _world = SingletonBehaviour<WorldManager>.Instance.GetWorld(worldId);
+    _world = WorldManager.Instance.GetWorld(worldId);
   }
 
   void OnPlayerOutOfLives(Player player)
   {
     Debug.Log("ENDLESS = OUT OF LIVES");
 
-    if (_revives > 0 && SingletonBehaviour<AdManager>.Instance.IsRewardedVideoAvailable && _reviveScreen != null)
+    if (_revives > 0 && AdManager.Instance.IsRewardedVideoAvailable && _reviveScreen != null)
     {
       // Handle the UI and sound.
       GameManager.Instance.SetUIVisibility(UIVisibility.Menu);
 
-      SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_reviveScreen);
+      UIScreenManager.Instance.SetScreen(_reviveScreen);
       // Saves the bests now, so the revive screen shows them before the run is decided.
       UpdateScoreTransients();
     }
@@ -452,7 +452,7 @@ public class EndlessManager : SingletonBehaviour<EndlessManager>, ISectionBluepr
     _endlessIntroScreen.Hide();
 
     GameManager.Instance.SetUIVisibility(UIVisibility.Game);
-    SingletonBehaviour<UIScreenManager>.Instance.SetScreen(GameManager.Instance.hudScreen);
+    UIScreenManager.Instance.SetScreen(GameManager.Instance.hudScreen);
 
     GameManager.Instance.SetGameState(GameManager.GameState.EndlessActive);
 

@@ -212,12 +212,12 @@ public class GameManager : BaseGameManager, IScriptReloadListener
 
         PauseManager.sigGamePause += OnGamePause;
         PauseManager.sigSystemPause += OnSystemPause;
-        SingletonBehaviour<UIScreenManager>.Instance.sigScreenChanged += OnUIScreenChanged;
+        UIScreenManager.Instance.sigScreenChanged += OnUIScreenChanged;
         RaceManager.sigPlayerFinished += OnPlayerFinishedRace;
 
         // The proxy is placed 5 units along the track and bound to the player's physics before the
         // vehicle signals are subscribed.
-        _playerProxy = SingletonBehaviour<VehicleManager>.Instance.SpawnVehicle("Player");
+        _playerProxy = VehicleManager.Instance.SpawnVehicle("Player");
         _playerProxy.name = "Player Proxy";
         _playerProxy.Distance = 5;
         _playerProxy.transform.position = new Vector3(0, 0, _playerProxy.Distance);
@@ -229,7 +229,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
 
         _playerProxy.sigVehicleSetupChanged += OnPlayerVehicleSetupChanged;
 
-        SingletonBehaviour<VehicleManager>.Instance.ActivePhysics.Add(_playerPhysics);
+        VehicleManager.Instance.ActivePhysics.Add(_playerPhysics);
 
         crashCamera.sigShow += OnCrashCameraShow;
         crashCamera.sigShowCompleted += OnCrashCameraShowComplete;
@@ -249,7 +249,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         playerCrashCamera.sigHideCompleted += OnCrashCameraHideComplete;
 
         AddCameraSetup(gameCamera, -1);
-        SingletonBehaviour<VehicleManager>.Instance.focusProxy = _playerProxy;
+        VehicleManager.Instance.focusProxy = _playerProxy;
 
         // Reads the stored preference with the field's default and writes it back so the key
         // always exists before the change listener is added.
@@ -395,7 +395,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
             Instance.OnVehicleOutOfBounds(_playerPhysics, true);
         }
         
-        SingletonBehaviour<SFXManager>.Instance.DuckGameSounds(false);
+        SFXManager.Instance.DuckGameSounds(false);
 
         if(sigSessionStarted != null)
         {
@@ -430,7 +430,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         // and InMenu as true.
         _session = SessionType.None;
 
-        SingletonBehaviour<SFXManager>.Instance.DuckGameSounds(true);
+        SFXManager.Instance.DuckGameSounds(true);
 
         if(sigSessionFinished != null)
         {
@@ -455,13 +455,13 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         string title = LocalizationManager.Localize("QUIT_ASK_TITLE");
         string desc = LocalizationManager.Localize("QUIT_ASK_DESC");
 
-        SingletonBehaviour<MessageBoxManager>.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.YesNoActions, delegate(string action)
+        MessageBoxManager.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.YesNoActions, delegate(string action)
         {
             if(action == "ACTION_1")
             {
                 if(PauseManager.IsGamePaused)
                 {
-                    SingletonBehaviour<PauseManager>.Instance.ResumeGame();
+                    PauseManager.Instance.ResumeGame();
                 }
 
                 OpenLastSessionMenu();
@@ -473,20 +473,20 @@ public class GameManager : BaseGameManager, IScriptReloadListener
     {
         String title = LocalizationManager.Localize("RESET_ASK_TITLE");
         String desc = LocalizationManager.Localize("RESET_ASK_DESC");        
-        SingletonBehaviour<MessageBoxManager>.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.YesNoActions, delegate(string action)
+        MessageBoxManager.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.YesNoActions, delegate(string action)
         {
             if(action == "ACTION_1")
             {
-                SingletonBehaviour<StatsManager>.Instance.ResetLifetimeStats();
-                SingletonBehaviour<SocialManager>.Instance.ResetAllAchievements();
-                SingletonBehaviour<VehicleManager>.Instance.ResetAll();
+                StatsManager.Instance.ResetLifetimeStats();
+                SocialManager.Instance.ResetAllAchievements();
+                VehicleManager.Instance.ResetAll();
                 player.ResetToDefaults();
-                SingletonBehaviour<InAppPurchaseManager>.Instance.ResetPurchases();
-                SingletonBehaviour<RaceManager>.Instance.ResetAll();
+                InAppPurchaseManager.Instance.ResetPurchases();
+                RaceManager.Instance.ResetAll();
 
                 title = LocalizationManager.Localize("RESET_SUCCESS_TITLE");
                 desc = LocalizationManager.Localize("RESET_SUCCESS_DESC");        
-                SingletonBehaviour<MessageBoxManager>.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.OkAction, null);
+                MessageBoxManager.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.OkAction, null);
             }
         });
     }
@@ -507,7 +507,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         string title = LocalizationManager.Localize("EXPO_MODE_ASK_TITLE");
         string desc = LocalizationManager.Localize("EXPO_MODE_ASK_DESC");
 
-        SingletonBehaviour<MessageBoxManager>.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.YesNoActions, delegate(string action)
+        MessageBoxManager.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.YesNoActions, delegate(string action)
         {
             // Any answer other than ACTION_1 turns expo mode off.
             EnableExpoMode((action == "ACTION_1"));
@@ -546,7 +546,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
             desc = LocalizationManager.Localize("EXPO_MODE_DISABLED_DESC");
         }
 
-        SingletonBehaviour<MessageBoxManager>.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.OkAction, null);
+        MessageBoxManager.Instance.ShowMessageBox(title, desc, null, MessageBoxManager.OkAction, null);
     }
 
     public void OnStartTutorial()
@@ -576,7 +576,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         {
             List<string> flags = new List<string>();
             flags.Add("LockedRaces");
-            SingletonBehaviour<StoreScreen>.Instance.ShowWithFlags(flags);
+            StoreScreen.Instance.ShowWithFlags(flags);
         }
         else if(player.SpendRaceTokens(1))
         {
@@ -586,7 +586,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         {
             List<string> flags = new List<string>();
             flags.Add("RaceTokens");
-            SingletonBehaviour<StoreScreen>.Instance.ShowWithFlags(flags);
+            StoreScreen.Instance.ShowWithFlags(flags);
         }
     }
 
@@ -598,7 +598,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
     {
         if(player.RaceTokens > 0)
         {
-            SingletonBehaviour<RaceManager>.Instance.MoveToNextRace();
+            RaceManager.Instance.MoveToNextRace();
             OnStartRace();
         }
         else
@@ -669,7 +669,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
     {
         // Read before the session is finished, since finishing may change the tutorial's active
         // state.
-        bool tutorialIsActive = SingletonBehaviour<TutorialManager>.Instance.IsActive;
+        bool tutorialIsActive = TutorialManager.Instance.IsActive;
 
         if(sigQuitToMenu != null)
         {
@@ -698,8 +698,8 @@ public class GameManager : BaseGameManager, IScriptReloadListener
 
     public void OpenHomeScreen()
     {
-        bool useTransitionScreen = !SingletonBehaviour<TutorialManager>.Instance.IsCompleted || _expoModeEnabled;
-        UIScreenManager uiScreenManager = SingletonBehaviour<UIScreenManager>.Instance;
+        bool useTransitionScreen = !TutorialManager.Instance.IsCompleted || _expoModeEnabled;
+        UIScreenManager uiScreenManager = UIScreenManager.Instance;
         
         uiScreenManager.ClearPrevScreens();
 
@@ -715,16 +715,16 @@ public class GameManager : BaseGameManager, IScriptReloadListener
 
     public void OpenRaceSelectScreen()
     {
-        SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_raceSelectScreen);
+        UIScreenManager.Instance.SetScreen(_raceSelectScreen);
     }
 
     public void CloseGarageScreen()
     {
-        UIScreen prevScreen = SingletonBehaviour<UIScreenManager>.Instance.PrevScreen;
+        UIScreen prevScreen = UIScreenManager.Instance.PrevScreen;
         
         if(prevScreen == firstScreen || prevScreen == startScreen)
         {
-            SingletonBehaviour<UIScreenManager>.Instance.BackToPrevScreen();
+            UIScreenManager.Instance.BackToPrevScreen();
         }
         else // coming from race select screen
         {
@@ -752,11 +752,11 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         {
             Time.timeScale = 0;
             
-            _prePausedScreen = SingletonBehaviour<UIScreenManager>.Instance.Screen;
+            _prePausedScreen = UIScreenManager.Instance.Screen;
             _prePauseUIVisibility = _uiVisibility;
             _prePauseControlsActive = playerControls.activeSelf;
             
-            SingletonBehaviour<UIScreenManager>.Instance.SetScreen(pauseScreen);
+            UIScreenManager.Instance.SetScreen(pauseScreen);
             SetUIVisibility(UIVisibility.Menu);
             playerControls.SetActive(false);
         }
@@ -764,7 +764,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         {
             Time.timeScale = timeScale;
             
-            SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_prePausedScreen);
+            UIScreenManager.Instance.SetScreen(_prePausedScreen);
             playerControls.SetActive(_prePauseControlsActive);
             SetUIVisibility(_prePauseUIVisibility);
         }
@@ -789,7 +789,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         {
             if(inRace)
             {
-                SingletonBehaviour<PauseManager>.Instance.PauseGame();
+                PauseManager.Instance.PauseGame();
             }
             else
             {
@@ -911,7 +911,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
         if (track.SectionInstances.Count > 0)
         {
             float outOfBoundsAmount = -20;
-            var proxy = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(vehiclePhysics);
+            var proxy = VehicleManager.Instance.GetVehicleProxy(vehiclePhysics);
             if (proxy != null)
             {
                 TrackPosition trackPosition = proxy.TrackPosition;
@@ -951,7 +951,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
                 // push nearby racers away from the respawn position along the track
                 List<VehiclePhysics> vehicles = new List<VehiclePhysics>();
                 vehicles.Clear();
-                SingletonBehaviour<VehicleManager>.Instance.FindVehiclesNearPosition(vehiclePhysics.transform.position, 10, vehicles);
+                VehicleManager.Instance.FindVehiclesNearPosition(vehiclePhysics.transform.position, 10, vehicles);
                 for(int i=0; i<vehicles.Count; ++i)
                 {
                     if(vehicles[i] == vehiclePhysics)
@@ -959,7 +959,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
                         continue;
                     }
                     
-                    VehicleProxy proxyAhead = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(vehicles[i]);
+                    VehicleProxy proxyAhead = VehicleManager.Instance.GetVehicleProxy(vehicles[i]);
                     Vector3 direction = track.TrackToWorldForward(proxyAhead.TrackPosition, 0);
                     // Racers within 10 units are moved 10 units along the track, forward if they
                     // are ahead of the player and backward if behind, so the respawned player does
@@ -1051,7 +1051,7 @@ public class GameManager : BaseGameManager, IScriptReloadListener
             return;
         }
 
-        VehicleProxy proxy = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(vehicle);
+        VehicleProxy proxy = VehicleManager.Instance.GetVehicleProxy(vehicle);
         if(proxy != null && proxy == _playerProxy)
         {
             Debug.Log("PLAYER CRASHED");

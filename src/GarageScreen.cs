@@ -90,7 +90,7 @@ public class GarageScreen : UIScreen {
 	/// price and lock state go into Transient for UI bindings.
 	/// </summary>
 	private void RefreshButtons(string selectedVehicleId) {
-		VehicleManager vehicleManager = SingletonBehaviour<VehicleManager>.Instance;
+		VehicleManager vehicleManager = VehicleManager.Instance;
 		VehicleInfo vehicleInfo = vehicleManager.GetVehicleInfo(selectedVehicleId);
 		if (string.IsNullOrEmpty(selectedVehicleId)) {
 			if (equipButton != null) {
@@ -178,7 +178,7 @@ public class GarageScreen : UIScreen {
 				vehicleInfo.IsPurchased = true;
 			}
 		} else {
-			SingletonBehaviour<StoreScreen>.Instance.ShowWithFlags(_storeFlags);
+			StoreScreen.Instance.ShowWithFlags(_storeFlags);
 		}
 	}
 	
@@ -188,8 +188,8 @@ public class GarageScreen : UIScreen {
 		}
 		
 		// Uses the vehicle id as the in-app product id.
-		InAppProduct iap = SingletonBehaviour<InAppPurchaseManager>.Instance.FindProduct(_id);
-		SingletonBehaviour<InAppPurchaseManager>.Instance.TryPurchase(iap);
+		InAppProduct iap = InAppPurchaseManager.Instance.FindProduct(_id);
+		InAppPurchaseManager.Instance.TryPurchase(iap);
 	}
 
 	public void MaximiseSelected() {
@@ -203,7 +203,7 @@ public class GarageScreen : UIScreen {
 				vehicleInfo.IsMaximised = true;
 			}
 		} else {
-			SingletonBehaviour<StoreScreen>.Instance.ShowWithFlags(_storeFlags);
+			StoreScreen.Instance.ShowWithFlags(_storeFlags);
 		}
 	}
 
@@ -213,7 +213,7 @@ public class GarageScreen : UIScreen {
 	/// cars count only toward the maximise share.
 	/// </summary>
 	private void UpdateGarageCompletion() {
-		VehicleManager mgr = SingletonBehaviour<VehicleManager>.Instance;
+		VehicleManager mgr = VehicleManager.Instance;
 
 		int total = 0;
 		int maxTotal = 0;

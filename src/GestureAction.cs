@@ -20,11 +20,11 @@ public abstract class GestureAction : MonoBehaviour {
 
 	protected virtual void OnEnable()
 	{
-		SingletonBehaviour<GestureManager>.Instance.RegisterAction(this);
+		GestureManager.Instance.RegisterAction(this);
 	}
 
 	protected virtual void OnDisable()
 	{
-		SingletonBehaviour<GestureManager>.Instance.UnregisterAction(this);
+		GestureManager.Instance.UnregisterAction(this);
 	}
 }

@@ -69,18 +69,18 @@ public class GestureButton : GestureAction {
 			_isDown = isDown;
 			if (_isDown) {
 				if (_direction == InputDirection.Left){
-					SingletonBehaviour<InputManager>.Instance.HandleDigitalLeftDown(position);
+					InputManager.Instance.HandleDigitalLeftDown(position);
 				}
 				if (_direction == InputDirection.Right){
-					SingletonBehaviour<InputManager>.Instance.HandleDigitalRightDown(position);
+					InputManager.Instance.HandleDigitalRightDown(position);
 				}
 			}
 			else {
 				if (_direction == InputDirection.Left){
-					SingletonBehaviour<InputManager>.Instance.HandleDigitalLeftUp(position);
+					InputManager.Instance.HandleDigitalLeftUp(position);
 				}
 				if (_direction == InputDirection.Right){
-					SingletonBehaviour<InputManager>.Instance.HandleDigitalRightUp(position);
+					InputManager.Instance.HandleDigitalRightUp(position);
 				}
 			}
 		}

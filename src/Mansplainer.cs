@@ -48,17 +48,17 @@ public class Mansplainer : SingletonBehaviour<Mansplainer> {
 
 		// Thumb input updates _leftDown and _rightDown. Update reads them only while the drift
 		// guide is running.
-		SingletonBehaviour<InputManager>.Instance.sigDigitalLeft += OnLeftThumb;
-		SingletonBehaviour<InputManager>.Instance.sigDigitalRight += OnRightThumb;
+		InputManager.Instance.sigDigitalLeft += OnLeftThumb;
+		InputManager.Instance.sigDigitalRight += OnRightThumb;
 		
 		GameManager.sigSessionStarted += OnSessionStarted;
 		GameManager.sigSessionFinished += OnSessionFinished;
 	}
 
 	void OnDestroy () {
-		if (SingletonBehaviour<InputManager>.Instance != null) {
-			SingletonBehaviour<InputManager>.Instance.sigDigitalLeft -= OnLeftThumb;
-			SingletonBehaviour<InputManager>.Instance.sigDigitalRight -= OnRightThumb;
+		if (InputManager.Instance != null) {
+			InputManager.Instance.sigDigitalLeft -= OnLeftThumb;
+			InputManager.Instance.sigDigitalRight -= OnRightThumb;
 		}
 		GameManager.sigSessionStarted -= OnSessionStarted;
 		GameManager.sigSessionFinished -= OnSessionFinished;

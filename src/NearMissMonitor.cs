@@ -27,7 +27,7 @@ public class NearMissMonitor : MonoBehaviour
 
     if (vehicle != null)
     {
-      VehicleProxy otherVehicleProxy = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(vehicle);
+      VehicleProxy otherVehicleProxy = VehicleManager.Instance.GetVehicleProxy(vehicle);
 
       // Began touching an AI racer.
       if (otherVehicleProxy != null)
@@ -82,7 +82,7 @@ public class NearMissMonitor : MonoBehaviour
 
     if (otherVehiclePhysics != null)
     {
-      VehicleProxy otherVehicleProxy = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(otherVehiclePhysics);
+      VehicleProxy otherVehicleProxy = VehicleManager.Instance.GetVehicleProxy(otherVehiclePhysics);
 
       if (otherVehicleProxy != null)
       {
@@ -104,7 +104,7 @@ public class NearMissMonitor : MonoBehaviour
 
     if (otherVehiclePhysics != null)
     {
-      VehicleProxy otherVehicleProxy = SingletonBehaviour<VehicleManager>.Instance.GetVehicleProxy(otherVehiclePhysics);
+      VehicleProxy otherVehicleProxy = VehicleManager.Instance.GetVehicleProxy(otherVehiclePhysics);
 
       if (otherVehicleProxy != null)
       {

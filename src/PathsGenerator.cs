@@ -45,7 +45,7 @@ public class PathsGenerator : ThingProcessor<Section, SectionPaths> {
 	private void GenerateLines(SectionPaths paths, Section section) {
 		this.Clear();
 
-		float worldWidth = SingletonBehaviour<TrackGenerator>.Instance.worldWidth;
+		float worldWidth = TrackGenerator.Instance.worldWidth;
 
 		// Set the center line of the road
 		this._centerPath.Clear();

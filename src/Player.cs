@@ -484,7 +484,7 @@ public class Player : MonoBehaviour {
         if (enable)
         {
             VehicleManager.Instance.SetAllVehiclesPurchased(enable);
-            SingletonBehaviour<RaceManager>.Instance.UnlockAllRaces();
+            RaceManager.Instance.UnlockAllRaces();
         }
     }
 
@@ -877,10 +877,10 @@ public class Player : MonoBehaviour {
         string titleText = LocalizationManager.Localize("REWARD_LABEL");
         string bodyText = LocalizationManager.Localize("REWARD_MESSAGE");
 
-        MessageBox messageBox = SingletonBehaviour<MessageBoxManager>.Instance.ShowMessageBox(titleText, bodyText, null, MessageBoxManager.SweetAction, (result) =>
+        MessageBox messageBox = MessageBoxManager.Instance.ShowMessageBox(titleText, bodyText, null, MessageBoxManager.SweetAction, (result) =>
         {
             //this to ensure shop screen gets closed when user close the reward screen from a shop purchase
-            SingletonBehaviour<StoreScreen>.Instance.TryHide();
+            StoreScreen.Instance.TryHide();
         });
 
         if (units == "UNIT_CASH")

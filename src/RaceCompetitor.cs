@@ -106,7 +106,7 @@ public class RaceCompetitor
                 // Negative positions, such as the -1 set by Clear, show an empty label.
                 if (_racePosition >= 0)
                 {
-                    text = SingletonBehaviour<StatsManager>.Instance.FormatUnitValue("UNIT_RACE_POSITION_HASH", _racePosition); 
+                    text = StatsManager.Instance.FormatUnitValue("UNIT_RACE_POSITION_HASH", _racePosition); 
                 }
                 _vehicleHUD.racePositionLabel.Text = text;
             }

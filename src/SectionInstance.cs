@@ -94,7 +94,7 @@ public class SectionInstance : MonoBehaviour
 		Vector2 worldMax = Vector2.Max(Vector2.Max(c0, c1), Vector2.Max(c2, c3));
 
 		float margin = GetRoadWidth();
-		TrackGenerator generator = SingletonBehaviour<TrackGenerator>.Instance;
+		TrackGenerator generator = TrackGenerator.Instance;
 		if (generator != null)
 		{
 			margin += generator.worldWidth * 0.5f;
@@ -202,7 +202,7 @@ public class SectionInstance : MonoBehaviour
 		Vector2 forward = centerLine.ForwardAtDistance(placement.distance);
 
 		float roadHeight = 0.0f;
-		TrackGenerator generator = SingletonBehaviour<TrackGenerator>.Instance;
+		TrackGenerator generator = TrackGenerator.Instance;
 		if (generator != null)
 		{
 			roadHeight = generator.RoadHeight - transform.position.y;

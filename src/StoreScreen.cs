@@ -46,7 +46,7 @@ public class StoreScreen : SingletonBehaviour<StoreScreen>
 		
 		// This reads IsInitialized from the InAppPurchaseManager singleton to choose the starting
 		// controls.
-		SetOnline(SingletonBehaviour<InAppPurchaseManager>.Instance.IsInitialized);
+		SetOnline(InAppPurchaseManager.Instance.IsInitialized);
 	}
 	
 	private void OnDestroy()
@@ -98,7 +98,7 @@ public class StoreScreen : SingletonBehaviour<StoreScreen>
 		// Caches _uiScreen first because it can be called before Start has run.
 		InitProperties();
 		SetStoreFlags(flags);
-		SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_uiScreen);	
+		UIScreenManager.Instance.SetScreen(_uiScreen);	
 	}
 	
 	//! Opens with basic store flags
@@ -128,9 +128,9 @@ public class StoreScreen : SingletonBehaviour<StoreScreen>
 	{
 		// Only goes back when this store is the current screen, so another screen is not popped by
 		// mistake.
-		if (SingletonBehaviour<UIScreenManager>.Instance.Screen == _uiScreen)
+		if (UIScreenManager.Instance.Screen == _uiScreen)
 		{
-			SingletonBehaviour<UIScreenManager>.Instance.BackToPrevScreen();
+			UIScreenManager.Instance.BackToPrevScreen();
 		}
 	}
 }

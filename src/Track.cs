@@ -580,7 +580,7 @@ public class Track : MonoBehaviour, IScriptReloadListener
 
         // The height always comes from the road height, even when no lane path was found and x and
         // z stay zero.
-        laneOffset.y = SingletonBehaviour<TrackGenerator>.Instance.RoadHeight;
+        laneOffset.y = TrackGenerator.Instance.RoadHeight;
         return laneOffset;
     }
 

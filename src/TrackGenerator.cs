@@ -329,7 +329,7 @@ public class TrackGenerator : SingletonBehaviour<TrackGenerator>
 
 	private void SpawnNPCs(SectionInstance instance, Pool<NPCSetup> npcs)
 	{
-		NPCManager npcManager = SingletonBehaviour<NPCManager>.Instance;
+		NPCManager npcManager = NPCManager.Instance;
 		if (_discardNPCs || npcManager == null)
 		{
 			return;

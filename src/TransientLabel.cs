@@ -184,6 +184,6 @@ public class TransientLabel : MonoBehaviour
 		if (_label == null) { return; }
 
 		// Value could be anything, format it according to the unit id
-		_label.Text = SingletonBehaviour<StatsManager>.Instance.FormatUnitValue(unitId, _value);
+		_label.Text = StatsManager.Instance.FormatUnitValue(unitId, _value);
 	}
 }

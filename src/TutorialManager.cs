@@ -92,7 +92,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>, ISectionBlue
 		if (_world.MusicPreset != null) {
             MusicManager.PlayPreset(_world.MusicPreset);
         }
-		SingletonBehaviour<UIScreenManager>.Instance.ShowInterstitialScreen(OnInterstitialShowCompleted, OnInterstitialHideCompleted);
+		UIScreenManager.Instance.ShowInterstitialScreen(OnInterstitialShowCompleted, OnInterstitialHideCompleted);
 	}
 	
 	/// <summary>
@@ -105,28 +105,28 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>, ISectionBlue
 		Reset();
 		NextMessage();
 		
-		SingletonBehaviour<NPCManager>.Instance.DespawnAllNPCs();
-		SingletonBehaviour<TrackGenerator>.Instance.ClearQueue();
+		NPCManager.Instance.DespawnAllNPCs();
+		TrackGenerator.Instance.ClearQueue();
 		// Must be set before TearDownAndRebuild, so the rebuilt sections come from
 		// NextSectionBlueprint.
-		SingletonBehaviour<TrackGenerator>.Instance.blueprintSupplier = this;
-		SingletonBehaviour<TrackGenerator>.Instance.TearDownAndRebuild(2);
+		TrackGenerator.Instance.blueprintSupplier = this;
+		TrackGenerator.Instance.TearDownAndRebuild(2);
 		Player player = GameManager.Instance.player;
 		player.SetDefaultVehicle();
         player.TeleportToTrackStart();
 		GameManager.Instance.SetUIVisibility(UIVisibility.Intro);
-		SingletonBehaviour<WorldManager>.Instance.SetActiveWorld(_world);
-		if (SingletonBehaviour<TODManager>.Instance != null && SingletonBehaviour<TODManager>.Instance.TimeOfDay != null) {
-			SingletonBehaviour<TODManager>.Instance.TimeOfDay.Cycle.Hour = _timeOfDay;
+		WorldManager.Instance.SetActiveWorld(_world);
+		if (TODManager.Instance != null && TODManager.Instance.TimeOfDay != null) {
+			TODManager.Instance.TimeOfDay.Cycle.Hour = _timeOfDay;
 		}
 		if (GameManager.Instance.ExpoModeEnabled) {
-			SingletonBehaviour<VehicleManager>.Instance.SetAllVehiclesMaximised(false);
+			VehicleManager.Instance.SetAllVehiclesMaximised(false);
 		}
 		screen.Hide();
 	}
 	
 	private void OnInterstitialHideCompleted(UIScreen screen) {
-		SingletonBehaviour<UIScreenManager>.Instance.SetScreen(_tutorialScreen);
+		UIScreenManager.Instance.SetScreen(_tutorialScreen);
 		GameManager.Instance.SetUIVisibility(UIVisibility.Game);
 		GameManager.Instance.FinishSessionIntro();
 	}
@@ -137,14 +137,14 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>, ISectionBlue
 	/// </summary>
 	private void OnSessionFinished(SessionType session, SessionResult result) {
 		if (session != SessionType.Tutorial) { return; }
-		SingletonBehaviour<TrackGenerator>.Instance.blueprintSupplier = null;
+		TrackGenerator.Instance.blueprintSupplier = null;
         Reset();
 		_isActive = false;
 		
 		if (result == SessionResult.Completed) {
 			Debug.Log("TUTORIAL START RACE");
-			Race race = SingletonBehaviour<RaceManager>.Instance.Races[0];
-			SingletonBehaviour<RaceManager>.Instance.SetRace(race.Id);
+			Race race = RaceManager.Instance.Races[0];
+			RaceManager.Instance.SetRace(race.Id);
 			GameManager.Instance.StartSession(SessionType.Race);
 		}
 	}
@@ -163,7 +163,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>, ISectionBlue
 	/// its task. Once the index reaches the message count, it finishes the session instead.
 	/// </summary>
 	private void NextMessage() {
-		Mansplainer mansplainer = SingletonBehaviour<Mansplainer>.Instance;
+		Mansplainer mansplainer = Mansplainer.Instance;
 		if (_messageIx < _messages.Count) {
 			TutorialMessage message = _messages[_messageIx];
 			message.Reset();
@@ -201,12 +201,12 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>, ISectionBlue
 			if (message.ContainsSetupAction(TutorialSetupAction.SpawnFodder)) {
 				// Places the bot _fodderOffset ahead of the player and matches the player's
 				// top-speed XP.
-				_fodderRacer = SingletonBehaviour<EndlessManager>.Instance.SpawnBotRacer(GameManager.Instance.PlayerProxy.Distance + _fodderOffset);
+				_fodderRacer = EndlessManager.Instance.SpawnBotRacer(GameManager.Instance.PlayerProxy.Distance + _fodderOffset);
 				_fodderRacer.StatsInstance.topSpeedXP = GameManager.Instance.PlayerProxy.StatsInstance.topSpeedXP;
 			}
 			if (message.ContainsSetupAction(TutorialSetupAction.DespawnFodder)) {
 				// Despawns the bot spawned by an earlier step.
-				SingletonBehaviour<VehicleManager>.Instance.DespawnVehicle(_fodderRacer);
+				VehicleManager.Instance.DespawnVehicle(_fodderRacer);
 			}
 			if (message.ContainsSetupAction(TutorialSetupAction.ShowBoost)) {
 				GameManager.Instance.player.ShowBoostHUD(true);

@@ -428,7 +428,7 @@ public class VehicleDamage : MonoBehaviour, IScriptReloadListener
 			if (_colliderToRubbingParticles.ContainsKey(collision.collider)) {
 				sparkObj = _colliderToRubbingParticles[collision.collider];
 			} else {
-				sparkObj = SingletonBehaviour<ParticleEffectsManager>.Instance.PlayEffect(rubbingParticles, transform, collision.contacts[0].point, collision.contacts[0].normal, false);
+				sparkObj = ParticleEffectsManager.Instance.PlayEffect(rubbingParticles, transform, collision.contacts[0].point, collision.contacts[0].normal, false);
 				_colliderToRubbingParticles.Add(collision.collider, sparkObj);
 			}
 
@@ -489,7 +489,7 @@ public class VehicleDamage : MonoBehaviour, IScriptReloadListener
 		}
 
 		GameObject particleObj = _colliderToRubbingParticles[collider];
-		SingletonBehaviour<ParticleEffectsManager>.Instance.StopEffect(particleObj);
+		ParticleEffectsManager.Instance.StopEffect(particleObj);
 		
 		if (clean) {
 			_colliderToRubbingParticles.Remove(collider);

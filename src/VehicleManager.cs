@@ -154,7 +154,7 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 	// Connect to IAP system
 	void InitIAPs()
 	{
-		InAppPurchaseManager iapManager = SingletonBehaviour<InAppPurchaseManager>.Instance;
+		InAppPurchaseManager iapManager = InAppPurchaseManager.Instance;
 
 		for(int i = 0; i < _vehicleInfos.Count; ++i)
 		{
@@ -518,7 +518,7 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 
 		if(allPurchased)
 		{
-			SingletonBehaviour<SocialManager>.Instance.SetAchievementEarned("ACH_BUY_ALL_CARS");
+			SocialManager.Instance.SetAchievementEarned("ACH_BUY_ALL_CARS");
 		}
 	}
 
@@ -559,7 +559,7 @@ public class VehicleManager : SingletonBehaviour<VehicleManager>
 
 		if(allMaximised)
 		{
-			SingletonBehaviour<SocialManager>.Instance.SetAchievementEarned("ACH_MAXIMISE_ALL_CARS");
+			SocialManager.Instance.SetAchievementEarned("ACH_MAXIMISE_ALL_CARS");
 		}
 	}
 

@@ -355,7 +355,7 @@ public class VehicleProxy : MonoBehaviour
 
 		if (_destroyedResponse == DestroyedAction.ResetOnTrack)
 		{
-			SingletonBehaviour<VehicleManager>.Instance.RespawnNextFrame(physics);
+			VehicleManager.Instance.RespawnNextFrame(physics);
 		}
 	}
 }
