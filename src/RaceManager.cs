@@ -471,7 +471,7 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 		// finish), so the code below that reads it checks for null.
 		if (!string.IsNullOrEmpty(_race.MissionTaskId))
 		{
-			_taskInstance = Singleton<TaskManager>.Instance.CreateTaskInstance(_race.MissionTaskId, _race.Difficulty, false);
+			_taskInstance = TaskManager.Instance.CreateTaskInstance(_race.MissionTaskId, _race.Difficulty, false);
 			_missionDisplay.SetTaskInstance(_taskInstance);
 		}
 
@@ -635,7 +635,7 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 
 		if (_taskInstance != null)
 		{
-			Singleton<TaskManager>.Instance.DestroyTaskInstance(_taskInstance);
+			TaskManager.Instance.DestroyTaskInstance(_taskInstance);
 			_taskInstance = null;
 		}
 

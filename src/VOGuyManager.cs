@@ -86,7 +86,7 @@ public class VOGuyManager : MonoBehaviour
 
 		// The nitro task decides when the nitro line plays; difficulty 0 or 1 is set on boost end
 		// and after the line.
-		_nitroTask = Singleton<TaskManager>.Instance.CreateTaskInstance("TASK_VO_GUY_NITRO", 0F, false);
+		_nitroTask = TaskManager.Instance.CreateTaskInstance("TASK_VO_GUY_NITRO", 0F, false);
 		_nitroTask.sigOnTaskComplete += OnBoostTaskComplete;
 		playerVehicle.sigBoostEnd += OnBoostEnd;
 
