@@ -32,17 +32,17 @@ public class CollisionHelper {
 		float y = m * (left - x1) + y1;
 		// Strict comparisons, so touching an edge or corner exactly does not count as crossing.
 		if (y > top && y < bottom)
-			return true;;
+			return true;
 		y = m * (right - x1) + y1;
 		if (y > top && y < bottom)
-			return true;;
+			return true;
 		
 		float x = (top - y1) / m + x1;
 		if (x > left && x < right)
-			return true;;
+			return true;
 		x = (bottom - y1) / m + x1;
 		if (x > left && x < right)
-			return true;;
+			return true;
 		
 		return false;
 	}
