@@ -48,7 +48,6 @@ public class ComboItem
 		// raised.
 		ColorUtility.TryParseHtmlString(row["BackgroundColor"], out backgroundColor);
 		_alertPrefab = alertPrefab;
-		timeoutDelay = float.Parse(row["TimeoutDelay"]);
 		// Only the exact text "Yes" enables combo increase; anything else, including "yes",
 		// disables it.
 		_increaseCombo = row["IncreaseCombo"] == "Yes" ? true : false;
