@@ -675,7 +675,7 @@ public class RaceManager : SingletonBehaviour<RaceManager>
 
 		Transient.SetInt("RACE_MISSION_STATUS", (int)missionState);
 
-		// Mission state only improves: NotCompleted < CompletedInAnyPlace < CompletedInFirstPlace
+		// Mission state only improves: NotCompleted < CompletedInSecondOrLower < CompletedInFirstPlace
 		// by enum order.
 		if (race.MissionStatus < missionState)
 		{
