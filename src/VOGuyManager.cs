@@ -77,7 +77,7 @@ public class VOGuyManager : MonoBehaviour
 	private void OnGameInitialised()
 	{
 		VehiclePhysics playerVehicle = GameManager.Instance.PlayerPhysics;
-		playerVehicle.sigOnVehicleDamaged += OnVehicleDestroyed;
+		playerVehicle.sigOnVehicleDamaged += OnVehicleDamaged;
 		GameManager.Instance.sigCrashCameraShowComplete += OnTakedownCamera;
 		playerVehicle.sigOpponentTakedown += OnTakedown;
 		VehicleManager.sigVehiclePurchased += OnVehiclePurchased;
@@ -156,7 +156,7 @@ public class VOGuyManager : MonoBehaviour
 		_nitroTask.Difficulty = 0F;
 	}
 
-	private void OnVehicleDestroyed(VehiclePhysics vehiclePhysics)
+	private void OnVehicleDamaged(VehiclePhysics vehiclePhysics)
 	{
 		if (GameManager.Instance.InSession && !GameManager.Instance.IsSessionIntro)
 		{
