@@ -1,10 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// The scene's join of the player's stunts to the combo score (the items of comboitems.csv): a near
+/// Feeds the player's stunts to the combo score (the items of comboitems.csv): a near
 /// miss, a takedown and an overtake are one-shot items, a drift is an item for as long as it lasts.
 /// Overtakes are a better race position, or in endless a racer passed. Each takedown also counts
-/// in STAT_TAKEDOWNS_TOTAL, as SessionStats joins the other session stats.
+/// in STAT_TAKEDOWNS_TOTAL, as SessionStats ties in the other session stats.
 /// </summary>
 public class PlayerCombos : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The scene's join of the session stats: StatsManager's session starts and finishes with
+/// Ties the session stats to the game: StatsManager's session starts and finishes with
 /// GameManager's, and STAT_SESSION_TIME counts the game time spent racing (race or endless
 /// active), which the race and endless results read as the session's time. STAT_ENDLESS_SCORE
 /// counts the endless run's overtakes and takedowns, a point each.
